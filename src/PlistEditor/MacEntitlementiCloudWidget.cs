@@ -1,0 +1,19 @@
+using MonoDevelop.MacDev.PlistEditor;
+using Xamarin.MacDev;
+
+namespace MonoDevelop.MonoMac.PlistEditor
+{
+	/// <summary>
+	/// iCloud capability for the Mac. The base class does the work, chosen by the Platform value.
+	/// </summary>
+	public class MacEntitlementiCloudWidget : BaseEntitlementiCloudWidget
+	{
+		public MacEntitlementiCloudWidget (XamMacProjectFlavorBase project, PDictionary entitlements) : base (project, entitlements)
+		{
+		}
+		
+		protected override string Platform {
+			get { return "Mac"; }
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace MonoDevelop.MonoMac
+{
+	/// <summary>
+	/// Implicit values start at zero, so MonoMac is 0.
+	/// </summary>
+	public enum ReleaseNotes {
+		MonoMac,
+	}
+}

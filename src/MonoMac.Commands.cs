@@ -5,6 +5,7 @@ using MonoDevelop.Components.Commands;
 
 using MonoDevelop.Core;
 using Xamarin.Ide;
+using Xamarin.Components.Ide.Activation;
 
 using MonoDevelop.MacDev;
 using MonoDevelop.Projects;
@@ -54,6 +55,23 @@ namespace MonoDevelop.MonoMac
 			foreach (var fwk in Frameworks)
 				xproj.AddFramework (fwk);
 			return xproj;
+		}
+	}
+
+	/// <summary>
+	/// Shows and enables a command only during a Xamarin.Mac trial; running it opens the purchase flow
+	/// over the IDE's main window.
+	/// </summary>
+	public class PurchaseCommandHandler : CommandHandler
+	{
+		protected override void Update (CommandInfo info)
+		{
+			info.Visible = info.Enabled = ActivationService.XamMacEntitlements.IsTrial;
+		}
+
+		protected override void Run ()
+		{
+			ActivationService.PurchaseInTrial (IdeApp.Workbench.RootWindow, XamarinProduct.XamarinMac);
 		}
 	}
 }

@@ -152,7 +152,10 @@ namespace MonoDevelop.Projects.MSBuild
 		}
 
 		internal XmlElement Element => elements.FirstOrDefault ();
-		public string Condition => Element?.GetAttribute ("Condition");
+		public string Condition {
+			get { return Element?.GetAttribute ("Condition"); }
+			set { Element.SetAttribute ("Condition", value); }
+		}
 
 		public IEnumerable<MSBuildProperty> GetProperties () => elements.SelectMany (e => e.ChildNodes.OfType<XmlElement> ()).Select (e => new MSBuildProperty (e));
 

@@ -124,6 +124,20 @@ namespace MonoDevelop.MacDev.PlistEditor
 				options.Sensitive = false;
 		}
 
+		/// <summary>
+		/// Runs an edit of PList with OnPListCollectionChanged detached, so the page's own writes
+		/// are not echoed back to it.
+		/// </summary>
+		protected void EditQuietly (System.Action edit)
+		{
+			PList.CollectionChanged -= OnPListCollectionChanged;
+			try {
+				edit ();
+			} finally {
+				PList.CollectionChanged += OnPListCollectionChanged;
+			}
+		}
+
 		protected virtual void OnPListCollectionChanged (object sender, PObjectContainerEventArgs e)
 		{
 		}

@@ -58,29 +58,23 @@ namespace MonoDevelop.MacDev.PlistEditor
 
 		protected override void OnFeatureEnabled ()
 		{
-			PList.CollectionChanged -= OnPListCollectionChanged;
-			try {
+			EditQuietly (() => {
 				if (!PList.ContainsKey (Key)) {
 					var array = new PArray ();
 					foreach (var value in DefaultValues)
 						array.Add (new PString (value));
 					PList [Key] = array;
 				}
-			} finally {
-				PList.CollectionChanged += OnPListCollectionChanged;
-			}
+			});
 			BindList ();
 			base.OnFeatureEnabled ();
 		}
 
 		protected override void OnFeatureDisabled ()
 		{
-			PList.CollectionChanged -= OnPListCollectionChanged;
-			try {
+			EditQuietly (() => {
 				PList.Remove (Key);
-			} finally {
-				PList.CollectionChanged += OnPListCollectionChanged;
-			}
+			});
 			BindList ();
 			base.OnFeatureDisabled ();
 		}
@@ -201,23 +195,17 @@ namespace MonoDevelop.MacDev.PlistEditor
 
 		protected override void OnFeatureEnabled ()
 		{
-			PList.CollectionChanged -= OnPListCollectionChanged;
-			try {
+			EditQuietly (() => {
 				PList [Key] = new PBoolean (true);
-			} finally {
-				PList.CollectionChanged += OnPListCollectionChanged;
-			}
+			});
 			base.OnFeatureEnabled ();
 		}
 
 		protected override void OnFeatureDisabled ()
 		{
-			PList.CollectionChanged -= OnPListCollectionChanged;
-			try {
+			EditQuietly (() => {
 				PList.Remove (Key);
-			} finally {
-				PList.CollectionChanged += OnPListCollectionChanged;
-			}
+			});
 			base.OnFeatureDisabled ();
 		}
 
@@ -326,21 +314,17 @@ namespace MonoDevelop.MacDev.PlistEditor
 
 		void OnKeyValueStoreToggled (object sender, EventArgs e)
 		{
-			PList.CollectionChanged -= OnPListCollectionChanged;
-			try {
+			EditQuietly (() => {
 				if (keyValueStore.Active)
 					PList [KeyValueStoreKey] = new PString (KeyValueStoreValue);
 				else
 					PList.Remove (KeyValueStoreKey);
-			} finally {
-				PList.CollectionChanged += OnPListCollectionChanged;
-			}
+			});
 		}
 
 		void OnServiceToggled (object sender, EventArgs e)
 		{
-			PList.CollectionChanged -= OnPListCollectionChanged;
-			try {
+			EditQuietly (() => {
 				var services = new PArray ();
 				if (documents.Active)
 					services.Add (new PString ("CloudDocuments"));
@@ -354,36 +338,28 @@ namespace MonoDevelop.MacDev.PlistEditor
 				} else {
 					PList.Remove (ServicesKey);
 				}
-			} finally {
-				PList.CollectionChanged += OnPListCollectionChanged;
-			}
+			});
 			Load ();
 		}
 
 		protected override void OnFeatureEnabled ()
 		{
-			PList.CollectionChanged -= OnPListCollectionChanged;
-			try {
+			EditQuietly (() => {
 				if (!PList.ContainsKey (KeyValueStoreKey))
 					PList [KeyValueStoreKey] = new PString (KeyValueStoreValue);
 				if (!PList.ContainsKey (ContainersKey))
 					PList [ContainersKey] = new PArray ();
-			} finally {
-				PList.CollectionChanged += OnPListCollectionChanged;
-			}
+			});
 			Load ();
 			base.OnFeatureEnabled ();
 		}
 
 		protected override void OnFeatureDisabled ()
 		{
-			PList.CollectionChanged -= OnPListCollectionChanged;
-			try {
+			EditQuietly (() => {
 				foreach (var key in Keys)
 					PList.Remove (key);
-			} finally {
-				PList.CollectionChanged += OnPListCollectionChanged;
-			}
+			});
 			Load ();
 			base.OnFeatureDisabled ();
 		}

@@ -62,7 +62,6 @@ namespace CoreGraphics
 		public CGPoint Location => new CGPoint (X, Y);
 		public CGSize Size => new CGSize (Width, Height);
 		public nfloat GetMidY () => Y + Height / 2;
-		public bool Contains (CGPoint p) => p.X >= X && p.X < Right && p.Y >= Y && p.Y < Y + Height;
 	}
 
 	public class CGColor

@@ -19,6 +19,37 @@ namespace Stetic
 		}
 	}
 
+	internal class BinContainer
+	{
+		Gtk.Widget child;
+
+		public static BinContainer Attach (Gtk.Bin bin)
+		{
+			var container = new BinContainer ();
+			bin.SizeRequested += container.OnSizeRequested;
+			bin.SizeAllocated += container.OnSizeAllocated;
+			bin.Added += container.OnAdded;
+			return container;
+		}
+
+		void OnSizeRequested (object sender, Gtk.SizeRequestedArgs args)
+		{
+			if (child != null)
+				args.Requisition = child.SizeRequest ();
+		}
+
+		void OnSizeAllocated (object sender, Gtk.SizeAllocatedArgs args)
+		{
+			if (child != null)
+				child.Allocation = args.Allocation;
+		}
+
+		void OnAdded (object sender, Gtk.AddedArgs args)
+		{
+			child = args.Widget;
+		}
+	}
+
 	internal class ActionGroups
 	{
 		public static Gtk.ActionGroup GetActionGroup (System.Type type)

@@ -19,6 +19,7 @@ namespace MonoDevelop.Core
 		}
 
 		public bool IsNull => path == null;
+		public bool IsNotNull => path != null;
 		public bool IsNullOrEmpty => string.IsNullOrEmpty (path);
 		public bool IsEmpty => path != null && path.Length == 0;
 		public bool IsAbsolute => path != null && Path.IsPathRooted (path);

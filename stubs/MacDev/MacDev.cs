@@ -167,6 +167,7 @@ namespace Xamarin.MacDev
 	// A provisioning profile, stored (in this stand-in) as a plain XML plist file.
 	public class MobileProvision
 	{
+		public string FileName { get; private set; }
 		public string Name { get; private set; }
 		public string Uuid { get; private set; }
 		public DateTime ExpirationDate { get; private set; }
@@ -181,6 +182,7 @@ namespace Xamarin.MacDev
 		{
 			var d = PDictionary.FromFile (fileName);
 			return new MobileProvision {
+				FileName = fileName,
 				Name = PDictionaryExtensions.GetValue (d, "Name"),
 				Uuid = PDictionaryExtensions.GetValue (d, "UUID"),
 				ExpirationDate = d.Get<PDate> ("ExpirationDate")?.Value ?? DateTime.MaxValue,

@@ -317,7 +317,7 @@ namespace MonoDevelop.Projects
 					continue;
 				var parse = type.GetMethod ("Parse", BindingFlags.Public | BindingFlags.Static, null, new [] { typeof (string) }, null);
 				var t = Nullable.GetUnderlyingType (type) ?? type;
-				Set (m, target, t == typeof (string) || t == typeof (bool) || t.IsEnum || t.IsPrimitive || parse == null ? MSBuildPropertyGroup.FromText (text, t) : parse.Invoke (null, new object [] { text }));
+				Set (m, target, t == typeof (FilePath) ? new FilePath (text) : t == typeof (string) || t == typeof (bool) || t.IsEnum || t.IsPrimitive || parse == null ? MSBuildPropertyGroup.FromText (text, t) : parse.Invoke (null, new object [] { text }));
 			}
 		}
 
@@ -326,7 +326,7 @@ namespace MonoDevelop.Projects
 			foreach (var (m, a, type) in Members (target)) {
 				var value = Get (m, target);
 				var name = a.Name ?? m.Name;
-				if (value == null || Equals (value, a.DefaultValue) || (value is string s && s.Length == 0))
+				if (value == null || Equals (value, a.DefaultValue) || string.IsNullOrEmpty (value.ToString ()))
 					group.RemoveProperty (name);
 				else
 					group.SetValue (name, value is Enum e ? e.ToString ().Replace (", ", "|") : value);

@@ -496,7 +496,7 @@ namespace MonoDevelop.Projects
 			return imports;
 		}
 
-		public IEnumerable<string> GetUserAssemblyPaths (ConfigurationSelector configuration)
+		public IList<string> GetUserAssemblyPaths (ConfigurationSelector configuration)
 		{
 			var conf = GetConfiguration (configuration) as DotNetProjectConfiguration;
 			return conf == null ? new string [0] : new string [] { conf.CompiledOutputName };

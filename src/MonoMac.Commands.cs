@@ -18,7 +18,7 @@ using System.Xml.XPath;
 
 namespace MonoDevelop.MonoMac
 {
-	[ExtensionAttribute]
+	[Extension]
 	class MacActivatableProduct : IActivatableProduct
 	{
 		public void EnsureInitialized ()

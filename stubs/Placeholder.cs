@@ -25,7 +25,6 @@ namespace MonoDevelop.Ide.FindInFiles { class __NsMarker {} }
 namespace MonoDevelop.Ide.Gui { class __NsMarker {} }
 namespace MonoDevelop.Ide.Gui.Components { class __NsMarker {} }
 namespace MonoDevelop.Ide.Gui.Dialogs { class __NsMarker {} }
-namespace MonoDevelop.Ide.Gui.Styles { class __NsMarker {} }
 namespace MonoDevelop.Ide.Projects { class __NsMarker {} }
 namespace MonoDevelop.Ide.Tasks { class __NsMarker {} }
 namespace MonoDevelop.Ide.Templates { class __NsMarker {} }

@@ -30,7 +30,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 		/// Null when built from the settings-only constructor; project-only code paths are then
 		/// never wired up.
 		/// </summary>
-		readonly XamMacProjectBase Project;
+		readonly DotNetProject Project;
 		/// <summary>
 		/// Supplies the bundle identifier used to seed a new entitlements file.
 		/// </summary>
@@ -147,11 +147,11 @@ namespace MonoDevelop.MonoMac.PlistEditor
 		ComboBox UserSelectedFileAccessCombo;
 		Label UserSelectedFileAccessLabel;
 
-		public MacEntitlementPropertiesWidget (XamMacProjectBase project, PDictionary info)
+		public MacEntitlementPropertiesWidget (XamMacProjectFlavorBase project, PDictionary info)
 		{
 			this.Build ();
 			Initialize ();
-			this.Project = project;
+			this.Project = project.Project;
 			this.InfoPlist = info;
 
 			// The entitlements file counts as enabled if any configuration already signs with this

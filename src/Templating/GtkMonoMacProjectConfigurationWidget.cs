@@ -5,7 +5,7 @@ using MonoDevelop.Ide;
 using MonoDevelop.Ide.CodeTemplates;
 using Xwt.Drawing;
 using Pango;
-using MonoDevelop.Ide.Gui.Styles;
+using static MonoDevelop.Ide.Gui.Styles;
 using MonoDevelop.Components;
 using MonoDevelop.Components.AtkCocoaHelper;
 using MonoDevelop.Ide.Tasks;

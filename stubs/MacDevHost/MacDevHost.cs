@@ -12,6 +12,7 @@ using MonoDevelop.MacDev.NativeReferences;
 using MonoDevelop.MacDev.ProjectType;
 using MonoDevelop.MacDev.XcodeSyncing;
 using MonoDevelop.MacDev.XcodeIntegration;
+using MonoDevelop.MacDev.XcodeSyncing.Common;
 using MonoDevelop.Projects;
 using Xamarin.MacDev;
 
@@ -23,9 +24,14 @@ namespace MonoDevelop.MacDev.ProjectType
 	}
 }
 
-namespace MonoDevelop.MacDev.XcodeIntegration
+namespace MonoDevelop.MacDev.XcodeSyncing.Common
 {
 	public enum XcodeProjectFlavor { MonoMac, XamarinMacFramework, XamarinIOS }
+}
+
+namespace MonoDevelop.MacDev.XcodeIntegration
+{
+	using MonoDevelop.MacDev.XcodeSyncing.Common;
 
 	/// <summary>The Xcode project generated for a .NET project: its name and frameworks.</summary>
 	public class XcodeProject
@@ -328,5 +334,13 @@ namespace MonoDevelop.MacDev.BindingProject
 			base.OnGetTypeTags (types);
 			types.Add ("ObjcBinding");
 		}
+	}
+}
+
+namespace MonoDevelop.MacDev.Gui
+{
+	public static class MacDialogUtils
+	{
+		public enum UserResponse { Yes, No, Later }
 	}
 }

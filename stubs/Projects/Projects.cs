@@ -21,7 +21,12 @@ namespace MonoDevelop.Projects
 	public enum ConfigurationKind { Debug, Release }
 	public enum ReferenceType { Assembly, Project, Package }
 
-	public abstract class WorkspaceObject : IDisposable
+	public interface IWorkspaceFileObject
+	{
+		FilePath FileName { get; }
+	}
+
+	public abstract class WorkspaceObject : IDisposable, IWorkspaceFileObject
 	{
 		public string Name { get; set; }
 		public FilePath FileName { get; set; }
@@ -309,7 +314,12 @@ namespace MonoDevelop.Projects
 
 		[ItemProperty ("DefineConstants")]
 		public string DefineConstants { get; set; }
-		public string OutputAssembly => (ParentItem as DotNetProject)?.AssemblyName;
+		[ItemProperty ("AssemblyName")]
+		string outputAssembly;
+		public string OutputAssembly {
+			get => outputAssembly ?? (ParentItem as DotNetProject)?.AssemblyName;
+			set => outputAssembly = value;
+		}
 		public FilePath CompiledOutputName {
 			get {
 				var p = ParentItem as DotNetProject;
@@ -339,11 +349,13 @@ namespace MonoDevelop.Projects
 	public class Project : SolutionItem
 	{
 		internal ProjectExtension Chain;
+
+		public Project () => Files = new ProjectFileCollection (this);
 		readonly List<ProjectExtension> extensions = new List<ProjectExtension> ();
 
 		public MSBuildProject MSBuildProject { get; internal set; }
 		public string[] FlavorGuids { get; internal set; } = new string [0];
-		public List<ProjectFile> Files { get; } = new List<ProjectFile> ();
+		public ProjectFileCollection Files { get; }
 		public List<SolutionItemRunConfiguration> RunConfigurations { get; } = new List<SolutionItemRunConfiguration> ();
 		public IEnumerable<string> Imports => MSBuildProject.Imports;
 		public bool Loading { get; internal set; }
@@ -393,9 +405,8 @@ namespace MonoDevelop.Projects
 			return file;
 		}
 
-		public void RemoveFile (ProjectFile file)
+		internal void OnFileRemoved (ProjectFile file)
 		{
-			Files.Remove (file);
 			if (file.Item != null)
 				MSBuildProject.RemoveItem (file.Item);
 			FileRemovedFromProject?.Invoke (this, new ProjectFileEventArgs (this, file));
@@ -438,6 +449,24 @@ namespace MonoDevelop.Projects
 		{
 			foreach (var e in extensions)
 				e.Dispose ();
+		}
+	}
+
+	public class ProjectFileCollection : List<ProjectFile>
+	{
+		readonly Project project;
+
+		internal ProjectFileCollection (Project project) => this.project = project;
+
+		public ProjectFile GetFileWithVirtualPath (string virtualPath) =>
+			this.FirstOrDefault (f => f.ProjectVirtualPath == ((string) virtualPath).Replace ('\\', '/'));
+
+		public new bool Remove (ProjectFile file)
+		{
+			if (!base.Remove (file))
+				return false;
+			project.OnFileRemoved (file);
+			return true;
 		}
 	}
 

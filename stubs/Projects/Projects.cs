@@ -379,6 +379,8 @@ namespace MonoDevelop.Projects
 
 		public T GetFlavor<T> () where T : class => extensions.OfType<T> ().FirstOrDefault ();
 
+		public bool HasFlavor<T> () where T : class => GetFlavor<T> () != null;
+
 		public ISet<string> GetTypeTags ()
 		{
 			var tags = new HashSet<string> ();

@@ -34,7 +34,7 @@ namespace MonoDevelop.MonoMac
 		public string CodeSignProvision { get; set; }
 
 		[ItemProperty ("CodeSignEntitlements")]
-		public string CodeSignEntitlements { get; set; }
+		public FilePath CodeSignEntitlements { get; set; }
 
 		[ItemProperty ("CodeSignResourceRules")]
 		public string CodeSignResourceRules { get; set; }

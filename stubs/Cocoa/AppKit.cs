@@ -36,7 +36,7 @@ namespace AppKit
 	public class NSFont : NSObject
 	{
 		internal NSFontTraitMask traits;
-		public nfloat PointSize { get; private set; }
+		public nfloat PointSize { get; internal set; }
 		public static NSFont SystemFontOfSize (nfloat fontSize) => new NSFont { PointSize = fontSize };
 	}
 

@@ -28,6 +28,15 @@ namespace MonoDevelop.Core
 		public string FileName => path == null ? null : Path.GetFileName (path.TrimEnd ('/'));
 		public string FileNameWithoutExtension => path == null ? null : Path.GetFileNameWithoutExtension (path.TrimEnd ('/'));
 		public string Extension => path == null ? null : Path.GetExtension (path.TrimEnd ('/'));
+		/// <summary>Deletes the file or the whole directory, if it is there.</summary>
+		public void Delete ()
+		{
+			if (Directory.Exists (path))
+				Directory.Delete (path, true);
+			else if (File.Exists (path))
+				File.Delete (path);
+		}
+
 		public FilePath ParentDirectory => path == null ? Null : new FilePath (Path.GetDirectoryName (path.TrimEnd ('/')));
 
 		public bool HasExtension (string ext) => string.Equals (Extension, ext, StringComparison.OrdinalIgnoreCase);

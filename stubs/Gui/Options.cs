@@ -9,7 +9,7 @@ using MonoDevelop.Projects;
 
 namespace MonoDevelop.MacDev.Gui
 {
-	public enum TooltipKind { Tooltip, Warning }
+	public enum TooltipKind { Tooltip, Info, Warning }
 
 	public interface IOption { }
 
@@ -71,6 +71,8 @@ namespace MonoDevelop.MacDev.Gui
 			}
 		}
 
+		public void Add (params IOption[] options) => Add ((IEnumerable<IOption>) options);
+
 		public void Add (IEnumerable<IOption> options)
 		{
 			foreach (var o in options)
@@ -99,7 +101,10 @@ namespace MonoDevelop.MacDev.Gui
 			var cell = new CellRendererText ();
 			PackStart (cell, true);
 			AddAttribute (cell, "markup", 0);
+			RowSeparatorFunc = (model, iter) => model.GetValue (iter, 0) == null;
 		}
+
+		public void AddSeparator () => store.AppendValues (null, null, null);
 
 		public void AddItem (string label, string name, object item) => store.AppendValues (GLib.Markup.EscapeText (label ?? ""), name, item);
 		public void AddItemWithMarkup (string markup, string name, object item) => store.AppendValues (markup, name, item);
@@ -135,6 +140,7 @@ namespace MonoDevelop.MacDev.Gui
 
 	public class ProvisioningProfileCombo : SigningIdentityCombo
 	{
+		public void AddItem (Xamarin.MacDev.MobileProvision profile) => AddItem (profile.Name, profile.Uuid, profile);
 	}
 
 	/// <summary>A text entry with a menu of values to insert.</summary>
@@ -171,6 +177,12 @@ namespace MonoDevelop.MacDev.Gui
 
 namespace MonoDevelop.Ide.Gui.Dialogs
 {
+	/// <summary>The project options dialog: its pages edit copies of these configurations.</summary>
+	public class MultiConfigItemOptionsDialog : Dialog
+	{
+		public ICollection<ItemConfiguration> Configurations { get; } = new List<ItemConfiguration> ();
+	}
+
 	/// <summary>A page of the project options dialog: the host creates the widget, then applies the changes on OK.</summary>
 	public abstract class ItemOptionsPanel
 	{
@@ -248,7 +260,7 @@ namespace MonoDevelop.Components
 	}
 
 	/// <summary>An event box whose tooltip tells a severity.</summary>
-	public class EventBoxTooltip
+	public class EventBoxTooltip : IDisposable
 	{
 		readonly EventBox eventBox;
 
@@ -260,5 +272,7 @@ namespace MonoDevelop.Components
 			get => eventBox.TooltipMarkup;
 			set => eventBox.TooltipMarkup = value;
 		}
+
+		public void Dispose () => eventBox.TooltipMarkup = null;
 	}
 }

@@ -183,8 +183,39 @@ namespace MonoDevelop.Components
 	/// <summary>Shows an Xwt image in a Gtk# widget.</summary>
 	public class ImageView : Gtk.Image
 	{
+		public ImageView () { }
 		public ImageView (Xwt.Drawing.Image image) => Image = image;
 		public Xwt.Drawing.Image Image { get; set; }
+	}
+}
+
+namespace MonoDevelop.Components.Extensions
+{
+	public enum FileChooserAction { Open, Save, SelectFolder }
+
+	/// <summary>A file dialog answered on the console, like the message service: an empty answer cancels.</summary>
+	public class SelectFileDialog
+	{
+		public SelectFileDialog (string title, FileChooserAction action)
+		{
+			Title = title;
+			Action = action;
+		}
+
+		public string Title { get; }
+		public FileChooserAction Action { get; }
+		public string InitialFileName { get; set; }
+		public Core.FilePath SelectedFile { get; private set; }
+
+		public bool Run ()
+		{
+			Console.WriteLine ("? {0} [{1}]", Title, InitialFileName);
+			var answer = Console.In.ReadLine ()?.Trim ();
+			if (string.IsNullOrEmpty (answer))
+				return false;
+			SelectedFile = new Core.FilePath (answer).FullPath;
+			return true;
+		}
 	}
 }
 
@@ -221,6 +252,16 @@ namespace MonoDevelop.Components.Commands
 	}
 }
 
+namespace MonoDevelop.Ide.Projects
+{
+	public static class NewProjectConfiguration
+	{
+		/// <summary>The name without characters a project file name or an MSBuild item cannot hold.</summary>
+		public static string GenerateValidProjectName (string name) =>
+			new string ((name ?? "").Trim ().Where (c => !System.IO.Path.GetInvalidFileNameChars ().Contains (c) && ";:&<>\"'#%*?".IndexOf (c) < 0).ToArray ());
+	}
+}
+
 namespace MonoDevelop.Ide.Templates
 {
 	/// <summary>Template parameters: text values by name.</summary>
@@ -252,5 +293,9 @@ namespace MonoDevelop.Ide.Templates
 		public virtual int TotalPages => 1;
 		public abstract WizardPage GetPage (int pageNumber);
 		public virtual void ItemsCreated (IEnumerable<IWorkspaceFileObject> items) { }
+
+		/// <summary>Whether the template lists the parameter in its ';'-separated "SupportedParameters".</summary>
+		public bool IsSupportedParameter (string name) =>
+			(Parameters ["SupportedParameters"] ?? "").Split (';').Any (p => p.Trim () == name);
 	}
 }

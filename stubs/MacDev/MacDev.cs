@@ -12,6 +12,11 @@ namespace Xamarin.MacDev
 
 	public enum PlatformName { None, MacOSX, iOS, WatchOS, TvOS }
 
+	public static class MacSystemInformation
+	{
+		public static Version OsVersion => MonoDevelop.Core.Platform.OSVersion;
+	}
+
 	public static class PDictionaryExtensions
 	{
 		public static PString GetString (this PDictionary dict, string key) => dict.Get<PString> (key);
@@ -128,7 +133,7 @@ namespace Xamarin.MacDev
 
 		public bool Equals (MacOSXSdkVersion other) => !ReferenceEquals (other, null) && IsUseDefault == other.IsUseDefault && CompareTo (other) == 0;
 		public override bool Equals (object obj) => Equals (obj as MacOSXSdkVersion);
-		public override int GetHashCode () => string.Join (".", Version.Reverse ().SkipWhile (x => x == 0)).GetHashCode ();
+		public override int GetHashCode () => string.Join (".", Enumerable.Reverse (Version).SkipWhile (x => x == 0)).GetHashCode ();
 		public override string ToString () => IsUseDefault ? "" : string.Join (".", Version);
 
 		public static bool operator == (MacOSXSdkVersion a, MacOSXSdkVersion b) => ReferenceEquals (a, null) ? ReferenceEquals (b, null) : a.Equals (b);

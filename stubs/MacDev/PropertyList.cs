@@ -226,6 +226,22 @@ namespace Xamarin.MacDev
 
 		public T Get<T> (string key) where T : PObject => this [key] as T;
 
+		/// <summary>The array under the key; a new empty one is added when there is none.</summary>
+		public PArray GetArray (string key)
+		{
+			if (!TryGetValue<PArray> (key, out var array))
+				this [key] = array = new PArray ();
+			return array;
+		}
+
+		public void SetString (string key, string value)
+		{
+			if (TryGetValue<PString> (key, out var str))
+				str.Value = value;
+			else
+				this [key] = new PString (value);
+		}
+
 		public IEnumerator<KeyValuePair<string, PObject>> GetEnumerator () => order.Select (k => new KeyValuePair<string, PObject> (k, items [k])).ToList ().GetEnumerator ();
 		IEnumerator IEnumerable.GetEnumerator () => GetEnumerator ();
 
@@ -273,6 +289,17 @@ namespace Xamarin.MacDev
 		{
 			list.Clear ();
 			OnCollectionChanged (PObjectContainerAction.Cleared, null, null, null);
+		}
+
+		/// <summary>The string items, joined by ", ".</summary>
+		public string ToStringList () => string.Join (", ", list.OfType<PString> ().Select (x => x.Value));
+
+		/// <summary>Replaces the items with the strings of a list separated by commas or white space.</summary>
+		public void AssignStringList (string strList)
+		{
+			Clear ();
+			foreach (var item in (strList ?? "").Split (new [] { ',', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries))
+				Add (new PString (item));
 		}
 
 		public IEnumerator<PObject> GetEnumerator () => list.ToList ().GetEnumerator ();

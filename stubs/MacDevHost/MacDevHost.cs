@@ -135,7 +135,9 @@ namespace MonoDevelop.MacDev
 		public FilePath[] ResourcePrefixes { get; }
 
 		protected bool IsInsideSpecialFolder (FilePath vpath, string extension) =>
-			vpath.ToString ().Split ('/', '\\').Reverse ().Skip (1).Any (part => part.EndsWith (extension, StringComparison.OrdinalIgnoreCase));
+			Enumerable.Reverse (vpath.ToString ().Split ('/', '\\')).Skip (1).Any (part => part.EndsWith (extension, StringComparison.OrdinalIgnoreCase));
+
+		public bool IsInsideAssetsFolder (FilePath vpath) => IsInsideSpecialFolder (vpath, ".xcassets");
 
 		public virtual string GetDefaultBuildAction (FilePath vpath)
 		{
@@ -154,14 +156,13 @@ namespace MonoDevelop.MacDev
 	public static class MacUtils
 	{
 		/// <summary>Copies a bundle or folder with the ditto tool (the stand-in script under stubs/tools on Linux).</summary>
-		public static void Ditto (FilePath source, FilePath destination)
+		public static int Ditto (FilePath source, FilePath destination)
 		{
 			Directory.CreateDirectory (destination.ParentDirectory);
 			var psi = new System.Diagnostics.ProcessStartInfo (AppleTools.Find ("ditto"), $"\"{source}\" \"{destination}\"") { UseShellExecute = false };
 			using (var p = System.Diagnostics.Process.Start (psi)) {
 				p.WaitForExit ();
-				if (p.ExitCode != 0)
-					throw new IOException ($"ditto failed with exit code {p.ExitCode}");
+				return p.ExitCode;
 			}
 		}
 	}
@@ -176,14 +177,9 @@ namespace MonoDevelop.MacDev
 		}
 	}
 
-	public static class MacSystemInformation
-	{
-		public static Version OsVersion => Platform.OSVersion;
-	}
-
 	public class MacExecutionTarget : MonoDevelop.Core.Execution.ExecutionTarget
 	{
-		public MacExecutionTarget (string id) : base (id, id) { }
+		public MacExecutionTarget (string id) { Id = Name = id; }
 		public string Image { get; set; }
 	}
 
@@ -248,6 +244,8 @@ namespace MonoDevelop.MacDev
 		public ProjectFile InfoPlistFile => Project.Files.FirstOrDefault (f => f.FilePath.FileName == "Info.plist");
 
 		/// <summary>The project's Info.plist; with addIfMissing a new one is created and added to the project.</summary>
+		public PDictionary GetInfoPlistDocument () => GetInfoPlistDocument (false);
+
 		public virtual PDictionary GetInfoPlistDocument (bool addIfMissing)
 		{
 			var file = InfoPlistFile;
@@ -268,7 +266,7 @@ namespace MonoDevelop.MacDev
 		/// <summary>The path of the icon inside the app's resources: relative to the first resource prefix that holds it.</summary>
 		public string GetIconResourceId (ProjectFile file)
 		{
-			var vpath = file.ProjectVirtualPath.Replace ('\\', '/');
+			var vpath = file.ProjectVirtualPath.ToString ().Replace ('\\', '/');
 			foreach (var prefix in ResourcePrefixes) {
 				var p = prefix.ToString ().TrimEnd ('/') + "/";
 				if (vpath.StartsWith (p, StringComparison.Ordinal))

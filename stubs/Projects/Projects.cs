@@ -93,7 +93,7 @@ namespace MonoDevelop.Projects
 	{
 		public Solution ParentSolution { get; internal set; }
 		public SolutionFolder ParentFolder { get; internal set; }
-		public List<SolutionItemConfiguration> Configurations { get; } = new List<SolutionItemConfiguration> ();
+		public List<ItemConfiguration> Configurations { get; } = new List<ItemConfiguration> ();
 
 		public SolutionItemConfiguration GetConfiguration (ConfigurationSelector selector) => selector.GetConfiguration (this);
 	}
@@ -109,26 +109,29 @@ namespace MonoDevelop.Projects
 		public FilePath FilePath { get; internal set; }
 		public string BuildAction { get; set; }
 		public Project Project { get; internal set; }
-		public string ProjectVirtualPath => FilePath.ToRelative (Project.BaseDirectory);
+		public FilePath ProjectVirtualPath => FilePath.ToRelative (Project.BaseDirectory);
 		internal MSBuildItem Item;
 	}
 
 	public class ProjectFileEventInfo
 	{
-		public ProjectFileEventInfo (Project project, ProjectFile file)
+		public ProjectFileEventInfo (Project project, ProjectFile file, string property = null)
 		{
 			Project = project;
 			ProjectFile = file;
+			Property = property;
 		}
 
 		public Project Project { get; }
 		public ProjectFile ProjectFile { get; }
+		/// <summary>The changed property, such as "BuildAction"; null when not told.</summary>
+		public string Property { get; }
 	}
 
 	public class ProjectFileEventArgs : EventArgs, IEnumerable<ProjectFileEventInfo>
 	{
 		readonly List<ProjectFileEventInfo> infos = new List<ProjectFileEventInfo> ();
-		public ProjectFileEventArgs (Project project, ProjectFile file) => infos.Add (new ProjectFileEventInfo (project, file));
+		public ProjectFileEventArgs (Project project, ProjectFile file, string property = null) => infos.Add (new ProjectFileEventInfo (project, file, property));
 		public IEnumerator<ProjectFileEventInfo> GetEnumerator () => infos.GetEnumerator ();
 		IEnumerator IEnumerable.GetEnumerator () => GetEnumerator ();
 	}
@@ -255,7 +258,7 @@ namespace MonoDevelop.Projects
 		public string Id { get; }
 
 		public virtual SolutionItemConfiguration GetConfiguration (SolutionItem item) =>
-			item.Configurations.FirstOrDefault (c => c.Id == Id) ?? item.Configurations.FirstOrDefault (c => c.Name == Id);
+			(SolutionItemConfiguration) (item.Configurations.FirstOrDefault (c => c.Id == Id) ?? item.Configurations.FirstOrDefault (c => c.Name == Id));
 
 		public override string ToString () => Id;
 	}
@@ -359,6 +362,7 @@ namespace MonoDevelop.Projects
 		public List<SolutionItemRunConfiguration> RunConfigurations { get; } = new List<SolutionItemRunConfiguration> ();
 		public IEnumerable<string> Imports => MSBuildProject.Imports;
 		public bool Loading { get; internal set; }
+		public System.Collections.Hashtable ExtendedProperties { get; } = new System.Collections.Hashtable ();
 
 		public event EventHandler<ProjectFileEventArgs> FileAddedToProject, FileRemovedFromProject, FileChangedInProject;
 		public event EventHandler<ProjectFileRenamedEventArgs> FileRenamedInProject;
@@ -400,7 +404,7 @@ namespace MonoDevelop.Projects
 		public ProjectFile AddFile (FilePath path, string buildAction)
 		{
 			var file = new ProjectFile (path.FullPath, buildAction) { Project = this };
-			file.Item = MSBuildProject.AddNewItem (buildAction, file.ProjectVirtualPath.Replace ('/', '\\'));
+			file.Item = MSBuildProject.AddNewItem (buildAction, file.ProjectVirtualPath.ToString ().Replace ('/', '\\'));
 			Files.Add (file);
 			FileAddedToProject?.Invoke (this, new ProjectFileEventArgs (this, file));
 			NotifyModified ();
@@ -420,11 +424,11 @@ namespace MonoDevelop.Projects
 			var old = file.FilePath;
 			file.FilePath = newPath.FullPath;
 			if (file.Item != null)
-				file.Item.Include = file.ProjectVirtualPath.Replace ('/', '\\');
+				file.Item.Include = file.ProjectVirtualPath.ToString ().Replace ('/', '\\');
 			FileRenamedInProject?.Invoke (this, new ProjectFileRenamedEventArgs (this, file, old));
 		}
 
-		public void NotifyFileChanged (ProjectFile file) => FileChangedInProject?.Invoke (this, new ProjectFileEventArgs (this, file));
+		public void NotifyFileChanged (ProjectFile file, string property = null) => FileChangedInProject?.Invoke (this, new ProjectFileEventArgs (this, file, property));
 
 		public void NotifyModified (string hint = null) => Modified?.Invoke (this, EventArgs.Empty);
 
@@ -461,7 +465,7 @@ namespace MonoDevelop.Projects
 		internal ProjectFileCollection (Project project) => this.project = project;
 
 		public ProjectFile GetFileWithVirtualPath (string virtualPath) =>
-			this.FirstOrDefault (f => f.ProjectVirtualPath == ((string) virtualPath).Replace ('\\', '/'));
+			this.FirstOrDefault (f => (string) f.ProjectVirtualPath == ((string) virtualPath).Replace ('\\', '/'));
 
 		public new bool Remove (ProjectFile file)
 		{

@@ -178,10 +178,6 @@ namespace Xamarin.Ide.Mac
 			return new NSLayoutConstraint ();
 		}
 
-		public static void DoConstraints (this NSLayoutConstraint[] constraints, NSView view)
-		{
-		}
-
 		public static nfloat GetSizeToFitColumnWidthSimple (this NSTableView tableView, nint column) => default (nfloat);
 	}
 }

@@ -229,6 +229,19 @@ namespace MonoDevelop.Components.Commands
 	}
 
 	/// <summary>Base of command handlers: the host calls Update to show or hide the command and Run to run it.</summary>
+	/// <summary>Manifest node: &lt;Command id="..." _label="..." defaultHandler="..."/&gt;.</summary>
+	[Mono.Addins.ExtensionNode ("Command")]
+	public class CommandNode : Mono.Addins.ExtensionNode
+	{
+		[Mono.Addins.NodeAttribute ("_label")]
+		public string Label { get; set; }
+
+		[Mono.Addins.NodeAttribute ("defaultHandler")]
+		public string DefaultHandler { get; set; }
+
+		public CommandHandler CreateHandler () => (CommandHandler) Activator.CreateInstance (Addin.GetType (DefaultHandler, true));
+	}
+
 	public abstract class CommandHandler
 	{
 		protected virtual void Update (CommandInfo info) { }

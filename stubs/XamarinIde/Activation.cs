@@ -17,6 +17,7 @@ namespace Xamarin.Components.Ide.Activation
 		VisualProfilerTools,
 	}
 
+	[Mono.Addins.TypeExtensionPoint]
 	public interface IActivatableProduct
 	{
 		void EnsureInitialized ();

@@ -26,6 +26,7 @@ namespace Xamarin.Ide
 		Xamarin.Components.Ide.Activation.XamarinProduct Product { get; }
 	}
 
+	[Mono.Addins.TypeExtensionPoint]
 	public interface IFeedbackTagProvider
 	{
 		IEnumerable<Tuple<string, string>> GetFeedbackTags ();

@@ -1,0 +1,143 @@
+// The example host: does the IDE's part and no more. It loads the Mac add-in through Mono.Addins from its
+// manifest, then runs one command per input line (or the command given as arguments):
+//   open <project.csproj>            load a project (migrations are offered), report its model
+//   new <folder> <name> [app|binding|extension]   create a project with its defaults and save it
+//   build|run <project.csproj>       build gate and run gate of the Debug configuration
+//   command <id> [project.csproj]    run an add-in command by its id
+//   about                            about info, feedback tags, add-in conditions
+// Questions (migration, upsell, file dialogs) are answered on the next input line.
+using System;
+using System.IO;
+using System.Linq;
+using Mono.Addins;
+using MonoDevelop.Components.Commands;
+using MonoDevelop.Core;
+using MonoDevelop.Ide;
+using MonoDevelop.Ide.Templates;
+using MonoDevelop.Projects;
+using MonoDevelop.Projects.Extensions;
+using Xamarin.Components.Ide.Activation;
+using Xamarin.Ide;
+
+static class Program
+{
+	static readonly string[] kinds = { "app", "binding", "extension" };
+	static readonly string[] typeGuids = {
+		"{A3F8F2AB-B479-4A4A-A458-A89E7DC349F1};{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}",
+		"{810C163F-4746-4721-8B8E-88A3673A62EA};{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}",
+		"{1C533B1C-72DD-4CB1-9F6B-BF11D93BCFBE};{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}",
+	};
+
+	static int Main (string[] args)
+	{
+		Start ();
+		if (args.Length > 0)
+			return Run (args) ? 0 : 1;
+		string line;
+		while ((line = Console.In.ReadLine ()) != null) {
+			var words = line.Split (new [] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length > 0)
+				Run (words);
+		}
+		return 0;
+	}
+
+	/// <summary>Points the SDK, keychain, profile and tool look-ups at the samples beside the program, unless set.</summary>
+	public static void Start ()
+	{
+		var samples = Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "samples");
+		Default ("XAMMAC_SDK_DIR", Path.Combine (samples, "xammac"));
+		Default ("XAMMAC_PROFILES_DIR", Path.Combine (samples, "macdev", "profiles"));
+		Default ("XAMMAC_KEYCHAIN_DIR", Path.Combine (samples, "macdev", "certs"));
+		Default ("APPLE_TOOLS_DIR", Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "tools"));
+		if (AddinManager.IsInitialized)
+			return;
+		AddinManager.Initialize (Path.Combine (Path.GetTempPath (), "mac-addin-host-" + Environment.UserName));
+		AddinManager.Registry.Update ();
+		IdeApp.Initialize ();
+		foreach (IActivatableProduct product in AddinManager.GetExtensionObjects (typeof (IActivatableProduct)))
+			product.EnsureInitialized ();
+	}
+
+	static void Default (string name, string value)
+	{
+		if (string.IsNullOrEmpty (Environment.GetEnvironmentVariable (name)))
+			Environment.SetEnvironmentVariable (name, value);
+	}
+
+	public static bool Run (string[] words)
+	{
+		try {
+			switch (words [0]) {
+			case "open":
+				Report (Open (words [1]));
+				return true;
+			case "new":
+				var kind = Array.IndexOf (kinds, words.Length > 3 ? words [3] : "app");
+				var info = new ProjectCreateInformation { ProjectName = words [2], ProjectBasePath = new FilePath (words [1]).FullPath };
+				var created = ProjectService.CreateProject (typeGuids [kind], info, null);
+				Directory.CreateDirectory (info.ProjectBasePath);
+				created.SaveAsync ().Wait ();
+				Console.WriteLine ("created {0}", created.FileName);
+				Report (created);
+				return true;
+			case "build":
+				var result = Open (words [1]).Build (new ProgressMonitor (), ConfigurationSelector.Default).Result;
+				Console.WriteLine ("build: {0} error(s)", result?.ErrorCount ?? 0);
+				return result == null || result.ErrorCount == 0;
+			case "run":
+				var project = Open (words [1]);
+				var context = new ExecutionContext ();
+				if (!project.CanExecute (context, ConfigurationSelector.Default)) {
+					Console.WriteLine ("run: refused");
+					return false;
+				}
+				project.Execute (new ProgressMonitor (), context, ConfigurationSelector.Default).Wait ();
+				foreach (var cmd in context.Executed)
+					Console.WriteLine ("run: {0}", cmd);
+				return true;
+			case "command":
+				if (words.Length > 2)
+					IdeApp.ProjectOperations.CurrentSelectedProject = Open (words [2]);
+				var node = AddinManager.GetExtensionNodes<CommandNode> ("/MonoDevelop/Ide/Commands").FirstOrDefault (n => n.Id == words [1]);
+				if (node == null) {
+					Console.WriteLine ("no command {0}", words [1]);
+					return false;
+				}
+				var ran = node.CreateHandler ().TryRun ();
+				Console.WriteLine (ran ? "{0}: done" : "{0}: not available", node.Label);
+				return ran;
+			case "about":
+				foreach (ProductInformationProvider about in AddinManager.GetExtensionObjects ("/MonoDevelop/Ide/ProductInformation"))
+					Console.WriteLine ("about: {0} {1} - {2}", about.Title, about.Version, about.Description);
+				foreach (IFeedbackTagProvider provider in AddinManager.GetExtensionObjects (typeof (IFeedbackTagProvider)))
+					foreach (var tag in provider.GetFeedbackTags ())
+						Console.WriteLine ("feedback tag: {0} {1}", tag.Item1, tag.Item2);
+				foreach (TemplateWizard wizard in AddinManager.GetExtensionObjects ("/MonoDevelop/Ide/ProjectTemplateWizards"))
+					Console.WriteLine ("template wizard: {0}", wizard.Id);
+				return true;
+			}
+			Console.WriteLine ("unknown command {0}", words [0]);
+		} catch (Exception ex) {
+			if (Environment.GetEnvironmentVariable ("HOST_TRACE") != null)
+				Console.WriteLine (ex);
+			Console.WriteLine ("error: {0}", (ex.InnerException ?? ex).Message);
+		}
+		return false;
+	}
+
+	public static DotNetProject Open (string file) =>
+		(DotNetProject) ProjectService.ReadSolutionItem (new ProgressMonitor (), new FilePath (file).FullPath).Result;
+
+	static void Report (DotNetProject project)
+	{
+		Console.WriteLine ("flavors: {0}", string.Join (", ", project.Extensions.Select (e => e.GetType ().Name)));
+		Console.WriteLine ("type tags: {0}", string.Join (", ", project.GetTypeTags ()));
+		Console.WriteLine ("target framework: {0}", project.TargetFramework.Id);
+		Console.WriteLine ("imports: {0}", string.Join (", ", project.Imports));
+		foreach (var conf in project.Configurations)
+			Console.WriteLine ("configuration {0}: {1}", conf.Id, string.Join (", ", conf.GetType ().GetProperties ()
+				.Where (p => p.IsDefined (typeof (MonoDevelop.Core.Serialization.ItemPropertyAttribute), true))
+				.Select (p => p.Name + "=" + p.GetValue (conf))));
+	}
+}

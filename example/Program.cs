@@ -19,7 +19,7 @@ using MonoDevelop.Projects.Extensions;
 using Xamarin.Components.Ide.Activation;
 using Xamarin.Ide;
 
-static class Program
+public static class Program
 {
 	static readonly string[] kinds = { "app", "binding", "extension" };
 	static readonly string[] typeGuids = {
@@ -122,6 +122,10 @@ static class Program
 			if (Environment.GetEnvironmentVariable ("HOST_TRACE") != null)
 				Console.WriteLine (ex);
 			Console.WriteLine ("error: {0}", (ex.InnerException ?? ex).Message);
+		} finally {
+			// messages that the add-in posts to the UI thread
+			while (GLib.MainContext.Pending ())
+				GLib.MainContext.Iteration ();
 		}
 		return false;
 	}

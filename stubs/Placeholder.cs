@@ -1,3 +1,4 @@
+// Stand-in: empty namespaces that the add-in names in using directives and that hold no other stand-in type.
 namespace AppKit { class __NsMarker {} }
 namespace CoreGraphics { class __NsMarker {} }
 namespace Foundation { class __NsMarker {} }

@@ -1,0 +1,31 @@
+// Test helpers: the add-in loaded once through the example host, a fresh folder per test.
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior (DisableTestParallelization = true)]
+
+static class Host
+{
+	static Host () => Program.Start ();
+
+	/// <summary>A new empty folder; copies the named data folder into it when given.</summary>
+	public static string Folder (string data = null)
+	{
+		Program.Start ();
+		var dir = Path.Combine (Path.GetTempPath (), "mac-addin-tests", Guid.NewGuid ().ToString ("N"));
+		Directory.CreateDirectory (dir);
+		if (data != null)
+			foreach (var file in Directory.GetFiles (Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "data", data)))
+				File.Copy (file, Path.Combine (dir, Path.GetFileName (file)));
+		return dir;
+	}
+
+	/// <summary>Creates a project of the given kind (app, binding, extension) with the host's <c>new</c> command.</summary>
+	public static string NewProject (string kind, string name = "App")
+	{
+		var dir = Folder ();
+		Assert.True (Program.Run (new [] { "new", dir, name, kind }));
+		return Path.Combine (dir, name + ".csproj");
+	}
+}

@@ -19,7 +19,7 @@ using MonoDevelop.Projects.Extensions;
 using Xamarin.Components.Ide.Activation;
 using Xamarin.Ide;
 
-public static class Program
+public static partial class Program
 {
 	static readonly string[] kinds = { "app", "binding", "extension" };
 	static readonly string[] typeGuids = {
@@ -128,6 +128,46 @@ public static class Program
 				GLib.MainContext.Iteration ();
 		}
 		return false;
+	}
+
+	static bool gtkReady;
+
+	/// <summary>Starts Gtk# 2 once (it needs a display: run under xvfb-run where there is none).</summary>
+	public static void InitGtk ()
+	{
+		if (!gtkReady)
+			Gtk.Application.Init ();
+		gtkReady = true;
+	}
+
+	/// <summary>
+	/// Shows a panel or editor in a Gtk# 2 dialog and runs <paramref name="onOk"/> when OK is pressed.
+	/// HOST_AUTO_ANSWER=ok|cancel presses the button once the window is drawn (unattended runs);
+	/// HOST_SCREENSHOT=file.png saves the window just before.
+	/// </summary>
+	public static bool ShowDialog (string title, Gtk.Widget content, Action onOk = null)
+	{
+		InitGtk ();
+		var dialog = new Gtk.Dialog (title, null, Gtk.DialogFlags.Modal, Gtk.Stock.Cancel, Gtk.ResponseType.Cancel, Gtk.Stock.Ok, Gtk.ResponseType.Ok);
+		dialog.VBox.PackStart (content, true, true, 0);
+		dialog.ShowAll ();
+		var answer = Environment.GetEnvironmentVariable ("HOST_AUTO_ANSWER");
+		if (!string.IsNullOrEmpty (answer))
+			GLib.Timeout.Add (500, () => {
+				var shot = Environment.GetEnvironmentVariable ("HOST_SCREENSHOT");
+				if (!string.IsNullOrEmpty (shot)) {
+					dialog.GdkWindow.GetSize (out int w, out int h);
+					Gdk.Pixbuf.FromDrawable (dialog.GdkWindow, dialog.GdkWindow.Colormap, 0, 0, 0, 0, w, h).Save (shot, "png");
+				}
+				dialog.Respond (answer == "ok" ? Gtk.ResponseType.Ok : Gtk.ResponseType.Cancel);
+				return false;
+			});
+		var ok = dialog.Run () == (int) Gtk.ResponseType.Ok;
+		if (ok)
+			onOk?.Invoke ();
+		dialog.Destroy ();
+		Console.WriteLine ("{0}: {1}", title, ok ? "OK" : "cancelled");
+		return ok;
 	}
 
 	public static DotNetProject Open (string file) =>

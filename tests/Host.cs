@@ -9,6 +9,9 @@ static class Host
 {
 	static Host () => Program.Start ();
 
+	/// <summary>Starts Gtk# 2 for widget tests (the test command runs under xvfb-run).</summary>
+	public static void Gtk () => Program.InitGtk ();
+
 	/// <summary>A new empty folder; copies the named data folder into it when given.</summary>
 	public static string Folder (string data = null)
 	{

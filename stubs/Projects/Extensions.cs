@@ -161,7 +161,10 @@ namespace MonoDevelop.Projects
 			var msproject = new MSBuildProject ();
 			msproject.Load (file);
 			var language = file.Extension == ".fsproj" ? "F#" : "C#";
-			var loadMonitor = new ProjectLoadProgressMonitor (monitor) { CurrentSolution = parent };
+			// a project opened on its own gets a solution of its own, as the IDE gives it
+			var solution = parent ?? new Solution { Name = file.FileNameWithoutExtension, FileName = file.ChangeExtension (".sln") };
+			var loadMonitor = new ProjectLoadProgressMonitor (monitor) { CurrentSolution = solution };
+			var migrated = false;
 			foreach (var node in Nodes<MigrationHandlerNode> (MigrationHandlersPath).Where (n => TypeGuids (msproject).Contains (n.Guid.ToUpperInvariant ()))) {
 				var handler = (ProjectMigrationHandler) node.CreateInstance ();
 				var type = handler.CanPromptForMigration ? await handler.PromptForMigration (loadMonitor, msproject, file, language) : MigrationType.BackupAndMigrate;
@@ -170,9 +173,11 @@ namespace MonoDevelop.Projects
 				if (type == MigrationType.BackupAndMigrate)
 					foreach (var f in handler.FilesToBackup (file))
 						File.Copy (f, f + ".bak", true);
-				if (await handler.Migrate (loadMonitor, msproject, file, language))
-					msproject.Save (file);
+				migrated |= await handler.Migrate (loadMonitor, msproject, file, language);
 			}
+			// saved once, so that the next handler still sees the file's own time
+			if (migrated)
+				msproject.Save (file);
 			var project = Build (msproject, file, language);
 			project.Loading = true;
 			try {
@@ -182,6 +187,8 @@ namespace MonoDevelop.Projects
 			}
 			project.Chain.EndLoad ();
 			project.Chain.ItemReady ();
+			if (parent == null)
+				solution.AddItem (project);
 			return project;
 		}
 

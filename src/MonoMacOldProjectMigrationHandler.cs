@@ -21,14 +21,15 @@ namespace MonoDevelop.MonoMac
 
 		public override Task<bool> Migrate (ProjectLoadProgressMonitor monitor, MSBuildProject project, string fileName, string language)
 		{
-			// Page items are copied into InterfaceDefinition items with the same Include and
-			// metadata; the old Page items stay in the project.
+			// Page items are replaced by InterfaceDefinition items with the same Include and
+			// metadata.
 			var pages = project.GetAllItems ().Where (item => item.Name == "Page").ToList ();
 			foreach (var oldPage in pages) {
 				var newPage = project.AddNewItem ("InterfaceDefinition", oldPage.Include);
 				foreach (var prop in oldPage.Metadata.GetProperties ()) {
 					newPage.Metadata.SetValue (prop.Name, prop.Value);
 				}
+				project.RemoveItem (oldPage);
 			}
 			return Task.FromResult (true);
 		}

@@ -27,7 +27,9 @@ public class ProjectModelTests
 	[Fact]
 	public void OldMonoMacProjectOpensWithItsFlavor ()
 	{
-		var project = Program.Open (Path.Combine (Host.Folder ("OldMonoMac"), "OldMonoMac.csproj"));
+		var file = Path.Combine (Host.Folder ("OldMonoMac"), "OldMonoMac.csproj");
+		File.SetLastWriteTimeUtc (file, DateTime.UtcNow); // a new file: no migration is offered
+		var project = Program.Open (file);
 		Assert.IsType<MonoMacProjectFlavor> (project.Extensions.First ());
 		Assert.Contains ("MonoMac", project.GetTypeTags ());
 	}

@@ -5,6 +5,7 @@
 //   build|run <project.csproj>       build gate and run gate of the Debug configuration
 //   command <id> [project.csproj]    run an add-in command by its id
 //   about                            about info, feedback tags, add-in conditions
+//   archive|publish <project.csproj> [app|installer|appstore <output>]   archive the built app, publish it by a channel
 // Questions (migration, upsell, file dialogs) are answered on the next input line.
 using System;
 using System.IO;
@@ -107,6 +108,8 @@ public static partial class Program
 				var ran = node.CreateHandler ().TryRun ();
 				Console.WriteLine (ran ? "{0}: done" : "{0}: not available", node.Label);
 				return ran;
+			case "archive": return Archive (words);
+			case "publish": return Publish (words);
 			case "about":
 				foreach (ProductInformationProvider about in AddinManager.GetExtensionObjects ("/MonoDevelop/Ide/ProductInformation"))
 					Console.WriteLine ("about: {0} {1} - {2}", about.Title, about.Version, about.Description);

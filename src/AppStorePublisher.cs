@@ -115,7 +115,7 @@ namespace MonoDevelop.MonoMac
 				// The output path is not stored here because there is no reveal action after
 				// success.
 				var xcdata = MonoMacBuildExtension.BuildPackageFromXcarchive (progressMonitor, 
-						Keychain.GetCertificateCommonName (Identity), Profile.Uuid, Project.Path, dialog.SelectedFile, Keychain.GetCertificateCommonName (InstallerIdentity));
+						Keychain.GetCertificateCommonName (Identity), Profile?.Uuid, Project.Path, dialog.SelectedFile, Keychain.GetCertificateCommonName (InstallerIdentity));
 
 				// A null result counts as success. Only reported errors turn this into an error
 				// result.

@@ -79,9 +79,9 @@ namespace MonoDevelop.MonoMac
 				// Kept so the success action can reveal the written package.
 				this.outputFile = dialog.SelectedFile;
 				// Both identities are passed as certificate common names and the profile by its
-				// UUID.
+				// UUID, null when no profile is picked (existing signing kept).
 				var xcdata = MonoMacBuildExtension.BuildPackageFromXcarchive (progressMonitor,
-						Keychain.GetCertificateCommonName (Identity), Profile.Uuid, Project.Path, dialog.SelectedFile, Keychain.GetCertificateCommonName (InstallerIdentity));
+						Keychain.GetCertificateCommonName (Identity), Profile?.Uuid, Project.Path, dialog.SelectedFile, Keychain.GetCertificateCommonName (InstallerIdentity));
 
 				// A null result counts as success. Only reported errors make this an error result.
 				if (xcdata != null && xcdata.ErrorCount > 0) {

@@ -1,0 +1,89 @@
+// Issue 9 jobs: a built app archived; each distribution channel publishing the archive; the signing page's paths.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xamarin.MacDev;
+using Xunit;
+
+public class PublishTests
+{
+	readonly string archives = Host.Folder ();
+
+	public PublishTests () => Environment.SetEnvironmentVariable ("ARCHIVES_DIR", archives);
+
+	/// <summary>A new app project with a built bin/Debug/App.app; a signed one carries the sample Developer ID profile.</summary>
+	static string BuiltApp (bool signed = false)
+	{
+		var project = Host.NewProject ("app");
+		var app = Path.Combine (Path.GetDirectoryName (project), "bin", "Debug", "App.app");
+		Directory.CreateDirectory (Path.Combine (app, "Contents", "MacOS"));
+		File.WriteAllText (Path.Combine (app, "Contents", "MacOS", "App"), "");
+		var plist = new PDictionary ();
+		plist.Add ("CFBundleIdentifier", new PString ("com.sample.app"));
+		plist.Add ("CFBundleName", new PString ("App"));
+		plist.Save (Path.Combine (app, "Contents", "Info.plist"), false, false);
+		if (signed) {
+			// the names the archive step and the profile page read the embedded profile under
+			var profile = Path.Combine (Environment.GetEnvironmentVariable ("XAMMAC_PROFILES_DIR"), "sample-developer-id.provisionprofile");
+			File.Copy (profile, Path.Combine (app, "embedded.provisionprofile"));
+			File.Copy (profile, Path.Combine (app, "embedded.mobileprovision"));
+		}
+		return project;
+	}
+
+	static bool PublishWith (string setting, string value, string project, string output)
+	{
+		var old = Environment.GetEnvironmentVariable (setting);
+		Environment.SetEnvironmentVariable (setting, value);
+		try {
+			return Program.Run (new [] { "publish", project, "installer", output });
+		} finally {
+			Environment.SetEnvironmentVariable (setting, old);
+		}
+	}
+
+	[Fact]
+	public void ArchiveHoldsTheBuiltApp ()
+	{
+		Assert.True (Program.Run (new [] { "archive", BuiltApp () }));
+		var archive = Directory.GetDirectories (archives, "*.xcarchive", SearchOption.AllDirectories).Single ();
+		Assert.True (File.Exists (Path.Combine (archive, "Products", "Applications", "App.app", "Contents", "MacOS", "App")));
+		var props = PDictionary.FromFile (Path.Combine (archive, "Info.plist")).Get<PDictionary> ("ApplicationProperties");
+		Assert.Equal ("Applications/App.app", props.Get<PString> ("ApplicationPath").Value);
+		Assert.Equal ("com.sample.app", props.Get<PString> ("CFBundleIdentifier").Value);
+	}
+
+	[Theory]
+	[InlineData ("app", "Out.app", "Contents/Info.plist", "com.sample.app")]
+	[InlineData ("installer", "App.pkg", "Signature", "3rd Party Mac Developer Installer: Sample")]
+	[InlineData ("appstore", "App.pkg", "Payload/Applications/App.app/Contents/embedded.provisionprofile", "Sample Mac App Store")]
+	public void EachChannelWritesItsOutput (string channel, string name, string file, string text)
+	{
+		var output = Path.Combine (Host.Folder (), name);
+		Assert.True (Program.Run (new [] { "publish", BuiltApp (), channel, output }));
+		var dir = output;
+		if (name.EndsWith (".pkg", StringComparison.Ordinal)) {
+			dir = Host.Folder ();
+			Process.Start ("tar", $"-xf \"{output}\" -C \"{dir}\"").WaitForExit ();
+		}
+		Assert.Contains (text, File.ReadAllText (Path.Combine (dir, file)));
+	}
+
+	[Fact]
+	public void KeptSigningWithNoProfilePublishes ()
+	{
+		var project = BuiltApp (signed: true);
+		var output = Path.Combine (Host.Folder (), "App.pkg");
+		Assert.True (PublishWith ("XAMMAC_PROFILES_DIR", Host.Folder (), project, output));
+		Assert.True (File.Exists (output));
+	}
+
+	[Fact]
+	public void NoSigningIdentityPublishesNothing ()
+	{
+		var output = Path.Combine (Host.Folder (), "App.pkg");
+		Assert.False (PublishWith ("XAMMAC_KEYCHAIN_DIR", Host.Folder (), BuiltApp (), output));
+		Assert.False (File.Exists (output));
+	}
+}

@@ -62,7 +62,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 
 			allowAddressBookDataAccess = CreateCheckButton (TranslationCatalog.GetString ("Contacts"), "com.apple.security.personal-information.addressbook");
 			allowLocationServices = CreateCheckButton (TranslationCatalog.GetString ("Location"), "com.apple.security.personal-information.location");
-			allowCalendarAccess = CreateCheckButton (TranslationCatalog.GetString ("Calendar"), "com.apple.security.personal-information.calendar");
+			allowCalendarAccess = CreateCheckButton (TranslationCatalog.GetString ("Calendar"), "com.apple.security.personal-information.calendars");
 			
 			userSelectedFileAccess = CreateFileSystemAccessCombo ("com.apple.security.files.user-selected");
 			downloadsFolderAccess = CreateFileSystemAccessCombo ("com.apple.security.files.downloads");
@@ -228,7 +228,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 				PList.Remove ("com.apple.security.print");
 				PList.Remove ("com.apple.security.personal-information.addressbook");
 				PList.Remove ("com.apple.security.personal-information.location");
-				PList.Remove ("com.apple.security.personal-information.calendar");
+				PList.Remove ("com.apple.security.personal-information.calendars");
 				// Folder access goes through SetFolderAccess with None, not Remove, because
 				// GetFolderAccess and the prefix match further down imply that each folder setting
 				// may be stored under key variants beyond the base name.
@@ -259,7 +259,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 				PList.SetBooleanOrRemove ("com.apple.security.print", allowPrinting.Active);
 				PList.SetBooleanOrRemove ("com.apple.security.personal-information.addressbook", allowAddressBookDataAccess.Active);
 				PList.SetBooleanOrRemove ("com.apple.security.personal-information.location", allowLocationServices.Active);
-				PList.SetBooleanOrRemove ("com.apple.security.personal-information.calendar", allowCalendarAccess.Active);
+				PList.SetBooleanOrRemove ("com.apple.security.personal-information.calendars", allowCalendarAccess.Active);
 				PList.SetFolderAccess ("com.apple.security.files.user-selected", (MacFileSystemAccess) userSelectedFileAccess.Active);
 				PList.SetFolderAccess ("com.apple.security.files.downloads", (MacFileSystemAccess) downloadsFolderAccess.Active);
 				PList.SetFolderAccess ("com.apple.security.assets.pictures", (MacFileSystemAccess) picturesFolderAccess.Active);
@@ -349,7 +349,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 			if (e.Key == "com.apple.security.personal-information.location" || e.Action == PObjectContainerAction.Clear)
 				UpdateCheckButton (allowLocationServices);
 			
-			if (e.Key == "com.apple.security.personal-information.calendar" || e.Action == PObjectContainerAction.Clear)
+			if (e.Key == "com.apple.security.personal-information.calendars" || e.Action == PObjectContainerAction.Clear)
 				UpdateCheckButton (allowCalendarAccess);
 			
 			// Matched by prefix and not by equality, so a change to any key in this folder's

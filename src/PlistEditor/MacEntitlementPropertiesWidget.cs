@@ -53,7 +53,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 		/// </summary>
 		static readonly string[] EntitlementOptionNames = new string [] {
 			"iCloudKeyValueStoreLabel", "iCloudKeyValueStoreEntry",
-			"iCloudContainersLabel", "iCloudContainersList",
+			"iCloudContainersLabel", "iCloudContainersScrolledWindow",
 			"AppSandboxLabel", "EnableAppSandboxingCheckbox",
 			"MapsLabel", "EnableMapsCheckbox"
 		};
@@ -215,7 +215,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 				case "AllowPrintingCheckbox": return "com.apple.security.print";
 				case "AllowAddressBookDataAccessCheckbox": return "com.apple.security.personal-information.addressbook";
 				case "AllowLocationServicesAccessCheckbox": return "com.apple.security.personal-information.location";
-				case "AllowCalendarDataAccessCheckbox": return "com.apple.security.personal-information.calendar";
+				case "AllowCalendarDataAccessCheckbox": return "com.apple.security.personal-information.calendars";
 				case "UserSelectedFileAccessCombo": return "com.apple.security.files.user-selected";
 				case "DownloadsFolderAccessCombo": return "com.apple.security.files.downloads";
 				case "MusicFolderAccessCombo": return "com.apple.security.assets.music";

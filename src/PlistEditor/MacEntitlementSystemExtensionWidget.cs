@@ -71,7 +71,7 @@ public class MacEntitlementSystemExtensionWidget : MacCapabilityWidget {
 	protected override void OnPListCollectionChanged (object sender, PObjectContainerEventArgs e)
 	{
 		// A clear can drop the key, so the box is re-synced then too.
-		if (e.Key == "com.apple.developer.system-extension.install" || e.Action == PObjectContainerAction.Cleared ) {
+		if (e.Key == "com.apple.developer.system-extension.install" || e.Action == PObjectContainerAction.Clear ) {
 			EnableCheckbox.Active = CheckSystemExtensionEnabled ();
 		}
         base.OnPListCollectionChanged(sender, e);

@@ -10,7 +10,7 @@ using System.Xml;
 
 namespace Xamarin.MacDev
 {
-	public enum PObjectContainerAction { Added, Changed, Removed, Replaced, Cleared, Clear = Cleared }
+	public enum PObjectContainerAction { Added, Changed, Removed, Replaced, Clear }
 
 	public class PObjectContainerEventArgs : EventArgs
 	{
@@ -212,7 +212,7 @@ namespace Xamarin.MacDev
 		{
 			items.Clear ();
 			order.Clear ();
-			OnCollectionChanged (PObjectContainerAction.Cleared, null, null, null);
+			OnCollectionChanged (PObjectContainerAction.Clear, null, null, null);
 		}
 
 		public bool ContainsKey (string key) => items.ContainsKey (key);
@@ -288,7 +288,7 @@ namespace Xamarin.MacDev
 		public void Clear ()
 		{
 			list.Clear ();
-			OnCollectionChanged (PObjectContainerAction.Cleared, null, null, null);
+			OnCollectionChanged (PObjectContainerAction.Clear, null, null, null);
 		}
 
 		/// <summary>The string items, joined by ", ".</summary>

@@ -5,6 +5,7 @@
 //   build|run <project.csproj>       build gate and run gate of the Debug configuration
 //   command <id> [project.csproj]    run an add-in command by its id
 //   about                            about info, feedback tags, add-in conditions
+//   entitlements <project.csproj> [check box...]   the entitlements pages in Gtk# 2 windows (words click check boxes)
 // Questions (migration, upsell, file dialogs) are answered on the next input line.
 using System;
 using System.IO;
@@ -107,6 +108,7 @@ public static partial class Program
 				var ran = node.CreateHandler ().TryRun ();
 				Console.WriteLine (ran ? "{0}: done" : "{0}: not available", node.Label);
 				return ran;
+			case "entitlements": return Entitlements (words);
 			case "about":
 				foreach (ProductInformationProvider about in AddinManager.GetExtensionObjects ("/MonoDevelop/Ide/ProductInformation"))
 					Console.WriteLine ("about: {0} {1} - {2}", about.Title, about.Version, about.Description);

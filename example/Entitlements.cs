@@ -61,7 +61,7 @@ public static partial class Program
 
 	static bool Sensitive (Gtk.Widget widget) => widget == null || (widget.Sensitive && Sensitive (widget.Parent));
 
-	static IEnumerable<Gtk.Widget> Widgets (Gtk.Widget widget)
+	public static IEnumerable<Gtk.Widget> Widgets (Gtk.Widget widget)
 	{
 		yield return widget;
 		if (widget is Gtk.Container container)

@@ -6,6 +6,7 @@
 //   command <id> [project.csproj]    run an add-in command by its id
 //   about                            about info, feedback tags, add-in conditions
 //   archive|publish <project.csproj> [app|installer|appstore <output>]   archive the built app, publish it by a channel
+//   entitlements <project.csproj> [check box...]   the entitlements pages in Gtk# 2 windows (words click check boxes)
 // Questions (migration, upsell, file dialogs) are answered on the next input line.
 using System;
 using System.IO;
@@ -110,6 +111,7 @@ public static partial class Program
 				return ran;
 			case "archive": return Archive (words);
 			case "publish": return Publish (words);
+			case "entitlements": return Entitlements (words);
 			case "about":
 				foreach (ProductInformationProvider about in AddinManager.GetExtensionObjects ("/MonoDevelop/Ide/ProductInformation"))
 					Console.WriteLine ("about: {0} {1} - {2}", about.Title, about.Version, about.Description);

@@ -32,6 +32,8 @@ public class EntitlementsEditorTests : IDisposable
 	public void AllInOnePageCreatesTheFileAndPointsTheConfigurationsAtIt ()
 	{
 		var file = Host.NewProject ("app");
+		// a new app's Release configuration points at Entitlements.plist: the first click turns entitlements off
+		Assert.True (Program.Run (new [] { "entitlements", file, "EnableEntitlements" }));
 		var page = new MacEntitlementPropertiesWidget (Program.Open (file).GetFlavor<XamMacProjectFlavorBase> (), new PDictionary ());
 		Assert.False (Sensitive (Program.Widgets (page).OfType<StringListWidget> ().Single ()));
 
@@ -90,6 +92,7 @@ public class EntitlementsEditorTests : IDisposable
 	{
 		var file = Host.NewProject ("app");
 		var pages = new [] { "EnableMaps", "EnableSystemExtension", "EnableIn-AppPurchase", "EnableAppGroups", "EnableKeychainSharing", "EnablePersonalVPN", "EnableSignInwithApple" };
+		Assert.True (Program.Run (new [] { "entitlements", file, "EnableEntitlements" })); // the all-in-one page off: its Maps box greyed out
 		var plist = Run (file, pages);
 		Assert.True (plist.GetEnableMaps ());
 		Assert.True (plist.GetBoolean ("com.apple.developer.system-extension.install"));

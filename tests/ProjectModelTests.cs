@@ -47,7 +47,7 @@ public class ProjectModelTests
 		Assert.True (release.CreatePackage);
 		Assert.True (release.IncludeMonoRuntime);
 		Assert.Equal (MonoMacLinkMode.SdkOnly, release.LinkMode);
-		Assert.Equal ("Entitlements.plist", release.CodeSignEntitlements.ToString ());
+		Assert.Equal (project.BaseDirectory.Combine ("Entitlements.plist"), release.CodeSignEntitlements);
 	}
 
 	[Fact]

@@ -216,13 +216,13 @@ namespace MonoDevelop.Projects
 					new TargetFrameworkMoniker (global.GetValue ("TargetFrameworkIdentifier") ?? TargetFrameworkMoniker.NET_4_5.Identifier, fxVersion));
 			project.Chain.ReadProjectHeader (monitor, msproject);
 			foreach (var ext in project.Extensions)
-				ItemProperties.Read (ext, msproject.EvaluatedProperties);
+				ItemProperties.Read (ext, msproject.EvaluatedProperties, project.BaseDirectory);
 			foreach (var group in msproject.PropertyGroups) {
 				var id = ConfigurationId (group.Condition);
 				if (id == null)
 					continue;
 				var conf = project.CreateConfiguration (id, id.StartsWith ("Release", StringComparison.Ordinal) ? ConfigurationKind.Release : ConfigurationKind.Debug);
-				ItemProperties.Read (conf, group);
+				ItemProperties.Read (conf, group, project.BaseDirectory);
 				project.Configurations.Add (conf);
 			}
 			project.RunConfigurations.Add (project.Chain.CreateRunConfiguration ("Default"));
@@ -278,19 +278,19 @@ namespace MonoDevelop.Projects
 					global.RemoveProperty ("TargetFrameworkIdentifier");
 			}
 			foreach (var ext in project.Extensions)
-				ItemProperties.Write (ext, global);
+				ItemProperties.Write (ext, global, project.BaseDirectory);
 			foreach (var conf in project.Configurations) {
 				var group = msproject.PropertyGroups.FirstOrDefault (g => ConfigurationId (g.Condition) == conf.Id || ConfigurationId (g.Condition) == conf.Name);
 				if (group == null) {
 					group = msproject.AddNewPropertyGroup ();
 					group.Condition = $" '$(Configuration)|$(Platform)' == '{conf.Id}' ";
 				}
-				ItemProperties.Write (conf, group);
+				ItemProperties.Write (conf, group, project.BaseDirectory);
 			}
 		}
 	}
 
-	/// <summary>Reads and writes the [ItemProperty] fields and properties of an object as MSBuild properties.</summary>
+	/// <summary>Reads and writes the [ItemProperty] fields and properties of an object as MSBuild properties; file paths are kept relative to the project's folder.</summary>
 	static class ItemProperties
 	{
 		static IEnumerable<(MemberInfo member, ItemPropertyAttribute attr, Type type)> Members (object target)
@@ -316,7 +316,7 @@ namespace MonoDevelop.Projects
 
 		static object Get (MemberInfo m, object target) => m is FieldInfo f ? f.GetValue (target) : ((PropertyInfo) m).GetValue (target);
 
-		public static void Read (object target, MSBuildPropertyGroup group)
+		public static void Read (object target, MSBuildPropertyGroup group, FilePath baseDirectory)
 		{
 			foreach (var (m, a, type) in Members (target)) {
 				var text = group.GetValue (a.Name ?? m.Name);
@@ -324,14 +324,16 @@ namespace MonoDevelop.Projects
 					continue;
 				var parse = type.GetMethod ("Parse", BindingFlags.Public | BindingFlags.Static, null, new [] { typeof (string) }, null);
 				var t = Nullable.GetUnderlyingType (type) ?? type;
-				Set (m, target, t == typeof (FilePath) ? new FilePath (text) : t == typeof (string) || t == typeof (bool) || t.IsEnum || t.IsPrimitive || parse == null ? MSBuildPropertyGroup.FromText (text, t) : parse.Invoke (null, new object [] { text }));
+				Set (m, target, t == typeof (FilePath) ? new FilePath (text.Replace ('\\', '/')).ToAbsolute (baseDirectory) : t == typeof (string) || t == typeof (bool) || t.IsEnum || t.IsPrimitive || parse == null ? MSBuildPropertyGroup.FromText (text, t) : parse.Invoke (null, new object [] { text }));
 			}
 		}
 
-		public static void Write (object target, MSBuildPropertyGroup group)
+		public static void Write (object target, MSBuildPropertyGroup group, FilePath baseDirectory)
 		{
 			foreach (var (m, a, type) in Members (target)) {
 				var value = Get (m, target);
+				if (value is FilePath path && path.IsAbsolute)
+					value = path.ToRelative (baseDirectory);
 				var name = a.Name ?? m.Name;
 				if (value == null || Equals (value, a.DefaultValue) || string.IsNullOrEmpty (value.ToString ()))
 					group.RemoveProperty (name);

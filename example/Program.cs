@@ -2,6 +2,7 @@
 // manifest, then runs one command per input line (or the command given as arguments):
 //   open <project.csproj>            load a project (migrations are offered), report its model
 //   new <folder> <name> [app|binding|extension]   create a project with its defaults and save it
+//   wizard <folder> [name] [organization] [minimum macOS]   the new-project wizard page, then the project it fills
 //   build|run <project.csproj>       build gate and run gate of the Debug configuration
 //   command <id> [project.csproj]    run an add-in command by its id
 //   about                            about info, feedback tags, add-in conditions
@@ -107,6 +108,7 @@ public static partial class Program
 				var ran = node.CreateHandler ().TryRun ();
 				Console.WriteLine (ran ? "{0}: done" : "{0}: not available", node.Label);
 				return ran;
+			case "wizard": return Wizard (words);
 			case "about":
 				foreach (ProductInformationProvider about in AddinManager.GetExtensionObjects ("/MonoDevelop/Ide/ProductInformation"))
 					Console.WriteLine ("about: {0} {1} - {2}", about.Title, about.Version, about.Description);

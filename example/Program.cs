@@ -5,6 +5,7 @@
 //   wizard <folder> [name] [organization] [minimum macOS]   the new-project wizard page, then the project it fills
 //   build|run <project.csproj>       build gate and run gate of the Debug configuration
 //   command <id> [project.csproj]    run an add-in command by its id
+//   xcode <project.csproj> [file.storyboard]   the tracker's Xcode frameworks and the storyboard's custom types
 //   about                            about info, feedback tags, add-in conditions
 // Questions (migration, upsell, file dialogs) are answered on the next input line.
 using System;
@@ -109,6 +110,7 @@ public static partial class Program
 				Console.WriteLine (ran ? "{0}: done" : "{0}: not available", node.Label);
 				return ran;
 			case "wizard": return Wizard (words);
+			case "xcode": return Xcode (words);
 			case "about":
 				foreach (ProductInformationProvider about in AddinManager.GetExtensionObjects ("/MonoDevelop/Ide/ProductInformation"))
 					Console.WriteLine ("about: {0} {1} - {2}", about.Title, about.Version, about.Description);

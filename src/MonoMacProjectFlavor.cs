@@ -12,5 +12,11 @@ namespace MonoDevelop.MonoMac
 			base.OnGetTypeTags (types);
 			types.Add ("MonoMac");
 		}
+
+		protected override void OnItemReady ()
+		{
+			base.OnItemReady ();
+			XcodeProjectTracker = new MonoMacXcodeProjectTracker (Project);
+		}
 	}
 }

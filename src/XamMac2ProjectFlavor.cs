@@ -365,6 +365,7 @@ namespace MonoDevelop.MonoMac
 			// Subscribed once the item is ready and removed again in Dispose, so a disposed
 			// project is not kept alive by the static event.
 			SystemAssemblyService.DefaultRuntimeChanged += DefaultRuntimeChanged;
+			XcodeProjectTracker = new XamMac2XcodeProjectTracker (Project);
 		}
 
 		public override void Dispose ()

@@ -2,8 +2,10 @@
 // manifest, then runs one command per input line (or the command given as arguments):
 //   open <project.csproj>            load a project (migrations are offered), report its model
 //   new <folder> <name> [app|binding|extension]   create a project with its defaults and save it
+//   wizard <folder> [name] [organization] [minimum macOS]   the new-project wizard page, then the project it fills
 //   build|run <project.csproj>       build gate and run gate of the Debug configuration
 //   command <id> [project.csproj]    run an add-in command by its id
+//   xcode <project.csproj> [file.storyboard]   the tracker's Xcode frameworks and the storyboard's custom types
 //   about                            about info, feedback tags, add-in conditions
 //   archive|publish <project.csproj> [app|installer|appstore <output>]   archive the built app, publish it by a channel
 //   entitlements <project.csproj> [check box...]   the entitlements pages in Gtk# 2 windows (words click check boxes)
@@ -112,6 +114,8 @@ public static partial class Program
 			case "archive": return Archive (words);
 			case "publish": return Publish (words);
 			case "entitlements": return Entitlements (words);
+			case "wizard": return Wizard (words);
+			case "xcode": return Xcode (words);
 			case "about":
 				foreach (ProductInformationProvider about in AddinManager.GetExtensionObjects ("/MonoDevelop/Ide/ProductInformation"))
 					Console.WriteLine ("about: {0} {1} - {2}", about.Title, about.Version, about.Description);

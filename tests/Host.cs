@@ -12,7 +12,7 @@ static class Host
 	/// <summary>Starts Gtk# 2 for widget tests (the test command runs under xvfb-run).</summary>
 	public static void Gtk () => Program.InitGtk ();
 
-	/// <summary>A new empty folder; copies the named data folder into it when given.</summary>
+	/// <summary>A new empty folder; copies the named data folder into it when given, as new files.</summary>
 	public static string Folder (string data = null)
 	{
 		Program.Start ();
@@ -21,6 +21,8 @@ static class Host
 		if (data != null)
 			foreach (var file in Directory.GetFiles (Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "data", data)))
 				File.Copy (file, Path.Combine (dir, Path.GetFileName (file)));
+		foreach (var file in Directory.GetFiles (dir))
+			File.SetLastWriteTimeUtc (file, DateTime.UtcNow); // new files: a MonoMac project is not offered migration
 		return dir;
 	}
 

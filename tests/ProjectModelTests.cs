@@ -27,9 +27,7 @@ public class ProjectModelTests
 	[Fact]
 	public void OldMonoMacProjectOpensWithItsFlavor ()
 	{
-		var file = Path.Combine (Host.Folder ("OldMonoMac"), "OldMonoMac.csproj");
-		File.SetLastWriteTimeUtc (file, DateTime.UtcNow); // a new file: no migration is offered
-		var project = Program.Open (file);
+		var project = Program.Open (Path.Combine (Host.Folder ("OldMonoMac"), "OldMonoMac.csproj"));
 		Assert.IsType<MonoMacProjectFlavor> (project.Extensions.First ());
 		Assert.Contains ("MonoMac", project.GetTypeTags ());
 	}

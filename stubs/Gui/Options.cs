@@ -31,7 +31,7 @@ namespace MonoDevelop.MacDev.Gui
 		{
 			var row = new HBox (false, 6);
 			if (Label != null)
-				row.PackStart (new Label (Label) { Xalign = 0 }, false, false, 0);
+				row.PackStart (new Label { Markup = Label, Xalign = 0 }, false, false, 0);
 			if (Widget != null) {
 				Widget.TooltipMarkup = Tooltip;
 				row.PackStart (Widget, (HorizontalAttachOptions & AttachOptions.Expand) != 0, true, 0);

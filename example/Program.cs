@@ -6,6 +6,7 @@
 //   build|run <project.csproj>       build gate and run gate of the Debug configuration
 //   command <id> [project.csproj]    run an add-in command by its id
 //   xcode <project.csproj> [file.storyboard]   the tracker's Xcode frameworks and the storyboard's custom types
+//   options <project.csproj> build|signing|framework [configuration]   an options panel; OK stores and saves
 //   about                            about info, feedback tags, add-in conditions
 //   archive|publish <project.csproj> [app|installer|appstore <output>]   archive the built app, publish it by a channel
 //   entitlements <project.csproj> [check box...]   the entitlements pages in Gtk# 2 windows (words click check boxes)
@@ -116,6 +117,7 @@ public static partial class Program
 			case "entitlements": return Entitlements (words);
 			case "wizard": return Wizard (words);
 			case "xcode": return Xcode (words);
+			case "options": return ShowOptions (words);
 			case "about":
 				foreach (ProductInformationProvider about in AddinManager.GetExtensionObjects ("/MonoDevelop/Ide/ProductInformation"))
 					Console.WriteLine ("about: {0} {1} - {2}", about.Title, about.Version, about.Description);

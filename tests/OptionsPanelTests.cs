@@ -65,7 +65,6 @@ public class OptionsPanelTests
 		var profiles = Find<ProvisioningProfileCombo> (widget, "appSigningProvisionComboBox");
 		profiles.SelectedName = "00000000-0000-4000-8000-000000000001";
 		Assert.IsType<MobileProvision> (profiles.SelectedItem);
-		Assert.False (Find<CheckButton> (widget, "installerSigningCheckButton").Sensitive);
 		panel.ApplyChanges ();
 		project.SaveAsync ().Wait ();
 

@@ -58,7 +58,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 			// The list is walked newest first, and the loop stops at the first version below Snow
 			// Leopard. That relies on KnownOSVersions being in ascending order, so nothing older
 			// is ever listed.
-			foreach (var ver in MacOSXSdks.Native.KnownOSVersions.Reverse ()) {
+			foreach (var ver in Enumerable.Reverse (MacOSXSdks.Native.KnownOSVersions)) {
 				if (ver < MacOSXSdkVersion.SnowLeopard)
 					return;
 				

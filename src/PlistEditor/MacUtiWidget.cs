@@ -326,7 +326,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 			Plist.Changed -= PlistChanged;
 			try {
 				if (icon != null && System.IO.File.Exists (icon.FilePath)) {
-					Plist.SetString (UTTypeIconFile, MacProject.GetIconResourceId (icon));
+					Plist.SetString (UTTypeIconFile, MacProject.GetIconPlistName (icon));
 					SetIcon (icon.FilePath);
 				} else {
 					Plist.Remove (UTTypeIconFile);

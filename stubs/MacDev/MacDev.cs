@@ -147,7 +147,7 @@ namespace Xamarin.MacDev
 	// The native macOS SDK: installed SDK versions are the names of the entries in XAMMAC_SDKS_DIR (e.g. "MacOSX10.15.sdk").
 	public class MacOSXSdk
 	{
-		public IList<MacOSXSdkVersion> KnownOSVersions { get; } = new [] { "10.7", "10.8", "10.9", "10.10", "10.11", "10.12", "10.13", "10.14", "10.15", "11.0", "12.0" }
+		public List<MacOSXSdkVersion> KnownOSVersions { get; } = new [] { "10.7", "10.8", "10.9", "10.10", "10.11", "10.12", "10.13", "10.14", "10.15", "11.0", "12.0" }
 			.Select (MacOSXSdkVersion.Parse).ToList ();
 
 		public IList<MacOSXSdkVersion> GetInstalledSdkVersions ()

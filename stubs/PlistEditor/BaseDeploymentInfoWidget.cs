@@ -20,7 +20,8 @@ namespace MonoDevelop.MacDev.PlistEditor
 		protected Widget ConfigureDeploymentTarget (ComboBoxEntry combo)
 		{
 			errorIcon = new Image (Stock.DialogError, IconSize.Menu) {
-				TooltipText = "The deployment target is not a valid version."
+				TooltipText = "The deployment target is not a valid version.",
+				NoShowAll = true,
 			};
 
 			var box = new HBox (false, 6);

@@ -148,10 +148,12 @@ namespace MonoDevelop.MacDev.PlistEditor
 			return label;
 		}
 
+		bool busy;
+
 		protected Entry CreateStringEntry (string key)
 		{
 			var entry = new Entry { WidthRequest = 216 };
-			entry.Changed += (sender, e) => Plist.SetString (key, entry.Text);
+			entry.Changed += (sender, e) => Quietly (() => Plist.SetString (key, entry.Text));
 			entry.Show ();
 			return entry;
 		}
@@ -159,16 +161,31 @@ namespace MonoDevelop.MacDev.PlistEditor
 		protected Entry CreateArrayEntry (string key)
 		{
 			var entry = new Entry { WidthRequest = 216 };
-			entry.Changed += (sender, e) => Plist.GetArray (key).AssignStringList (entry.Text);
+			entry.Changed += (sender, e) => Quietly (() => Plist.GetArray (key).AssignStringList (entry.Text));
 			entry.Show ();
 			return entry;
 		}
 
-		protected static void SetText (Entry entry, string text)
+		/// <summary>
+		/// Runs an entry's write or a load of an entry, unless one is running: the reload that a write starts leaves the
+		/// entry being typed in alone, and a load writes nothing back.
+		/// </summary>
+		protected void Quietly (System.Action action)
 		{
+			if (busy)
+				return;
+			busy = true;
+			try {
+				action ();
+			} finally {
+				busy = false;
+			}
+		}
+
+		protected void SetText (Entry entry, string text) => Quietly (() => {
 			if (entry != null && entry.Text != (text ?? ""))
 				entry.Text = text ?? "";
-		}
+		});
 
 		protected string GetString (string key) => Plist.Get<PString> (key)?.Value;
 
@@ -270,13 +287,13 @@ namespace MonoDevelop.MacDev.PlistEditor
 				EntryIsEditable = true,
 				Project = Project,
 			};
-			entry.Changed += (sender, e) => {
+			entry.Changed += (sender, e) => Quietly (() => {
 				var file = entry.SelectedFile.IsNull ? null : Project.GetProjectFile (entry.SelectedFile);
 				if (file != null && MacProject != null)
 					Plist.SetString (IconKey, MacProject.GetIconPlistName (file));
 				else
 					Plist.Remove (IconKey);
-			};
+			});
 			entry.Show ();
 			return entry;
 		}
@@ -303,8 +320,10 @@ namespace MonoDevelop.MacDev.PlistEditor
 			var name = GetString (IconKey);
 			var file = name != null && MacProject != null ? MacProject.GetIconProjectFileByName (name) : null;
 			var path = file != null ? file.FilePath : FilePath.Null;
-			if (IconEntry != null && IconEntry.SelectedFile != path)
-				IconEntry.SelectedFile = path;
+			Quietly (() => {
+				if (IconEntry != null && IconEntry.SelectedFile != path)
+					IconEntry.SelectedFile = path;
+			});
 			try {
 				SetIcon (file != null && System.IO.File.Exists (path) ? path : FilePath.Null);
 			} catch (GLib.GException) {

@@ -399,7 +399,8 @@ namespace MonoDevelop.Projects
 			return conf;
 		}
 
-		public ProjectFile GetProjectFile (FilePath path) => Files.FirstOrDefault (f => f.FilePath.FullPath == path.FullPath);
+		/// <summary>The project file at the path; a relative path is taken from the project folder.</summary>
+		public ProjectFile GetProjectFile (FilePath path) => Files.FirstOrDefault (f => f.FilePath.FullPath == (path.IsNullOrEmpty ? path : BaseDirectory.Combine (path).FullPath));
 
 		public ProjectFile AddFile (FilePath path, string buildAction)
 		{

@@ -4,6 +4,7 @@
 //   new <folder> <name> [app|binding|extension]   create a project with its defaults and save it
 //   build|run <project.csproj>       build gate and run gate of the Debug configuration
 //   command <id> [project.csproj]    run an add-in command by its id
+//   plist <project.csproj> [Info.plist]   edit the Info.plist in the editor widgets of the manifest; edits are saved
 //   about                            about info, feedback tags, add-in conditions
 // Questions (migration, upsell, file dialogs) are answered on the next input line.
 using System;
@@ -107,6 +108,7 @@ public static partial class Program
 				var ran = node.CreateHandler ().TryRun ();
 				Console.WriteLine (ran ? "{0}: done" : "{0}: not available", node.Label);
 				return ran;
+			case "plist": return EditPlist (words);
 			case "about":
 				foreach (ProductInformationProvider about in AddinManager.GetExtensionObjects ("/MonoDevelop/Ide/ProductInformation"))
 					Console.WriteLine ("about: {0} {1} - {2}", about.Title, about.Version, about.Description);

@@ -7,6 +7,7 @@
 //   command <id> [project.csproj]    run an add-in command by its id
 //   xcode <project.csproj> [file.storyboard]   the tracker's Xcode frameworks and the storyboard's custom types
 //   options <project.csproj> build|signing|framework [configuration]   an options panel; OK stores and saves
+//   plist <project.csproj> [Info.plist]   edit the Info.plist in the editor widgets of the manifest; edits are saved
 //   about                            about info, feedback tags, add-in conditions
 //   archive|publish <project.csproj> [app|installer|appstore <output>]   archive the built app, publish it by a channel
 //   entitlements <project.csproj> [check box...]   the entitlements pages in Gtk# 2 windows (words click check boxes)
@@ -57,7 +58,7 @@ public static partial class Program
 		Default ("APPLE_TOOLS_DIR", Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "tools"));
 		if (AddinManager.IsInitialized)
 			return;
-		AddinManager.Initialize (Path.Combine (Path.GetTempPath (), "mac-addin-host-" + Environment.UserName));
+		AddinManager.Initialize (Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "addin-registry"));
 		AddinManager.Registry.Update ();
 		IdeApp.Initialize ();
 		foreach (IActivatableProduct product in AddinManager.GetExtensionObjects (typeof (IActivatableProduct)))
@@ -118,6 +119,7 @@ public static partial class Program
 			case "wizard": return Wizard (words);
 			case "xcode": return Xcode (words);
 			case "options": return ShowOptions (words);
+			case "plist": return EditPlist (words);
 			case "about":
 				foreach (ProductInformationProvider about in AddinManager.GetExtensionObjects ("/MonoDevelop/Ide/ProductInformation"))
 					Console.WriteLine ("about: {0} {1} - {2}", about.Title, about.Version, about.Description);

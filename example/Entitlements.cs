@@ -22,7 +22,7 @@ public static partial class Program
 		var flavor = project.GetFlavor<XamMacProjectFlavorBase> ();
 		var file = project.BaseDirectory.Combine ("Entitlements.plist");
 		var infoFile = project.BaseDirectory.Combine ("Info.plist");
-		var info = File.Exists (infoFile) ? PDictionary.FromFile (infoFile) : new PDictionary ();
+		var info = ReadPlist (infoFile);
 		var clicks = words.Skip (2).ToArray ();
 		InitGtk ();
 
@@ -33,7 +33,7 @@ public static partial class Program
 			ShowDialog ("Entitlements", page, () => project.SaveAsync ().Wait ());
 		}
 
-		var entitlements = File.Exists (file) ? PDictionary.FromFile (file) : new PDictionary ();
+		var entitlements = ReadPlist (file);
 		var book = new Gtk.Notebook ();
 		foreach (var node in nodes.Where (n => typeof (BaseCapabilityWidget).IsAssignableFrom (n.Type))) {
 			var page = (BaseCapabilityWidget) Activator.CreateInstance (node.Type, flavor, entitlements);
@@ -59,7 +59,8 @@ public static partial class Program
 				}
 	}
 
-	static bool Sensitive (Gtk.Widget widget) => widget == null || (widget.Sensitive && Sensitive (widget.Parent));
+	/// <summary>Whether the widget and all its parents are sensitive (a user can click it).</summary>
+	public static bool Sensitive (Gtk.Widget widget) => widget == null || (widget.Sensitive && Sensitive (widget.Parent));
 
 	public static IEnumerable<Gtk.Widget> Widgets (Gtk.Widget widget)
 	{

@@ -13,7 +13,7 @@ public static partial class Program
 	{
 		var project = Open (words [1]);
 		var file = project.BaseDirectory.Combine (words.Length > 2 ? words [2] : "Info.plist");
-		var plist = File.Exists (file) ? PDictionary.FromFile (file) : new PDictionary ();
+		var plist = ReadPlist (file);
 		var box = new Gtk.VBox (false, 6);
 		foreach (var widget in PlistWidgets (project, file, plist))
 			box.PackStart (widget, false, true, 0);
@@ -21,6 +21,9 @@ public static partial class Program
 		scroll.AddWithViewport (box);
 		return ShowDialog (file.FileName, scroll);
 	}
+
+	/// <summary>The plist in the file, or an empty one when there is no such file yet.</summary>
+	static PDictionary ReadPlist (string file) => File.Exists (file) ? PDictionary.FromFile (file) : new PDictionary ();
 
 	/// <summary>
 	/// The widgets that the manifest registers for the plist's file name, each in a frame with its caption, as the IDE's

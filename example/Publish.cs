@@ -52,8 +52,6 @@ public static partial class Program
 
 	static string NewArchive (DotNetProject project)
 	{
-		// In the IDE a project always lies in a solution, which the archive names.
-		new Solution { Name = project.Name, FileName = project.FileName.ChangeExtension (".sln") }.AddItem (project);
 		var flavor = project.GetFlavor<XamMacProjectFlavorBase> ();
 		if (flavor == null || !flavor.CanArchive ()) {
 			Console.WriteLine ("archive: {0} is no Mac application", project.Name);

@@ -50,6 +50,5 @@ public static partial class Program
 	}
 
 	/// <summary>The widget of the given name inside a page.</summary>
-	public static Gtk.Widget Find (Gtk.Widget widget, string name) =>
-		widget.Name == name ? widget : (widget as Gtk.Container)?.Children.Select (c => Find (c, name)).FirstOrDefault (c => c != null);
+	public static Gtk.Widget Find (Gtk.Widget widget, string name) => Widgets (widget).FirstOrDefault (w => w.Name == name);
 }

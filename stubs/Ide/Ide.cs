@@ -228,7 +228,6 @@ namespace MonoDevelop.Components.Commands
 		public bool Enabled { get; set; } = true;
 	}
 
-	/// <summary>Base of command handlers: the host calls Update to show or hide the command and Run to run it.</summary>
 	/// <summary>Manifest node: &lt;Command id="..." _label="..." defaultHandler="..."/&gt;.</summary>
 	[Mono.Addins.ExtensionNode ("Command")]
 	public class CommandNode : Mono.Addins.ExtensionNode
@@ -242,6 +241,7 @@ namespace MonoDevelop.Components.Commands
 		public CommandHandler CreateHandler () => (CommandHandler) Activator.CreateInstance (Addin.GetType (DefaultHandler, true));
 	}
 
+	/// <summary>Base of command handlers: the host calls Update to show or hide the command and Run to run it.</summary>
 	public abstract class CommandHandler
 	{
 		protected virtual void Update (CommandInfo info) { }

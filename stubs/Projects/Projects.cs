@@ -400,7 +400,7 @@ namespace MonoDevelop.Projects
 		}
 
 		/// <summary>The project file at the path; a relative path is taken from the project folder.</summary>
-		public ProjectFile GetProjectFile (FilePath path) => Files.FirstOrDefault (f => f.FilePath.FullPath == (path.IsNullOrEmpty ? path : BaseDirectory.Combine (path).FullPath));
+		public ProjectFile GetProjectFile (FilePath path) => Files.FirstOrDefault (f => f.FilePath.FullPath == (path.IsNullOrEmpty ? path : path.ToAbsolute (BaseDirectory).FullPath));
 
 		public ProjectFile AddFile (FilePath path, string buildAction)
 		{

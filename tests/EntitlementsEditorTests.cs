@@ -26,8 +26,6 @@ public class EntitlementsEditorTests : IDisposable
 		return PDictionary.FromFile (Path.Combine (Path.GetDirectoryName (project), "Entitlements.plist"));
 	}
 
-	static bool Sensitive (Gtk.Widget w) => w == null || (w.Sensitive && Sensitive (w.Parent));
-
 	[Fact]
 	public void AllInOnePageCreatesTheFileAndPointsTheConfigurationsAtIt ()
 	{
@@ -35,7 +33,7 @@ public class EntitlementsEditorTests : IDisposable
 		// a new app's Release configuration points at Entitlements.plist: the first click turns entitlements off
 		Assert.True (Program.Run (new [] { "entitlements", file, "EnableEntitlements" }));
 		var page = new MacEntitlementPropertiesWidget (Program.Open (file).GetFlavor<XamMacProjectFlavorBase> (), new PDictionary ());
-		Assert.False (Sensitive (Program.Widgets (page).OfType<StringListWidget> ().Single ()));
+		Assert.False (Program.Sensitive (Program.Widgets (page).OfType<StringListWidget> ().Single ()));
 
 		var plist = Run (file, "EnableEntitlements", "EnableAppSandboxing", "AllowCalendarAccess");
 		Assert.True (plist.GetBoolean ("com.apple.security.app-sandbox"));

@@ -1,6 +1,7 @@
 // Test helpers: the add-in loaded once through the example host, a fresh folder per test.
 using System;
 using System.IO;
+using MonoDevelop.MonoMac;
 using Xunit;
 
 [assembly: CollectionBehavior (DisableTestParallelization = true)]
@@ -25,6 +26,22 @@ static class Host
 			File.SetLastWriteTimeUtc (file, DateTime.UtcNow); // new files: a MonoMac project is not offered migration
 		return dir;
 	}
+
+	/// <summary>Runs the action with the setting (environment variable) at the value, then puts it back; the SDK is looked up again each time.</summary>
+	public static T With<T> (string setting, string value, Func<T> action)
+	{
+		var old = Environment.GetEnvironmentVariable (setting);
+		Environment.SetEnvironmentVariable (setting, value);
+		MacOSXSdks.CheckInfoCaches ();
+		try {
+			return action ();
+		} finally {
+			Environment.SetEnvironmentVariable (setting, old);
+			MacOSXSdks.CheckInfoCaches ();
+		}
+	}
+
+	public static void With (string setting, string value, Action action) => With (setting, value, () => { action (); return 0; });
 
 	/// <summary>Creates a project of the given kind (app, binding, extension) with the host's <c>new</c> command.</summary>
 	public static string NewProject (string kind, string name = "App")

@@ -29,16 +29,13 @@ public class InfoPlistEditorTests
 
 	static string[] List (PDictionary plist, string key) => plist.Get<PArray> (key).OfType<PString> ().Select (s => s.Value).ToArray ();
 
-	static IEnumerable<Gtk.Widget> All (Gtk.Widget widget) =>
-		new [] { widget }.Concat ((widget as Gtk.Container)?.AllChildren.Cast<Gtk.Widget> ().SelectMany (All) ?? Enumerable.Empty<Gtk.Widget> ());
-
 	static T Find<T> (IEnumerable<Gtk.Widget> widgets, string name = null) where T : Gtk.Widget =>
-		widgets.SelectMany (All).OfType<T> ().First (w => name == null || w.Name == name);
+		widgets.SelectMany (Program.Widgets).OfType<T> ().First (w => name == null || w.Name == name);
 
 	/// <summary>The widget at a column and row of the item editor's table.</summary>
 	static T At<T> (Gtk.Widget item, uint left, uint top) where T : Gtk.Widget
 	{
-		var table = All (item).OfType<Gtk.Table> ().First ();
+		var table = Program.Widgets (item).OfType<Gtk.Table> ().First ();
 		return table.Children.OfType<T> ().Single (c => ((Gtk.Table.TableChild) table [c]).LeftAttach == left && ((Gtk.Table.TableChild) table [c]).TopAttach == top);
 	}
 
@@ -48,13 +45,7 @@ public class InfoPlistEditorTests
 		var widgets = OpenEditor ();
 		Assert.Equal (new [] { "Deployment Info", "App Icons", "Document Types", "Exported UTIs", "Imported UTIs", "URL Types" },
 			widgets.Cast<Gtk.Frame> ().Select (f => f.Label));
-		var answer = Environment.GetEnvironmentVariable ("HOST_AUTO_ANSWER");
-		try {
-			Environment.SetEnvironmentVariable ("HOST_AUTO_ANSWER", "ok");
-			Assert.True (Program.Run (new [] { "plist", Path.Combine (Path.GetDirectoryName (file), "App.csproj") }));
-		} finally {
-			Environment.SetEnvironmentVariable ("HOST_AUTO_ANSWER", answer);
-		}
+		Assert.True (Host.With ("HOST_AUTO_ANSWER", "ok", () => Program.Run (new [] { "plist", Path.Combine (Path.GetDirectoryName (file), "App.csproj") })));
 	}
 
 	[Fact]
@@ -118,7 +109,7 @@ public class InfoPlistEditorTests
 		Assert.Equal ("Doc", saved.Get<PString> ("CFBundleTypeIconFile").Value);
 	}
 
-	static MacUtiWidget Uti (List<Gtk.Widget> widgets, Type list) => All (widgets.SelectMany (All).First (list.IsInstanceOfType)).OfType<MacUtiWidget> ().Single ();
+	static MacUtiWidget Uti (List<Gtk.Widget> widgets, Type list) => Program.Widgets (widgets.SelectMany (Program.Widgets).First (list.IsInstanceOfType)).OfType<MacUtiWidget> ().Single ();
 
 	[Theory]
 	[InlineData (typeof (MacExportedUtiListWidget), "UTExportedTypeDeclarations")]

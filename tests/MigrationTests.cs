@@ -84,10 +84,7 @@ public class MigrationTests
 	[Fact]
 	public void WithoutTheSdkTheUpsellIsShownAtMostEveryHalfHourUnlessAskedFor ()
 	{
-		var sdk = Environment.GetEnvironmentVariable ("XAMMAC_SDK_DIR");
-		try {
-			Environment.SetEnvironmentVariable ("XAMMAC_SDK_DIR", Host.Folder ());
-			MacOSXSdks.CheckInfoCaches ();
+		Host.With ("XAMMAC_SDK_DIR", Host.Folder (), () => {
 			var file = Sample ();
 			DesktopService.OpenedUrls.Clear ();
 			Assert.Equal ("", Answering ("yes\n", () => Program.Open (file)));
@@ -99,9 +96,6 @@ public class MigrationTests
 			Assert.Equal ("", Answering ("no\n", () => Program.Run (new [] { "command", MigrateCommand, file })));
 			Assert.Equal ("true", Property (file, "SuppressXamMacUpsell"));
 			Assert.Contains ("MonoMac", Includes (file, "Reference"));
-		} finally {
-			Environment.SetEnvironmentVariable ("XAMMAC_SDK_DIR", sdk);
-			MacOSXSdks.CheckInfoCaches ();
-		}
+		});
 	}
 }

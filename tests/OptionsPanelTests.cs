@@ -12,11 +12,8 @@ using Xunit;
 
 public class OptionsPanelTests
 {
-	static IEnumerable<Widget> All (Widget widget) =>
-		new [] { widget }.Concat ((widget as Container)?.Children.SelectMany (All) ?? Enumerable.Empty<Widget> ());
-
 	static T Find<T> (Widget root, string name) where T : Widget =>
-		All (root).OfType<T> ().Single (w => w.Name == name || (w as Button)?.Label == name);
+		Program.Widgets (root).OfType<T> ().Single (w => w.Name == name || (w as Button)?.Label == name);
 
 	static Widget Show (MonoDevelop.Ide.Gui.Dialogs.ItemOptionsPanel panel) => (Widget) panel.CreatePanelWidget ().NativeWidget;
 

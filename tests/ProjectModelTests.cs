@@ -69,19 +69,13 @@ public class ProjectModelTests
 	[Fact]
 	public void ConditionsFollowTheInstalledSdk ()
 	{
-		var sdk = Environment.GetEnvironmentVariable ("XAMMAC_SDK_DIR");
-		try {
-			Assert.True (new XamMac2InstalledCondition ().Evaluate (new Node ("minVersion", "6.0")));
-			Assert.False (new XamMac2InstalledCondition ().Evaluate (new Node ("minVersion", "7.0")));
-			Assert.False (new MonoMacInstalledCondition ().Evaluate (new Node ()));
-			Environment.SetEnvironmentVariable ("XAMMAC_SDK_DIR", Host.Folder ());
-			MacOSXSdks.CheckInfoCaches ();
+		Assert.True (new XamMac2InstalledCondition ().Evaluate (new Node ("minVersion", "6.0")));
+		Assert.False (new XamMac2InstalledCondition ().Evaluate (new Node ("minVersion", "7.0")));
+		Assert.False (new MonoMacInstalledCondition ().Evaluate (new Node ()));
+		Host.With ("XAMMAC_SDK_DIR", Host.Folder (), () => {
 			Assert.False (new AnyMacFrameworkInstalledCondition ().Evaluate (new Node ()));
 			Assert.False (new XamMacInstalledCondition ().Evaluate (new Node ()));
-		} finally {
-			Environment.SetEnvironmentVariable ("XAMMAC_SDK_DIR", sdk);
-			MacOSXSdks.CheckInfoCaches ();
-		}
+		});
 	}
 
 	[Fact]

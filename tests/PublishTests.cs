@@ -32,16 +32,8 @@ public class PublishTests
 		return project;
 	}
 
-	static bool PublishWith (string setting, string value, string project, string output)
-	{
-		var old = Environment.GetEnvironmentVariable (setting);
-		Environment.SetEnvironmentVariable (setting, value);
-		try {
-			return Program.Run (new [] { "publish", project, "installer", output });
-		} finally {
-			Environment.SetEnvironmentVariable (setting, old);
-		}
-	}
+	static bool PublishWith (string setting, string value, string project, string output) =>
+		Host.With (setting, value, () => Program.Run (new [] { "publish", project, "installer", output }));
 
 	[Fact]
 	public void ArchiveHoldsTheBuiltApp ()

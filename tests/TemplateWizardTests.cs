@@ -11,15 +11,7 @@ using Xunit;
 
 public class TemplateWizardTests
 {
-	static bool Wizard (params string[] words)
-	{
-		Environment.SetEnvironmentVariable ("HOST_AUTO_ANSWER", "ok");
-		try {
-			return Program.Run (words);
-		} finally {
-			Environment.SetEnvironmentVariable ("HOST_AUTO_ANSWER", null);
-		}
-	}
+	static bool Wizard (params string[] words) => Host.With ("HOST_AUTO_ANSWER", "ok", () => Program.Run (words));
 
 	[Fact]
 	public void PageValuesGoIntoTheCreatedProjectAndItsInfoPlist ()

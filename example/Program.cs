@@ -121,8 +121,12 @@ public static partial class Program
 			case "options": return ShowOptions (words);
 			case "plist": return EditPlist (words);
 			case "about":
-				foreach (ProductInformationProvider about in AddinManager.GetExtensionObjects ("/MonoDevelop/Ide/ProductInformation"))
-					Console.WriteLine ("about: {0} {1} - {2}", about.Title, about.Version, about.Description);
+				foreach (ProductInformationProvider about in AddinManager.GetExtensionObjects ("/MonoDevelop/Ide/ProductInformation")) {
+					// without an SDK there is no version; the description tells why
+					string version = null;
+					try { version = " " + about.Version; } catch (Exception) { }
+					Console.WriteLine ("about: {0}{1} - {2}", about.Title, version, about.Description);
+				}
 				foreach (IFeedbackTagProvider provider in AddinManager.GetExtensionObjects (typeof (IFeedbackTagProvider)))
 					foreach (var tag in provider.GetFeedbackTags ())
 						Console.WriteLine ("feedback tag: {0} {1}", tag.Item1, tag.Item2);

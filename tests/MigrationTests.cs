@@ -56,6 +56,19 @@ public class MigrationTests
 	}
 
 	[Fact]
+	public void ALoneMonoMacReferenceBecomesXamMacInItsOwnGroup ()
+	{
+		var file = Sample ();
+		var doc = XDocument.Load (file);
+		doc.Descendants ().First (e => (string) e.Attribute ("Include") == "System").Remove ();
+		doc.Save (file);
+		File.SetLastWriteTimeUtc (file, DateTime.UtcNow.AddHours (-1));
+
+		Answering ("1\n", () => Program.Open (file));
+		Assert.Equal (new [] { "XamMac" }, Includes (file, "Reference"));
+	}
+
+	[Fact]
 	public void PagesBecomeInterfaceDefinitionsAndANewProjectIsNotAsked ()
 	{
 		var file = Sample (isNew: true);

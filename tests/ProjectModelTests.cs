@@ -87,6 +87,10 @@ public class ProjectModelTests
 		Assert.Contains ("Unlicensed", about.Description);
 		var tags = AddinManager.GetExtensionObjects (typeof (IFeedbackTagProvider)).Cast<IFeedbackTagProvider> ().SelectMany (p => p.GetFeedbackTags ());
 		Assert.Contains (Tuple.Create ("xam-mac", "6.0.0"), tags);
+		// without an SDK the about line still shows, with the reason for its description; the
+		// add-in's conditions are evaluated once a run, so the run with the SDK goes first
+		Assert.True (Program.Run (new [] { "about" }));
+		Host.With ("XAMMAC_SDK_DIR", Host.Folder (), () => Assert.True (Program.Run (new [] { "about" })));
 	}
 
 	/// <summary>A condition's node in the manifest: attribute name and value pairs.</summary>

@@ -39,8 +39,11 @@ namespace MonoDevelop.Projects.MSBuild
 			doc.LoadXml (xml);
 		}
 
+		/// <summary>Item groups left empty by <see cref="RemoveItem"/> stay until the file is saved, so callers may refill them.</summary>
 		public void Save (string file)
 		{
+			foreach (var empty in Children ("ItemGroup").Where (g => !g.ChildNodes.OfType<XmlElement> ().Any ()).ToList ())
+				Root.RemoveChild (empty);
 			var settings = new XmlWriterSettings { Indent = true, IndentChars = "  ", Encoding = new System.Text.UTF8Encoding (false) };
 			using (var w = XmlWriter.Create (file, settings))
 				doc.Save (w);
@@ -110,10 +113,7 @@ namespace MonoDevelop.Projects.MSBuild
 
 		public void RemoveItem (MSBuildItem item)
 		{
-			var parent = item.Element.ParentNode;
-			parent.RemoveChild (item.Element);
-			if (!parent.ChildNodes.OfType<XmlElement> ().Any ())
-				parent.ParentNode?.RemoveChild (parent);
+			item.Element.ParentNode.RemoveChild (item.Element);
 		}
 
 		/// <summary>The unconditional properties, as they stand in the file (no evaluation of imports).</summary>

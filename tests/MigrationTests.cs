@@ -11,10 +11,15 @@ public class MigrationTests
 {
 	const string MigrateCommand = "MonoDevelop.MonoMac.MonoMacCommands.MigrateToXamMac2";
 
-	/// <summary>The sample project copied to a new folder; written an hour ago unless <paramref name="isNew"/>.</summary>
-	static string Sample (bool isNew = false)
+	/// <summary>The sample project copied to a new folder, changed by <paramref name="edit"/>; written an hour ago unless <paramref name="isNew"/>.</summary>
+	static string Sample (bool isNew = false, Action<XDocument> edit = null)
 	{
 		var file = Path.Combine (Host.Folder ("OldMonoMac"), "OldMonoMac.csproj");
+		if (edit != null) {
+			var doc = XDocument.Load (file);
+			edit (doc);
+			doc.Save (file);
+		}
 		File.SetLastWriteTimeUtc (file, isNew ? DateTime.UtcNow : DateTime.UtcNow.AddHours (-1));
 		return file;
 	}
@@ -43,12 +48,7 @@ public class MigrationTests
 	[Fact]
 	public void OpenedOldProjectIsMigratedWhenTheUserAgrees ()
 	{
-		var file = Sample ();
-		var doc = XDocument.Load (file);
-		doc.Root.Elements ().First ().Add (new XElement (doc.Root.Name.Namespace + "SuppressXamMacUpsell", "true"));
-		doc.Save (file);
-		File.SetLastWriteTimeUtc (file, DateTime.UtcNow.AddHours (-1));
-
+		var file = Sample (edit: doc => doc.Root.Elements ().First ().Add (new XElement (doc.Root.Name.Namespace + "SuppressXamMacUpsell", "true")));
 		Assert.Equal ("", Answering ("yes\n", () => Assert.IsType<XamMac2ProjectFlavor> (Program.Open (file).Extensions.First ())));
 		Assert.Equal (new [] { "System", "XamMac" }, Includes (file, "Reference"));
 		Assert.Equal ("{42C0BBD9-55CE-4FC1-8D90-A7348ABAFB23};{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}", Property (file, "ProjectTypeGuids"));
@@ -58,12 +58,7 @@ public class MigrationTests
 	[Fact]
 	public void ALoneMonoMacReferenceBecomesXamMacInItsOwnGroup ()
 	{
-		var file = Sample ();
-		var doc = XDocument.Load (file);
-		doc.Descendants ().First (e => (string) e.Attribute ("Include") == "System").Remove ();
-		doc.Save (file);
-		File.SetLastWriteTimeUtc (file, DateTime.UtcNow.AddHours (-1));
-
+		var file = Sample (edit: doc => doc.Descendants ().First (e => (string) e.Attribute ("Include") == "System").Remove ());
 		Answering ("1\n", () => Program.Open (file));
 		Assert.Equal (new [] { "XamMac" }, Includes (file, "Reference"));
 	}

@@ -32,6 +32,7 @@ namespace MonoDevelop.MonoMac
 		List<X509Certificate2> identities = new List<X509Certificate2> ();
 		List<X509Certificate2> installerIdentities = new List<X509Certificate2> ();
 		List<MobileProvision> profiles = new List<MobileProvision> ();
+		Action profilesChanged;
 
 		public ProvisioningProfileSelectionPage (DistributionWizardController controller, MacPublisher publisher) : base (controller)
 		{
@@ -96,13 +97,13 @@ namespace MonoDevelop.MonoMac
 			string signingIdentity = null;
 			const int margin = 20;
 
-			// The existing signing can be kept only if every application carries an
-			// embedded.mobileprovision that the publisher accepts. One missing or rejected profile
-			// turns the option off for all of them. The name and identity shown are taken from the
-			// last application that has a profile.
+			// The existing signing can be kept only if every application carries a
+			// Contents/embedded.provisionprofile that the publisher accepts. One missing or
+			// rejected profile turns the option off for all of them. The name and identity shown
+			// are taken from the last application that has a profile.
 			foreach (var application in publisher.Project.Applications) {
-				if (File.Exists (application.Path.Combine ("embedded.mobileprovision"))) {
-					var prof = MobileProvision.LoadFromFile (application.Path.Combine ("embedded.mobileprovision"));
+				if (File.Exists (application.Path.Combine ("Contents", "embedded.provisionprofile"))) {
+					var prof = MobileProvision.LoadFromFile (application.Path.Combine ("Contents", "embedded.provisionprofile"));
 					name = prof.Name;
 					signingIdentity = application.SigningIdentity;
 
@@ -320,10 +321,14 @@ namespace MonoDevelop.MonoMac
 			// instead.
 			int installerRow = publisher.AvailableInstallerIdentities.IndexOf (publisher.InstallerIdentity);
 			installerIdentitiesTable.SelectRow (installerRow == -1 ? 0 : installerRow, false);
+			// The selection handlers are attached below, so the shown row is given to the
+			// publisher here.
+			publisher.InstallerIdentity = installerIdentities.ElementAtOrDefault (installerRow == -1 ? 0 : installerRow);
 
 			UpdateIdentites (identitiesTable);
 			int appRow = publisher.AvailableIdentities.IndexOf (publisher.Identity);
 			identitiesTable.SelectRow (appRow == -1 ? 0 : appRow, false);
+			publisher.Identity = identities.ElementAtOrDefault (appRow == -1 ? 0 : appRow);
 
 			UpdateProfiles (profilesTable);
 			// Unlike the identity tables, no profile is preselected when the stored one is not
@@ -332,8 +337,11 @@ namespace MonoDevelop.MonoMac
 			if (profilesRow != -1)
 				profilesTable.SelectRow (profilesRow, false);
 
-			// Reload the profile table whenever the publisher's set of available profiles changes.
-			publisher.AvailableProvisioningProfilesChanged += () => UpdateProfiles (profilesTable);
+			// Reload the profile table whenever the publisher's set of available profiles changes;
+			// the handler of an earlier visit's table is removed first.
+			publisher.AvailableProvisioningProfilesChanged -= profilesChanged;
+			profilesChanged = () => UpdateProfiles (profilesTable);
+			publisher.AvailableProvisioningProfilesChanged += profilesChanged;
 
 			// Row numbers index the profiles field. UpdateProfiles fills it from the same list as
 			// the table's data source, so the row and the profile match.
@@ -666,7 +674,7 @@ namespace MonoDevelop.MonoMac
 				new NSLayoutConstraint [] {
 					textFiled.ConstraintTo (view, (l,r) => l.Top == r.Top + 6),
 					textFiled.ConstraintTo (view, (l,r) => l.Left == r.Left + 10),
-					textFiled.ConstraintTo (view, (l,r) => l.Right == r.Right + 10),
+					textFiled.ConstraintTo (view, (l,r) => l.Right == r.Right - 10),
 
 				}.DoConstraints (view);
 
@@ -674,7 +682,8 @@ namespace MonoDevelop.MonoMac
 					imagesView.ConstraintTo (textFiled, (l,r) => l.Top == r.Bottom + 5),
 					imagesView.ConstraintTo (view, (l,r) => l.Left == r.Left + 5),
 					imagesView.ConstraintTo (view, (l,r) => l.Right == r.Right - 5),
-					imagesView.ConstraintTo (top, (l,r) => l.Bottom == r.Bottom + 5),
+					// With no icons the list has no height of its own.
+					top == null ? imagesView.ConstraintTo (null, (l,r) => l.Height == 0) : imagesView.ConstraintTo (top, (l,r) => l.Bottom == r.Bottom + 5),
 
 				}.DoConstraints (view);
 

@@ -272,7 +272,7 @@ namespace MonoDevelop.MonoMac {
 				// Read from the built bundle, so the app must be built before archiving.
 				var plist = PDictionary.FromFile (configuration.AppDirectory.Combine ("Contents", "Info.plist"));
 				// May be null; then re-signing is skipped and no SigningIdentity key is written.
-				var identity = GetSigningIdentity (configuration.AppDirectory.Combine ("embedded.provisionprofile"));
+				var identity = GetSigningIdentity (configuration.AppDirectory.Combine ("Contents", "embedded.provisionprofile"));
 
 				// copy app
 				var outputAppDir = archiveDir.Combine ("Products", "Applications", configuration.AppDirectory.FileName);

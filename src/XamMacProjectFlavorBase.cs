@@ -254,7 +254,7 @@ namespace MonoDevelop.MonoMac
 				var plist = PDictionary.FromFile (cfg.AppDirectory.Combine ("Contents", "Info.plist"));
 				// The signing identity is read from the built bundle's embedded profile before the
 				// copy; null means the app is archived unsigned.
-				var signingIdentity = GetSigningIdentity (cfg.AppDirectory.Combine ("embedded.provisionprofile"));
+				var signingIdentity = GetSigningIdentity (cfg.AppDirectory.Combine ("Contents", "embedded.provisionprofile"));
 
 				var archivedAppDir = archiveDir.Combine ("Products", "Applications", cfg.AppDirectory.FileName);
 				MacUtils.Ditto (cfg.AppDirectory, archivedAppDir);

@@ -23,12 +23,9 @@ public class PublishTests
 		plist.Add ("CFBundleIdentifier", new PString ("com.sample.app"));
 		plist.Add ("CFBundleName", new PString ("App"));
 		plist.Save (Path.Combine (app, "Contents", "Info.plist"), false, false);
-		if (signed) {
-			// the names the archive step and the profile page read the embedded profile under
-			var profile = Path.Combine (Environment.GetEnvironmentVariable ("XAMMAC_PROFILES_DIR"), "sample-developer-id.provisionprofile");
-			File.Copy (profile, Path.Combine (app, "embedded.provisionprofile"));
-			File.Copy (profile, Path.Combine (app, "embedded.mobileprovision"));
-		}
+		if (signed) // where a Mac app bundle embeds its profile
+			File.Copy (Path.Combine (Environment.GetEnvironmentVariable ("XAMMAC_PROFILES_DIR"), "sample-developer-id.provisionprofile"),
+				Path.Combine (app, "Contents", "embedded.provisionprofile"));
 		return project;
 	}
 
@@ -69,6 +66,21 @@ public class PublishTests
 		var output = Path.Combine (Host.Folder (), "App.pkg");
 		Assert.True (PublishWith ("XAMMAC_PROFILES_DIR", Host.Folder (), project, output));
 		Assert.True (File.Exists (output));
+	}
+
+	[Fact]
+	public void ProfilePageGivesTheIdentitiesItShowsToThePublisher ()
+	{
+		Assert.True (Program.Run (new [] { "archive", BuiltApp () }));
+		var archive = new Xamarin.Ide.Mac.XcodeProjectArchive (Directory.GetDirectories (archives, "*.xcarchive", SearchOption.AllDirectories).Single ());
+		var channel = new MonoDevelop.MonoMac.InstallerDistributionChannel ();
+		using (var publisher = (MonoDevelop.MonoMac.MacPublisher) channel.CreatePublisher (archive)) {
+			// a later visit, after both selections were cleared: the page shows the first rows
+			publisher.Identity = publisher.InstallerIdentity = null;
+			publisher.GetPages (new Xamarin.Ide.Publishing.DistributionWizardController (archive, channel)) [0].GetControl ();
+			Assert.Same (publisher.AvailableIdentities [0], publisher.Identity);
+			Assert.Same (publisher.AvailableInstallerIdentities [0], publisher.InstallerIdentity);
+		}
 	}
 
 	[Fact]

@@ -181,13 +181,6 @@ namespace MonoDevelop.MonoMac
 		/// </summary>
 		void UpdateAssemblyContext ()
 		{
-			// Mobile projects keep their current context while the header is read; only full
-			// framework targets are rebuilt here.
-			if (Project.TargetFramework.Id.Identifier == DefaultTargetFramework.Identifier) {
-				// TargetFramework set to Xamarin.Mac version (i.e. Mobile).
-				return;
-			}
-
 			UpdateAssemblyContext (Project.TargetFramework);
 		}
 
@@ -208,8 +201,7 @@ namespace MonoDevelop.MonoMac
 				return;
 			}
 
-			// Must be a regular .NET framework.
-			EnsureProjectTargetFrameworkWillChange ();
+			// Must be a regular .NET framework, which the project keeps.
 			UpdateAssemblyContextForUnsupportedFullFramework ();
 		}
 
@@ -376,11 +368,8 @@ namespace MonoDevelop.MonoMac
 
 		void DefaultRuntimeChanged (object sender, EventArgs e)
 		{
-			// Xamarin.Mac targets do not depend on the default runtime, so a runtime change leaves
-			// them alone.
-			if (Project.TargetFramework.Id.Identifier == DefaultTargetFramework.Identifier)
-				return;
-
+			// Every context but the full framework's holds the runtime's assemblies, so each is
+			// rebuilt for the new runtime.
 			var framework = Project.TargetFramework;
 			UpdateAssemblyContext (Project.TargetFramework);
 

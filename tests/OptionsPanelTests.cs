@@ -85,6 +85,7 @@ public class OptionsPanelTests
 		project = Program.Open (project.FileName);
 		Assert.True (project.GetFlavor<XamMac2ProjectFlavor> ().UseXamMacFullFramework);
 		Assert.Equal ("Xamarin.Mac", project.TargetFramework.Id.Identifier);
+		Assert.Contains (project.AssemblyContext.Contexts, c => c is XamMacFullFrameworkAssemblyContext);
 		panel = Program.OptionsPanel (project, "framework", "Debug");
 		var modern = Find<RadioButton> (Show (panel), "Modern");
 		Assert.False (modern.Active);

@@ -21,8 +21,7 @@ namespace MonoDevelop.MonoMac
 	public class MacAppIconsWidget : BasePlistEditorWidget
 	{
 		/// <summary>
-		/// Sorted list of .appiconset directories at construction; later additions are appended
-		/// unsorted.
+		/// The .appiconset directories, sorted again by each refresh of the combo.
 		/// </summary>
 		readonly List<FilePath>	catalogs;
 
@@ -183,6 +182,7 @@ namespace MonoDevelop.MonoMac
 			string display;
 
 			model.Clear ();
+			catalogs.Sort ();
 
 			foreach (var catalog in catalogs) {
 				var collection = GetAssetsDirectory (catalog);
@@ -313,10 +313,11 @@ namespace MonoDevelop.MonoMac
 					continue;
 
 				// Only sets already listed under the old name are moved; a renamed file that was
-				// not known is ignored.
-				var dir = GetAssetCatalogDirectory (args.OldName);
+				// not known is ignored. The names are made project-relative like the listed sets.
+				var oldName = args.OldName.ToRelative (ProjectFlavor.Project.BaseDirectory);
+				var dir = GetAssetCatalogDirectory (oldName);
 				if (!dir.IsNullOrEmpty && catalogs.Contains (dir)) {
-					if (dir.FileName.ToLowerInvariant () == "contents.json") {
+					if (oldName.FileName.ToLowerInvariant () == "contents.json") {
 						// Keeps the selection on the set when a selected set is renamed.
 						if (selected == dir) {
 							selected = FilePath.Null;
@@ -327,10 +328,10 @@ namespace MonoDevelop.MonoMac
 						changed = true;
 					}
 
-					if (policy.IsInsideAssetsFolder (args.NewName)) {
-						dir = GetAssetCatalogDirectory (args.NewName);
+					if (policy.IsInsideAssetsFolder (file.ProjectVirtualPath)) {
+						dir = GetAssetCatalogDirectory (file.ProjectVirtualPath);
 						if (!dir.IsNullOrEmpty && !catalogs.Contains (dir) &&
-							dir.FileName.ToLowerInvariant () == "contents.json") {
+							file.ProjectVirtualPath.FileName.ToLowerInvariant () == "contents.json") {
 							if (wasSelected)
 								selected = dir;
 

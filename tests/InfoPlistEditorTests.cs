@@ -11,6 +11,7 @@ using Xunit;
 public class InfoPlistEditorTests
 {
 	string file;
+	MonoDevelop.Projects.DotNetProject project;
 
 	/// <summary>The editor widgets for a copy of the sample project's Info.plist (with its icon Resources/Doc.png), or again for the saved file.</summary>
 	List<Gtk.Widget> OpenEditor (bool again = false)
@@ -20,7 +21,8 @@ public class InfoPlistEditorTests
 		Directory.CreateDirectory (Path.Combine (dir, "Resources"));
 		new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 16, 16).Save (Path.Combine (dir, "Resources", "Doc.png"), "png");
 		file = Path.Combine (dir, "Info.plist");
-		return Program.PlistWidgets (Program.Open (Path.Combine (dir, "App.csproj")), file, PDictionary.FromFile (file));
+		project = Program.Open (Path.Combine (dir, "App.csproj"));
+		return Program.PlistWidgets (project, file, PDictionary.FromFile (file));
 	}
 
 	PDictionary Saved => PDictionary.FromFile (file);
@@ -88,6 +90,13 @@ public class InfoPlistEditorTests
 		combo.Active = 1;
 		Assert.Equal ("Assets.xcassets/AppIcon.appiconset", Saved.GetAppIconAssets ());
 		Assert.False (Saved.ContainsKey ("CFBundleIconFiles"));
+
+		// renaming the chosen set moves the choice with it
+		var contents = project.Files.Single (f => f.BuildAction == "ImageAsset");
+		project.RenameFile (contents, project.BaseDirectory.Combine ("Assets.xcassets", "Sky.appiconset", "Contents.json"));
+		Assert.Equal ("Assets.xcassets/Sky.appiconset", Saved.GetAppIconAssets ());
+		combo.GetActiveIter (out iter);
+		Assert.Equal ("Sky", combo.Model.GetValue (iter, 1));
 	}
 
 	[Fact]

@@ -45,6 +45,17 @@ public class EntitlementsEditorTests : IDisposable
 	}
 
 	[Fact]
+	public void AnUnreadableEntitlementsFileIsReportedAndKept ()
+	{
+		var file = Host.NewProject ("app");
+		var entitlements = Path.Combine (Path.GetDirectoryName (file), "Entitlements.plist");
+		File.WriteAllText (entitlements, "not a plist");
+		new MacEntitlementPropertiesWidget (Program.Open (file).GetFlavor<XamMacProjectFlavorBase> (), new PDictionary ());
+		Assert.Equal ("not a plist", File.ReadAllText (entitlements));
+		Assert.Contains ("The entitlements file could not be read.", MonoDevelop.Ide.MessageService.Errors);
+	}
+
+	[Fact]
 	public void SandboxOptionsAreWrittenAndDisablingRemovesThem ()
 	{
 		var file = Host.NewProject ("app");

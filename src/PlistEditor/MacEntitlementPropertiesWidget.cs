@@ -18,6 +18,7 @@ using Mono.Unix;
 using MonoDevelop.Core;
 using MonoDevelop.Projects;
 using MonoDevelop.MacDev.PlistEditor;
+using MonoDevelop.Ide;
 using MonoDevelop.Ide.Gui.Dialogs;
 using Xamarin.MacDev;
 
@@ -462,12 +463,17 @@ namespace MonoDevelop.MonoMac.PlistEditor
 				UpdateEntitlementsSensitivity (true);
 				var plPath = Project.BaseDirectory.Combine (EntitlementsFileName);
 				PDictionary plist;
+				bool unreadable = false;
 				try {
-					// A missing or unreadable file both end up as null and are replaced by a
-					// default.
+					// A missing file ends up as null and is replaced by a default. A file that
+					// exists but cannot be read is reported and kept: the default is then shown
+					// but not saved over it.
 					plist = PDictionary.FromFile (plPath);
-				} catch (Exception) {
+				} catch (Exception ex) {
 					plist = null;
+					unreadable = File.Exists (plPath);
+					if (unreadable)
+						MessageService.ShowError (Catalog.GetString ("The entitlements file could not be read."), ex);
 				}
 
 				if (plist == null) {
@@ -485,7 +491,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 					plist.SetiCloudContainers (containers);
 					// The path is set before Settings, so the setter's refresh writes the new
 					// default file to disk.
-					SettingsPath = plPath;
+					SettingsPath = unreadable ? null : plPath;
 					Settings = plist;
 				} else {
 					// Settings is set before the path here, so loading an existing file does not

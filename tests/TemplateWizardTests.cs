@@ -47,6 +47,16 @@ public class TemplateWizardTests
 	}
 
 	[Fact]
+	public void APageWithTheDockNameCheckedOpensItsTextBox ()
+	{
+		Host.Gtk ();
+		var wizard = (TemplateWizard) AddinManager.GetExtensionNodes<TypeExtensionNode> ("/MonoDevelop/Ide/ProjectTemplateWizards").First ().CreateInstance ();
+		var page = (MonoDevelop.MonoMac.Templating.MonoMacProjectTemplateWizardPage) wizard.GetPage (0);
+		page.IsAssemblyNameChecked = true;
+		Assert.True (Program.Find ((Gtk.Widget) page.GetNativeWidget<Gtk.Widget> (), "assemblyNameTextBox").Sensitive);
+	}
+
+	[Fact]
 	public void EmptyNameIsRefused ()
 	{
 		Host.Gtk ();

@@ -208,11 +208,12 @@ namespace MonoDevelop.MonoMac.Templating
 			backgroundImageView.WizardPage = wizardPage;
 			organizationTextBox.Text = wizardPage.OrganizationIdentifier;
 			// Setting Active fires Clicked only when the value actually changes. Build starts
-			// these checkboxes as active, so a false value from the page toggles them and updates
-			// the sensitivity of the matching text box. A true value leaves the text box disabled,
-			// the state set in the constructor.
+			// these checkboxes as active, so a true value from the page fires nothing: the text
+			// boxes are made to follow their checkbox here.
 			assemblyNameCheckButton.Active = wizardPage.IsAssemblyNameChecked;
 			nsdocumentCheckButton.Active = wizardPage.IsNSDocumentChecked;
+			assemblyNameTextBox.Sensitive = assemblyNameCheckButton.Active;
+			nsdocumentTextBox.Sensitive = nsdocumentCheckButton.Active;
 			nsdocumentTextBox.Text = wizardPage.NSDocumentExtensionName;
 			LoadTargets ();
 		}
@@ -762,11 +763,10 @@ namespace MonoDevelop.MonoMac.Templating
 			void DrawText ()
 			{
 				int w, h;
-				// Vertical offset centres the background image inside the allocation, e.g.
-				// allocation 500 high and image 400 high gives (500 - 400) / 2 = 50. Horizontal
-				// offset is the full spare width, since the image is aligned to the right edge
-				// (Xalign = 1), so 600 wide and 450 wide gives 150.
-				int offsetHeight = ((int)Allocation.Height - (int) Image.Height) / 2;
+				// Both offsets are the full spare size, since the image is aligned to the bottom
+				// right corner (Xalign = Yalign = 1): allocation 500 high and image 400 high gives
+				// 100, and 600 wide and 450 wide gives 150.
+				int offsetHeight = (int)Allocation.Height - (int) Image.Height;
 				int offsetWidth = (int) Allocation.Width - (int) Image.Width;
 				
 				using (var layout = new Pango.Layout (PangoContext)) {

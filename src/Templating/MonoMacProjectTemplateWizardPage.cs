@@ -248,7 +248,7 @@ namespace MonoDevelop.MonoMac.Templating
 		public IEnumerable<string> GetTargets ()
 		{
 			return targets.Select (target => string.Format ("{0} {1} {2}",
-				(target.Version[1] < 12 ? "OS X" : "macOS"),
+				(target.Version[0] == 10 && target.Version[1] < 12 ? "OS X" : "macOS"),
 				MacOSXSdkVersion.VersionName (target),
 				target));
 		}

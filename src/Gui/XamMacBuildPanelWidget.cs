@@ -362,7 +362,7 @@ namespace MonoDevelop.MonoMac.Gui {
 			// it would never see a difference.
 			if ((includeMonoRuntimeCheckButton != null && config.IncludeMonoRuntime != includeMonoRuntimeCheckButton.Active) || 
 			    config.MonoBundlingExtraArgs != NullIfEmpty (mmpExtraArgsEntry.Text) || 
-			    (int)config.LinkMode != linkerBehaviorComboBox.Active) {
+			    config.LinkMode != ActiveLinkMode) {
 				// For XamMac2 projects any such difference deletes the output. For other projects
 				// the GC settings (ref counting or SGen) must also have changed.
 				if (!(project is XamMac2ProjectFlavor) && (config.UseRefCounting != useRefCountCheckButton.Active || config.UseSGen != useSGenCheckButton.Active) || project is XamMac2ProjectFlavor) {

@@ -215,7 +215,8 @@ namespace MonoDevelop.MonoMac.Gui
 				UpdateProfiles ();
 			};
 			appSigningProvisionCombo.Changed += (o, e) => {
-				if (!suppressSelectionSnapshot)
+				// With no identity selected there is no key to record the choice under.
+				if (!suppressSelectionSnapshot && appSigningIdentityCombo.SelectedName != null)
 					profileSelections[appSigningIdentityCombo.SelectedName] = appSigningProvisionCombo.SelectedName;
 			};
 

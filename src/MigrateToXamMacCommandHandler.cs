@@ -32,11 +32,13 @@ namespace MonoDevelop.MonoMac
 			msbuildProject.Save (project.Project.FileName);
 
 			using (var pm = IdeApp.Workbench.ProgressMonitors.GetProjectLoadProgressMonitor (true)) {
-				// The reset runs only if ReloadItem returns normally; an exception leaves the flag
-				// set.
+				// The flag is reset even when ReloadItem throws.
 				MonoMacToXamMacProjectMigrationHandler.SkipNagTimeCheck = true;
-				project.Project.ParentFolder.ReloadItem (pm, project.Project);
-				MonoMacToXamMacProjectMigrationHandler.SkipNagTimeCheck = false;
+				try {
+					project.Project.ParentFolder.ReloadItem (pm, project.Project);
+				} finally {
+					MonoMacToXamMacProjectMigrationHandler.SkipNagTimeCheck = false;
+				}
 			}
 		}
 	}

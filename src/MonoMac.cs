@@ -505,7 +505,7 @@ namespace MonoDevelop.MonoMac
 					
 					// An existing stub is deleted from disk and dropped from the project; a
 					// library whose stub is already gone is skipped.
-					var file = Files.GetFileWithVirtualPath (meta);
+					var file = Files.GetFileWithVirtualPath (meta.ToRelative (BaseDirectory));
 					if (file != null) {
 						if (File.Exists (file.FilePath))
 							File.Delete (file.FilePath);

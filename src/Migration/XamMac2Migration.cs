@@ -46,6 +46,7 @@ namespace MonoDevelop.MonoMac.Migration
 			FixupImports ();
 			FixupProjectTypeGuids ();
 			FixupTargetFramework ();
+			FixupLinkModeOnConfigurations ();
 			FixupReferences ();
 			FixupInterfaceDefinitions ();
 			// Runs a second time after references and interface definitions change, so the global

@@ -1,4 +1,4 @@
-// Issue 6 jobs: the entitlements pages, run from the host's entitlements command, write Entitlements.plist and the project.
+// Tests: the entitlements pages, run from the host's entitlements command, write Entitlements.plist and the project.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 5 jobs: the Info.plist editor widgets, found through the manifest, show the file's values and save each edit.
+// Tests: the Info.plist editor widgets, found through the manifest, show the file's values and save each edit.
 using System;
 using System.Collections.Generic;
 using System.IO;

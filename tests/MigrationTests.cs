@@ -1,4 +1,4 @@
-// Issue 8 jobs: an old MonoMac project is offered migration on open and by the migrate command; the upsell without the SDK.
+// Tests: an old MonoMac project is offered migration on open and by the migrate command; the upsell without the SDK.
 using System;
 using System.IO;
 using System.Linq;

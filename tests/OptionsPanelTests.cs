@@ -1,4 +1,4 @@
-// Issue 4 jobs: the Build, Signing and Framework options panels load a configuration and store it into the project file.
+// Tests: the Build, Signing and Framework options panels load a configuration and store it into the project file.
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;

@@ -1,4 +1,4 @@
-// Issue 3 jobs: projects of each kind open and are created with their defaults; run gates; conditions; about and feedback.
+// Tests: projects of each kind open and are created with their defaults; run gates; conditions; about and feedback.
 using System;
 using System.IO;
 using System.Linq;

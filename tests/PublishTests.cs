@@ -1,4 +1,4 @@
-// Issue 9 jobs: a built app archived; each distribution channel publishing the archive; the signing page's paths.
+// Tests: a built app archived; each distribution channel publishing the archive; the signing page's paths.
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -1,4 +1,4 @@
-// Issue 7 jobs: the new-project wizard page fills the template parameters; the project and Info.plist it creates carry them.
+// Tests: the new-project wizard page fills the template parameters; the project and Info.plist it creates carry them.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 10 jobs: the flavors' Xcode trackers (frameworks, storyboard custom classes); the purchase command outside a trial.
+// Tests: the flavors' Xcode trackers (frameworks, storyboard custom classes); the purchase command outside a trial.
 using System;
 using System.IO;
 using System.Linq;

@@ -87,7 +87,7 @@ namespace MonoDevelop.MonoMac
 		{
 			// Only the first application in the archive is used. First throws if the archive holds
 			// none.
-			var app = (XcodeApplicationArchive)project.Applications.First ();
+			var app = project.Applications.First ();
 			var dialog = new SelectFileDialog (TranslationCatalog.GetString ("Output app file"), FileChooserAction.Save) {
 				InitialFileName = Path.GetFileName (app.Path.FileName)
 			};

@@ -169,7 +169,7 @@ namespace MonoDevelop.MonoMac
 
 		FilePath GetSelectedAssetCatalog ()
 		{
-			return (FilePath) PList.GetAppIconAssets ();
+			return PList.GetAppIconAssets ();
 		}
 
 		void RefreshAssetCatalogs (FilePath selected)

@@ -25,7 +25,7 @@ namespace MonoDevelop.MonoMac
 						var reason = MacOSXSdks.XamMac.SdkNotInstalledReason;
 						// Prefer the SDK's own reason and use the generic text only when none is
 						// given.
-						return !string.IsNullOrEmpty (reason) ? reason : $"Not Installed";
+						return !string.IsNullOrEmpty (reason) ? reason : "Not Installed";
 					}
 					var buildInfo = new StringBuilder ();
 					buildInfo.AppendFormat ("Version: {0}", Version);
@@ -42,7 +42,7 @@ namespace MonoDevelop.MonoMac
 					}
 					return buildInfo.ToString ();
 				} catch {
-					return $"Not Installed";
+					return "Not Installed";
 				}
 			}
 		}

@@ -97,7 +97,7 @@ namespace MonoDevelop.MonoMac
 			// The last reminder time is read only when Xamarin.Mac is not installed, because only
 			// the upsell dialog is rate limited. If nothing parses, lastUpsellDt stays
 			// DateTime.MinValue and the 30-minute check passes.
-			var lastUpsellTime = default (string);
+			string lastUpsellTime = null;
 			if (monitor.CurrentSolution != null && !MacOSXSdks.XamMac.IsInstalled) {
 				await monitor.CurrentSolution.LoadUserProperties ();
 				lastUpsellTime = monitor.CurrentSolution.UserProperties.GetValue<string> (LAST_XAMMAC_NAG_TIME);

@@ -641,7 +641,7 @@ namespace MonoDevelop.MonoMac
 						Image = array.GetItem<NSImage> (1),
 						TranslatesAutoresizingMaskIntoConstraints = false
 					};
-					var imageLabel = new NSTextField { StringValue = (NSString)array.GetItem <NSString>(0), Bezeled = false, DrawsBackground = false, Editable = false, Selectable = false, TranslatesAutoresizingMaskIntoConstraints = false };
+					var imageLabel = new NSTextField { StringValue = array.GetItem <NSString>(0), Bezeled = false, DrawsBackground = false, Editable = false, Selectable = false, TranslatesAutoresizingMaskIntoConstraints = false };
 					imageLabel.Font = new NSFontManager ().ConvertFont (imageLabel.Font, 11);
 
 					imagesView.AddSubview (imageView);
@@ -773,7 +773,7 @@ namespace MonoDevelop.MonoMac
 				var rowView = view.GetRowView (row, false);
 				if (rowView == null)
 					rowView = new Xamarin.Ide.Components.ThemedNSTableRowView ();
-				return (NSTableRowView)rowView;
+				return rowView;
 			}
 
 			[Export ("tableView:viewForTableColumn:row:")]
@@ -793,7 +793,7 @@ namespace MonoDevelop.MonoMac
 					result.Identifier = "TextField";
 				}
 
-				var val = (NSObject)view.DataSource.GetObjectValue (view, column, row);
+				var val = view.DataSource.GetObjectValue (view, column, row);
 				result.StringValue = val as NSString;
 
 				return result;
@@ -820,7 +820,7 @@ namespace MonoDevelop.MonoMac
 						result.Identifier = "EntitlementsField";
 					}
 
-					var value = (NSObject)view.DataSource.GetObjectValue (view, column, row);
+					var value = view.DataSource.GetObjectValue (view, column, row);
 					result.Entitlements = value as NSArray;
 					return result;
 				}
@@ -987,7 +987,7 @@ namespace MonoDevelop.MonoMac
 				case "com.apple.developer.ubiquity-container-identifiers":
 					yield break;
 				case "application-identifier":
-					var appId = ((PValueObject<string>) (PString) ent.Value).Value;
+					var appId = ((PString) ent.Value).Value;
 					// An application identifier with exactly one dot that ends in ".*" is a
 					// wildcard, like "ABCDE.*". It adds no icons. Anything else, like
 					// "ABCDE.com.app", adds both Game Center and In-App Purchase.

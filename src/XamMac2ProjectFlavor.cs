@@ -29,7 +29,7 @@ namespace MonoDevelop.MonoMac
 
 		public static readonly TargetFramework XMProvided45Framework					= TargetFramework.FromFrameworkDirectory (
 			TargetFrameworkMoniker.NET_4_5,
-			new FilePath ("/Library/Frameworks/Xamarin.Mac.framework/Versions/Current/lib/mono/4.5/"));
+			new FilePath (XMProvided45Location));
 		
 		const string XMProvided45Location												= "/Library/Frameworks/Xamarin.Mac.framework/Versions/Current/lib/mono/4.5/";
 		private static readonly IAssemblyContext XMFullFrameworkAssemblyContext			= CreateXMFullAssemblyContext ();
@@ -169,8 +169,7 @@ namespace MonoDevelop.MonoMac
 			if (check != null)
 				return check;
 
-			var build = await base.OnBuild (monitor, configuration, context);
-			return build;
+			return await base.OnBuild (monitor, configuration, context);
 		}
 
 		#region Assembly context management.

@@ -462,7 +462,7 @@ namespace MonoDevelop.MonoMac
 				if (conf.DebugSymbols) {
 					var mdb = Project.TargetRuntime.GetAssemblyDebugInfoFile (assembly.Location);
 					if (File.Exists (mdb))
-						list.Add ((FilePath) mdb);
+						list.Add (mdb);
 				}
 			}
 		}

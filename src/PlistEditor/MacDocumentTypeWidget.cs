@@ -388,7 +388,7 @@ namespace MonoDevelop.MonoMac.PlistEditor {
 		{
 			roleCombo.Changed -= RoleChanged;
 			try {
-				var role = Plist.Get<PString> (CFBundleTypeRole) as PValueObject;
+				var role = Plist.Get<PString> (CFBundleTypeRole);
 				
 				Role parsedRole;
 				// A missing, empty or unrecognised role shows as None, and nothing is written

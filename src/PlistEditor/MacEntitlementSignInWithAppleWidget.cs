@@ -8,10 +8,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 	{
 		protected override string Platform => "Mac";
 
-		/// <summary>
-		/// The cast throws InvalidCastException for a project that is not a MacProjectFlavor.
-		/// </summary>
-		public MacEntitlementSignInWithAppleWidget (XamMacProjectFlavorBase project, PDictionary entitlements) : base ((MacProjectFlavor)project, entitlements)
+		public MacEntitlementSignInWithAppleWidget (XamMacProjectFlavorBase project, PDictionary entitlements) : base (project, entitlements)
 		{		
 		}
 	}

@@ -321,7 +321,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 		{
 			ProjectFile icon = null;
 			if (iconEntry.SelectedFile != null)
-				icon = Project.GetProjectFile ((string)iconEntry.SelectedFile);
+				icon = Project.GetProjectFile (iconEntry.SelectedFile);
 
 			Plist.Changed -= PlistChanged;
 			try {

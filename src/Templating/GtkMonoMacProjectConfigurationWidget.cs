@@ -766,8 +766,8 @@ namespace MonoDevelop.MonoMac.Templating
 				// Both offsets are the full spare size, since the image is aligned to the bottom
 				// right corner (Xalign = Yalign = 1): allocation 500 high and image 400 high gives
 				// 100, and 600 wide and 450 wide gives 150.
-				int offsetHeight = (int)Allocation.Height - (int) Image.Height;
-				int offsetWidth = (int) Allocation.Width - (int) Image.Width;
+				int offsetHeight = Allocation.Height - (int) Image.Height;
+				int offsetWidth = Allocation.Width - (int) Image.Width;
 				
 				using (var layout = new Pango.Layout (PangoContext)) {
 					layout.SetMarkup ($"<span font='Helvetica Neue Bold 14' foreground='#000000' letter_spacing='430'>{WizardPage.GetAppIconLabel ()}</span>");

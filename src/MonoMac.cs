@@ -435,10 +435,10 @@ namespace MonoDevelop.MonoMac
 		{
 			// The binding-specific configuration is created first, then filled from the base
 			// configuration for the same name.
-			var img = new MacBindingProjectConfiguration (name);
+			var conf = new MacBindingProjectConfiguration (name);
 			//overwrite with platform defaults
-			img.CopyFrom (base.CreateConfiguration (name));
-			return img;
+			conf.CopyFrom (base.CreateConfiguration (name));
+			return conf;
 		}
 
 		protected override void OnFileAddedToProject (ProjectFileEventArgs e)

@@ -418,11 +418,11 @@ namespace MonoDevelop.MonoMac {
 
 		protected override void OnExecute (IProgressMonitor monitor, ExecutionContext context, ConfigurationSelector configuration)
 		{
-			var configuration2 = (MonoMacProjectConfiguration) GetConfiguration (configuration);
+			var conf = (MonoMacProjectConfiguration) GetConfiguration (configuration);
 
 			// Without the built bundle nothing runs; Gtk.Application.Invoke queues the error
 			// dialog onto the GTK main loop.
-			if (!Directory.Exists (configuration2.AppDirectory)) {
+			if (!Directory.Exists (conf.AppDirectory)) {
 				Gtk.Application.Invoke(delegate
 				{
 					MessageService.ShowError (GettextCatalog.GetString ("The application has not been built."));

@@ -49,7 +49,7 @@ namespace MonoDevelop.MonoMac.Gui {
 			// Installer packaging is offered only if a productbuild executable is found on PATH.
 			var ShowInstaller = !String.IsNullOrEmpty (GetProgramPath ("productbuild"));
 
-			Option symbolizeOption = null;
+			Option sgenOption = null;
 			Option refCountingOption = null;
 			Option profilingOption = null;
 			Option httpClientOption = null;
@@ -74,7 +74,7 @@ namespace MonoDevelop.MonoMac.Gui {
 			// SGen and ref-counting options are shown only for non-XamMac2 projects. XamMac2
 			// projects may show profiling instead, depending on licensing.
 			if (!(project is XamMac2ProjectFlavor)) {
-				symbolizeOption = new Option {
+				sgenOption = new Option {
 					Tooltip = TranslationCatalog.GetString ("The Simple Generational GC (SGen-GC) is the new garbage collector available in Mono and is often faster than the old Boehm garbage collector."),
 					HorizontalAttachOptions = AttachOptions.Fill,
 					Widget = useSGenCheckButton,
@@ -199,7 +199,7 @@ namespace MonoDevelop.MonoMac.Gui {
 						httpClientOption,
 						aotCompilerOption,
 						aotOptions,
-						symbolizeOption,
+						sgenOption,
 						refCountingOption,
 						profilingOption,
 						concurrentGCOption,

@@ -282,9 +282,9 @@ namespace MonoDevelop.MonoMac.Gui
 
 		static int AddMatchingCerts (SigningIdentityCombo combo, IList<X509Certificate2> certs, CertificateName certName)
 		{
-			// Despite its name, this flag is true once the separator has been added, so each group
+			// This flag is true once the separator has been added, so each group
 			// gets at most one separator and an empty group gets none.
-			bool first = false;
+			bool separatorAdded = false;
 			int certificateCount = 0;
 
 			foreach (var cert in certs) {
@@ -294,9 +294,9 @@ namespace MonoDevelop.MonoMac.Gui
 				if (!commonName.StartsWith (certName.Prefix, StringComparison.Ordinal) || commonName [certName.Prefix.Length] != ':')
 					continue;
 
-				if (!first) {
+				if (!separatorAdded) {
 					combo.AddSeparator ();
-					first = true;
+					separatorAdded = true;
 				}
 
 				// Strips the markup tags and the " (Automatic)" suffix, then appends the text

@@ -277,9 +277,9 @@ namespace MonoDevelop.MonoMac.Migration
 
 				// When a group has no InterfaceDefinition with an Include, the items are removed
 				// and nothing is re-added to it.
-				bool hasChildren = defns.Count == 0;
+				bool noDefinitionsLeft = defns.Count == 0;
 				while (toRemove.Count > 0)
-					msbuild.RemoveItem (toRemove.Dequeue (), hasChildren);
+					msbuild.RemoveItem (toRemove.Dequeue (), noDefinitionsLeft);
 
 				// Re-added items with Include only, in their original order, so any metadata on
 				// the old items is dropped.

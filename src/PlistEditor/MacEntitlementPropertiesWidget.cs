@@ -160,7 +160,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 			var plPath = Project.BaseDirectory.Combine (EntitlementsFileName);
 
 			var hasEntitlements = false;
-			foreach (MonoMacProjectConfiguration conf in this.Project.Configurations.Cast<MonoMacProjectConfiguration> ()) {
+			foreach (MonoMacProjectConfiguration conf in this.Project.Configurations) {
 				if (conf.CodeSignEntitlements == plPath) {
 					hasEntitlements = true;
 					break;
@@ -481,12 +481,12 @@ namespace MonoDevelop.MonoMac.PlistEditor
 					// "$(TeamIdentifierPrefix)com.example.app" and one container with the same
 					// value; with no identifier the containers array stays empty and
 					// OnSettingsChanged then removes it.
-					string idPath = InfoPlist.GetCFBundleIdentifier ();
+					string bundleId = InfoPlist.GetCFBundleIdentifier ();
 					var containers = new PArray ();
 					plist = new PDictionary ();
-					if (!string.IsNullOrEmpty (idPath)) {
-						plist.SetiCloudKeyValueStore (iCloudKeyValueStorePrefix + idPath);
-						containers.Add (new PString (iCloudKeyValueStorePrefix + idPath));
+					if (!string.IsNullOrEmpty (bundleId)) {
+						plist.SetiCloudKeyValueStore (iCloudKeyValueStorePrefix + bundleId);
+						containers.Add (new PString (iCloudKeyValueStorePrefix + bundleId));
 					}
 					plist.SetiCloudContainers (containers);
 					// The path is set before Settings, so the setter's refresh writes the new

@@ -43,7 +43,7 @@ namespace MonoDevelop.MonoMac
 
 		public string Description {
 			get {
-				return TranslationCatalog.GetString ("Save to disk");
+				return GettextCatalog.GetString ("Save to disk");
 			}
 		}
 
@@ -88,7 +88,7 @@ namespace MonoDevelop.MonoMac
 			// Only the first application in the archive is used. First throws if the archive holds
 			// none.
 			var app = project.Applications.First ();
-			var dialog = new SelectFileDialog (TranslationCatalog.GetString ("Output app file"), FileChooserAction.Save) {
+			var dialog = new SelectFileDialog (GettextCatalog.GetString ("Output app file"), FileChooserAction.Save) {
 				InitialFileName = Path.GetFileName (app.Path.FileName)
 			};
 			var analyticsProperties = new Dictionary<string, object> () { 
@@ -123,7 +123,7 @@ namespace MonoDevelop.MonoMac
 		}
 
 		public string PublishPageTitle {
-			get { return TranslationCatalog.GetString ("Publish as Application"); }
+			get { return GettextCatalog.GetString ("Publish as Application"); }
 		}
 
 		public string PublishPageDescription {
@@ -136,19 +136,19 @@ namespace MonoDevelop.MonoMac
 
 		public string PublishPageButtonText {
 			get {
-				return TranslationCatalog.GetString ("Publish and Save");
+				return GettextCatalog.GetString ("Publish and Save");
 			}
 		}
 
 		public string SuccessfulPublicationMessage {
 			get {
-				return TranslationCatalog.GetString ("Your app has been published and saved to disk.");
+				return GettextCatalog.GetString ("Your app has been published and saved to disk.");
 			}
 		}
 
 		public string SuccessfulPublicationActionLabel {
 			get {
-				return TranslationCatalog.GetString ("Reveal in Finder");
+				return GettextCatalog.GetString ("Reveal in Finder");
 
 			}
 		}

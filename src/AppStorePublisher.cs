@@ -45,7 +45,7 @@ namespace MonoDevelop.MonoMac
 
 		public string Description {
 			get {
-				return TranslationCatalog.GetString ("Save to disk");
+				return GettextCatalog.GetString ("Save to disk");
 			}
 		}
 
@@ -98,7 +98,7 @@ namespace MonoDevelop.MonoMac
 		public override Task<PublishResult> PublishAsync (ProgressMonitor progressMonitor)
 		{
 			PublishResult result;
-			var dialog = new SelectFileDialog (TranslationCatalog.GetString ("Output pkg file"), FileChooserAction.Save) {
+			var dialog = new SelectFileDialog (GettextCatalog.GetString ("Output pkg file"), FileChooserAction.Save) {
 				InitialFileName = Path.GetFileName (Project.SolutionName + ".pkg")
 			};
 			var analyticsProperties = new Dictionary<string, object> () {
@@ -136,7 +136,7 @@ namespace MonoDevelop.MonoMac
 		}
 
 		public override string PublishPageTitle {
-			get { return TranslationCatalog.GetString ("Publish as App Store Installer"); }
+			get { return GettextCatalog.GetString ("Publish as App Store Installer"); }
 		}
 
 		public override string PublishPageDescription {
@@ -145,13 +145,13 @@ namespace MonoDevelop.MonoMac
 
 		public override string PublishPageButtonText {
 			get {
-				return TranslationCatalog.GetString ("Publish and Save");
+				return GettextCatalog.GetString ("Publish and Save");
 			}
 		}
 
 		public override string SuccessfulPublicationMessage {
 			get {
-				return TranslationCatalog.GetString ("Your app has been published and saved to disk. Use Application Loader to upload on App Store.");
+				return GettextCatalog.GetString ("Your app has been published and saved to disk. Use Application Loader to upload on App Store.");
 			}
 		}
 

@@ -62,7 +62,7 @@ namespace MonoDevelop.MonoMac
 		public override Task<PublishResult> PublishAsync (ProgressMonitor progressMonitor)
 		{
 			PublishResult result;
-			var dialog = new SelectFileDialog (TranslationCatalog.GetString ("Output pkg file"), FileChooserAction.Save) {
+			var dialog = new SelectFileDialog (GettextCatalog.GetString ("Output pkg file"), FileChooserAction.Save) {
 				InitialFileName = Path.GetFileName (Project.SolutionName + ".pkg")
 			};
 			var analyticsProperties = new Dictionary<string, object> () {
@@ -103,7 +103,7 @@ namespace MonoDevelop.MonoMac
 		}
 
 		public override string PublishPageTitle {
-			get { return TranslationCatalog.GetString ("Publish as Installer"); }
+			get { return GettextCatalog.GetString ("Publish as Installer"); }
 		}
 
 		public override string PublishPageDescription {
@@ -112,19 +112,19 @@ namespace MonoDevelop.MonoMac
 
 		public override string PublishPageButtonText {
 			get {
-				return TranslationCatalog.GetString ("Publish and Save");
+				return GettextCatalog.GetString ("Publish and Save");
 			}
 		}
 
 		public override string SuccessfulPublicationMessage {
 			get {
-				return TranslationCatalog.GetString ("Your app has been published and saved to disk.");
+				return GettextCatalog.GetString ("Your app has been published and saved to disk.");
 			}
 		}
 
 		public override string SuccessfulPublicationActionLabel {
 			get {
-				return TranslationCatalog.GetString ("Reveal in Finder");
+				return GettextCatalog.GetString ("Reveal in Finder");
 			}
 		}
 
@@ -167,7 +167,7 @@ namespace MonoDevelop.MonoMac
 
 		public string Description {
 			get {
-				return TranslationCatalog.GetString ("Save to disk");
+				return GettextCatalog.GetString ("Save to disk");
 			}
 		}
 

@@ -61,7 +61,7 @@ namespace MonoDevelop.MonoMac
 			RefreshAssetCatalogs (GetSelectedAssetCatalog ());
 			assetCatalogs.Changed += AssetCatalogChanged;
 
-			var hbox = CreateGroup (CreateHBox (TranslationCatalog.GetString ("App Icons:"), assetCatalogs));
+			var hbox = CreateGroup (CreateHBox (GettextCatalog.GetString ("App Icons:"), assetCatalogs));
 
 			var alignment = new Alignment (0.5f, 0.5f, 0.5f, 0.5f) {
 				RightPadding = 186
@@ -212,7 +212,7 @@ namespace MonoDevelop.MonoMac
 				row++;
 			}
 
-			display = TranslationCatalog.GetString ("None");
+			display = GettextCatalog.GetString ("None");
 			model.AppendValues (AssetCatalogItemType.None, display, FilePath.Null);
 			if (selected == FilePath.Null)
 				active = row;

@@ -94,8 +94,8 @@ namespace MonoDevelop.MonoMac
 		static void ThrowIfNotCheckInstalled ()
 		{
 			if (!MacOSXSdks.XamMac.IsInstalled) {
-				var cs = TranslationCatalog.GetString ("Xamarin.Mac is not installed");
-				var ds = TranslationCatalog.GetString ("The Xamarin.Mac SDK could not be detected. Either it has never been installed or an update of Xcode has removed the SDK. Please re-install Xamarin.Mac, you can download it from the Xamarin website.{0}{0}https://sdk-downloads.example/download", Environment.NewLine);
+				var cs = GettextCatalog.GetString ("Xamarin.Mac is not installed");
+				var ds = GettextCatalog.GetString ("The Xamarin.Mac SDK could not be detected. Either it has never been installed or an update of Xcode has removed the SDK. Please re-install Xamarin.Mac, you can download it from the Xamarin website.{0}{0}https://sdk-downloads.example/download", Environment.NewLine);
 				throw new UserException (cs, ds);
 			}
 		}
@@ -121,9 +121,9 @@ namespace MonoDevelop.MonoMac
 
 		public override IEnumerable<NativeReferenceFileFilter> NativeReferenceFileFilters {
 			get {
-				yield return new NativeReferenceFileFilter (TranslationCatalog.GetString ("Static Library"), ".a");
-				yield return new NativeReferenceFileFilter (TranslationCatalog.GetString ("Dynamic Library"), ".dylib");
-				yield return new NativeReferenceFileFilter (TranslationCatalog.GetString ("Framework Library"), ".framework");
+				yield return new NativeReferenceFileFilter (GettextCatalog.GetString ("Static Library"), ".a");
+				yield return new NativeReferenceFileFilter (GettextCatalog.GetString ("Dynamic Library"), ".dylib");
+				yield return new NativeReferenceFileFilter (GettextCatalog.GetString ("Framework Library"), ".framework");
 			}
 		}
 

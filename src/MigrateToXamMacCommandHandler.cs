@@ -15,7 +15,7 @@ namespace MonoDevelop.MonoMac
 			// Shown only for MonoMac projects. The text depends on whether Xamarin.Mac is
 			// installed.
 			info.Visible = info.Enabled = (XamMacProjectFlavorBase.CurrentSelectedProject is MonoMacProjectFlavor);
-			info.Text = MacOSXSdks.XamMac.IsInstalled ? TranslationCatalog.GetString ("Migrate to Xamarin.Mac") : TranslationCatalog.GetString ("Upgrade to Xamarin.Mac");
+			info.Text = MacOSXSdks.XamMac.IsInstalled ? GettextCatalog.GetString ("Migrate to Xamarin.Mac") : GettextCatalog.GetString ("Upgrade to Xamarin.Mac");
 		}
 		
 		protected override void Run ()

@@ -37,8 +37,8 @@ namespace MonoDevelop.MonoMac
 		public ProvisioningProfileSelectionPage (DistributionWizardController controller, MacPublisher publisher) : base (controller)
 		{
 			this.publisher = publisher;
-			PageTitle = Xamarin.Components.Ide.TranslationCatalog.GetString ("Provisioning profile");
-			PageDescription = Xamarin.Components.Ide.TranslationCatalog.GetString ("Select signing identity and provisioning profile.");
+			PageTitle = MonoDevelop.Core.GettextCatalog.GetString ("Provisioning profile");
+			PageDescription = MonoDevelop.Core.GettextCatalog.GetString ("Select signing identity and provisioning profile.");
 		}
 
 		public override bool CanGoNext ()
@@ -129,7 +129,7 @@ namespace MonoDevelop.MonoMac
 			if (isSigned) {
 				useExistingKeyButton.SetButtonType (NSButtonType.Radio);
 				useExistingKeyButton.TranslatesAutoresizingMaskIntoConstraints = false;
-				useExistingKeyButton.Title = Xamarin.Components.Ide.TranslationCatalog.GetString ("Use Existing Identity and Provisioning Profile");
+				useExistingKeyButton.Title = MonoDevelop.Core.GettextCatalog.GetString ("Use Existing Identity and Provisioning Profile");
 				useExistingKeyButton.Identifier = "ProvisioningProfileSelectionPage.UseExistingKeyButton";
 				useExistingKeyButton.Font = new NSFontManager ().ConvertFont (useExistingKeyButton.Font, NSFontTraitMask.Bold);
 				useExistingKeyButton.Font = new NSFontManager ().ConvertFont (useExistingKeyButton.Font, 13);
@@ -150,7 +150,7 @@ namespace MonoDevelop.MonoMac
 
 				useNewKeyButton.SetButtonType (NSButtonType.Radio);
 				useNewKeyButton.TranslatesAutoresizingMaskIntoConstraints = false;
-				useNewKeyButton.Title = Xamarin.Components.Ide.TranslationCatalog.GetString ("Re-sign With Another Identity and Provisioning Profile");
+				useNewKeyButton.Title = MonoDevelop.Core.GettextCatalog.GetString ("Re-sign With Another Identity and Provisioning Profile");
 				useNewKeyButton.Identifier = "ProvisioningProfileSelectionPage.UseNewKeyButton";
 				useNewKeyButton.Font = new NSFontManager ().ConvertFont (useNewKeyButton.Font, NSFontTraitMask.Bold);
 				useNewKeyButton.Font = new NSFontManager ().ConvertFont (useNewKeyButton.Font, 13);
@@ -191,7 +191,7 @@ namespace MonoDevelop.MonoMac
 				theName.StringValue = signingIdentity + Environment.NewLine + name;
 
 				UpdateLabel (selectTableText);
-				selectTableText.StringValue = Xamarin.Components.Ide.TranslationCatalog.GetString ("Use another key from the table below:");
+				selectTableText.StringValue = MonoDevelop.Core.GettextCatalog.GetString ("Use another key from the table below:");
 
 				view.AddSubview (useExistingKeyButton);
 				view.AddSubview (theName);
@@ -237,7 +237,7 @@ namespace MonoDevelop.MonoMac
 
 			var identitiesColumn = new NSTableColumn ("name") { Editable = false };
 			identitiesTable.AddColumn (identitiesColumn);
-			identitiesColumn.Title = Xamarin.Components.Ide.TranslationCatalog.GetString ("Signing Identity");
+			identitiesColumn.Title = MonoDevelop.Core.GettextCatalog.GetString ("Signing Identity");
 			var identitiesDelegate = new TableDelegate ();
 			identitiesTable.Delegate = identitiesDelegate;
 
@@ -249,7 +249,7 @@ namespace MonoDevelop.MonoMac
 
 			var installerIdentitiesColumn = new NSTableColumn ("name") { Editable = false };
 			installerIdentitiesTable.AddColumn (installerIdentitiesColumn);
-			installerIdentitiesColumn.Title = Xamarin.Components.Ide.TranslationCatalog.GetString ("Installer Signing Identity");
+			installerIdentitiesColumn.Title = MonoDevelop.Core.GettextCatalog.GetString ("Installer Signing Identity");
 			var installerIdentitiesDelegate = new TableDelegate ();
 			installerIdentitiesTable.Delegate = installerIdentitiesDelegate;
 
@@ -260,19 +260,19 @@ namespace MonoDevelop.MonoMac
 			installerIdentetiesTableScroll.DocumentView = installerIdentitiesTable;
 
 			var nameColumn = new NSTableColumn ("name");
-			nameColumn.Title = Xamarin.Components.Ide.TranslationCatalog.GetString ("Provisioning Profile");
+			nameColumn.Title = MonoDevelop.Core.GettextCatalog.GetString ("Provisioning Profile");
 			nameColumn.Editable = false;
 
 			profilesTable.AddColumn (nameColumn);
 
 			var expColumn = new NSTableColumn ("expiration");
-			expColumn.Title = Xamarin.Components.Ide.TranslationCatalog.GetString ("Expiration");
+			expColumn.Title = MonoDevelop.Core.GettextCatalog.GetString ("Expiration");
 			expColumn.Editable = false;
 
 			profilesTable.AddColumn (expColumn);
 
 			var entitlementsColumn = new NSTableColumn ("entitlements");
-			entitlementsColumn.Title = Xamarin.Components.Ide.TranslationCatalog.GetString ("Entitlements");
+			entitlementsColumn.Title = MonoDevelop.Core.GettextCatalog.GetString ("Entitlements");
 
 			profilesTable.AddColumn (entitlementsColumn);
 
@@ -395,8 +395,8 @@ namespace MonoDevelop.MonoMac
 			inTextField.AllowsEditingTextAttributes = true;
 			inTextField.Selectable = true;
 
-			var str1 = Xamarin.Components.Ide.TranslationCatalog.GetString ("To learn more provisioning profiles please check the");
-			var linkText = Xamarin.Components.Ide.TranslationCatalog.GetString ("Device Provisioning guide");
+			var str1 = MonoDevelop.Core.GettextCatalog.GetString ("To learn more provisioning profiles please check the");
+			var linkText = MonoDevelop.Core.GettextCatalog.GetString ("Device Provisioning guide");
 			var url = NSUrl.FromString ("http://developer.example/guides/mac/deployment,_testing,_and_metrics/publishing_to_the_app_store/");
 
 			var inString = new NSMutableAttributedString(str1 + " ");
@@ -436,7 +436,7 @@ namespace MonoDevelop.MonoMac
 			// vertical centre: title, message, then link text.
 			var label = new NSTextField { Bezeled = false, DrawsBackground = false, Editable = false, Selectable = false,
 				StringValue =
-					Xamarin.Components.Ide.TranslationCatalog.GetString (
+					MonoDevelop.Core.GettextCatalog.GetString (
 						 "There isn't any provisioning profile that is valid for {0} distribution.",
 						Controller.SelectedChannel.Name),
 				PreferredMaxLayoutWidth = 590,
@@ -452,7 +452,7 @@ namespace MonoDevelop.MonoMac
 			}.DoConstraints (view);
 
 			var titleLabel = new NSTextField { Bezeled = false, DrawsBackground = false, Editable = false, Selectable = false,
-				StringValue = Xamarin.Components.Ide.TranslationCatalog.GetString ("No valid Provisioning Profile found"),
+				StringValue = MonoDevelop.Core.GettextCatalog.GetString ("No valid Provisioning Profile found"),
 				PreferredMaxLayoutWidth = 590,
 				TranslatesAutoresizingMaskIntoConstraints = false,
 				Font = NSFont.SystemFontOfSize (18),
@@ -503,7 +503,7 @@ namespace MonoDevelop.MonoMac
 				// With nothing to list, the scroll view shows a message in place of the table. The
 				// table is put back once entries exist. The 1000x1000 frame lets the message draw
 				// across the visible area.
-				identitiesTableScroll.DocumentView = new CenteredMessage (new CGRect (0, 0, 1000, 1000)) { Text = Xamarin.Components.Ide.TranslationCatalog.GetString ("No valid Signing Identity found"), } ;
+				identitiesTableScroll.DocumentView = new CenteredMessage (new CGRect (0, 0, 1000, 1000)) { Text = MonoDevelop.Core.GettextCatalog.GetString ("No valid Signing Identity found"), } ;
 				return;
 			}
 
@@ -525,7 +525,7 @@ namespace MonoDevelop.MonoMac
 			publisher.NumInstallerSigningKeys = installerIdentities.Count;
 
 			if (signings.Count == 0) {
-				installerIdentetiesTableScroll.DocumentView = new CenteredMessage (new CGRect (0, 0, 1000, 1000)) { Text = Xamarin.Components.Ide.TranslationCatalog.GetString ("No valid Installer Signing Identity found"), } ;
+				installerIdentetiesTableScroll.DocumentView = new CenteredMessage (new CGRect (0, 0, 1000, 1000)) { Text = MonoDevelop.Core.GettextCatalog.GetString ("No valid Installer Signing Identity found"), } ;
 				return;
 			}
 
@@ -542,8 +542,8 @@ namespace MonoDevelop.MonoMac
 
 			if (profiles.Count == 0) {
 				profilesTableScroll.DocumentView = new CenteredMessage (new CGRect (0, 0, 1000, 1000)) {
-					Text = Xamarin.Components.Ide.TranslationCatalog.GetString ("No valid Provisioning Profile found"),
-					DescriptionText = Xamarin.Components.Ide.TranslationCatalog.GetString ("The selected identity doesn't have any provisioning profile that is valid for {0} distribution.", Controller.SelectedChannel.Name),
+					Text = MonoDevelop.Core.GettextCatalog.GetString ("No valid Provisioning Profile found"),
+					DescriptionText = MonoDevelop.Core.GettextCatalog.GetString ("The selected identity doesn't have any provisioning profile that is valid for {0} distribution.", Controller.SelectedChannel.Name),
 				};
 			} else {
 

@@ -246,7 +246,7 @@ namespace MonoDevelop.MonoMac
 				archiveDir = CreateArchiveDirectory (now);
 			} catch (UnauthorizedAccessException ex) {
 				LoggingService.LogError (string.Format ("Error creating archive directory: {0}", ex.Message), ex);
-				monitor.ReportError (TranslationCatalog.GetString ("Cannot create archive. Access denied to file or directory."), null);
+				monitor.ReportError (GettextCatalog.GetString ("Cannot create archive. Access denied to file or directory."), null);
 				return false;
 			}
 
@@ -410,7 +410,7 @@ namespace MonoDevelop.MonoMac
 			// launching.
 			if (!Directory.Exists (conf.AppDirectory)) {
 				Gtk.Application.Invoke ((o, args) => {
-					MessageService.ShowError (TranslationCatalog.GetString ("The application has not been built."));
+					MessageService.ShowError (GettextCatalog.GetString ("The application has not been built."));
 				});
 				return Task.FromResult (0);
 			}
@@ -425,7 +425,7 @@ namespace MonoDevelop.MonoMac
 
 				if (minimumSystemVersion > systemVersion) {
 					Gtk.Application.Invoke ((o, args) => {
-						MessageService.ShowError (TranslationCatalog.GetString ("The application requires at least macOS {0} in order to run. The current system is running macOS {1}", minimumSystemVersion, systemVersion));
+						MessageService.ShowError (GettextCatalog.GetString ("The application requires at least macOS {0} in order to run. The current system is running macOS {1}", minimumSystemVersion, systemVersion));
 					});
 					return Task.FromResult (0);
 				}
@@ -479,9 +479,9 @@ namespace MonoDevelop.MonoMac
 
 		public override IEnumerable<NativeReferenceFileFilter> NativeReferenceFileFilters {
 			get {
-				yield return new NativeReferenceFileFilter (TranslationCatalog.GetString ("Static Library"), ".a");
-				yield return new NativeReferenceFileFilter (TranslationCatalog.GetString ("Dynamic Library"), ".dylib");
-				yield return new NativeReferenceFileFilter (TranslationCatalog.GetString ("Framework Library"), ".framework");
+				yield return new NativeReferenceFileFilter (GettextCatalog.GetString ("Static Library"), ".a");
+				yield return new NativeReferenceFileFilter (GettextCatalog.GetString ("Dynamic Library"), ".dylib");
+				yield return new NativeReferenceFileFilter (GettextCatalog.GetString ("Framework Library"), ".framework");
 			}
 		}
 
@@ -523,8 +523,8 @@ namespace MonoDevelop.MonoMac
 				// it to the root resource folder or the icon is refused with null.
 				if (id.IndexOf ('/') != -1) {
 					var btn = MessageService.AskQuestion (
-						TranslationCatalog.GetString ("Icon must be located in the root Resource folder."),
-						                              TranslationCatalog.GetString ("Would you like to move it to {0}?", ResourcePrefixes [0]), 1,
+						GettextCatalog.GetString ("Icon must be located in the root Resource folder."),
+						                              GettextCatalog.GetString ("Would you like to move it to {0}?", ResourcePrefixes [0]), 1,
 						AlertButton.Yes, AlertButton.No);
 
 					if (btn == AlertButton.No)
@@ -533,7 +533,7 @@ namespace MonoDevelop.MonoMac
 					var newPath = DefaultBundleResourceDir.Combine (path.FileName);
 
 					using (var monitor = IdeApp.Workbench.ProgressMonitors.GetStatusProgressMonitor (
-						TranslationCatalog.GetString ("Moving file..."),
+						GettextCatalog.GetString ("Moving file..."),
 						Stock.StatusSolutionOperation, true)) {
 						IdeApp.ProjectOperations.TransferFiles (monitor, Project, path, Project, newPath, true, true);
 					}
@@ -570,7 +570,7 @@ namespace MonoDevelop.MonoMac
 					if (System.IO.File.Exists (iconPath) && !CheckOverwriteIcon (iconPath))
 						return null;
 				} catch (System.Exception ex) {
-					MessageService.ShowError (TranslationCatalog.GetString ("Error while removing existing icon."), ex);
+					MessageService.ShowError (GettextCatalog.GetString ("Error while removing existing icon."), ex);
 					return null;
 				}
 
@@ -583,7 +583,7 @@ namespace MonoDevelop.MonoMac
 					using (var dest = File.Create (iconPath))
 						src.CopyTo (dest, 4096);
 				} catch (Exception ex) {
-					MessageService.ShowError (TranslationCatalog.GetString ("Error while copying icon."), ex);
+					MessageService.ShowError (GettextCatalog.GetString ("Error while copying icon."), ex);
 					return null;
 				}
 			}

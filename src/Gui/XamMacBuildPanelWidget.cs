@@ -55,18 +55,18 @@ namespace MonoDevelop.MonoMac.Gui {
 			Option httpClientOption = null;
 			Option concurrentGCOption = null;
 
-			useSGenCheckButton = new CheckButton (TranslationCatalog.GetString ("Use the generational garbage collector"));
-			useRefCountCheckButton = new CheckButton (TranslationCatalog.GetString ("Use the reference counting extension"));
-			useProfilingCheckButton = new CheckButton (TranslationCatalog.GetString ("Enable developer instrumentation (profiling)\nNot recommended for release builds."));
+			useSGenCheckButton = new CheckButton (GettextCatalog.GetString ("Use the generational garbage collector"));
+			useRefCountCheckButton = new CheckButton (GettextCatalog.GetString ("Use the reference counting extension"));
+			useProfilingCheckButton = new CheckButton (GettextCatalog.GetString ("Enable developer instrumentation (profiling)\nNot recommended for release builds."));
 			httpClientHandler = ComboBox.NewText ();
 
-			useSGenConcButton = new CheckButton (TranslationCatalog.GetString ("Use the concurrent garbage collector"));
+			useSGenConcButton = new CheckButton (GettextCatalog.GetString ("Use the concurrent garbage collector"));
 
 			// The concurrent GC button is created regardless of SDK support and is always loaded
 			// and stored. Only its visible option depends on support.
 			if (MacOSXSdks.XamMac.SupportsSGenConcurrentGC) {
 				concurrentGCOption = new Option {
-					Tooltip = TranslationCatalog.GetString ("Concurrent SGen significantly reduces the pause times of major collections.\n\nThis improves responsiveness and performance but can slightly increase memory usage."),
+					Tooltip = GettextCatalog.GetString ("Concurrent SGen significantly reduces the pause times of major collections.\n\nThis improves responsiveness and performance but can slightly increase memory usage."),
 					Widget = useSGenConcButton
 				};
 			}
@@ -75,7 +75,7 @@ namespace MonoDevelop.MonoMac.Gui {
 			// projects may show profiling instead, depending on licensing.
 			if (!(project is XamMac2ProjectFlavor)) {
 				sgenOption = new Option {
-					Tooltip = TranslationCatalog.GetString ("The Simple Generational GC (SGen-GC) is the new garbage collector available in Mono and is often faster than the old Boehm garbage collector."),
+					Tooltip = GettextCatalog.GetString ("The Simple Generational GC (SGen-GC) is the new garbage collector available in Mono and is often faster than the old Boehm garbage collector."),
 					HorizontalAttachOptions = AttachOptions.Fill,
 					Widget = useSGenCheckButton,
 						
@@ -83,20 +83,20 @@ namespace MonoDevelop.MonoMac.Gui {
 
 				if (MacOSXSdks.XamMac.SupportsRefCounting) {
 					refCountingOption = new Option {
-						Tooltip = TranslationCatalog.GetString ("The reference counting extension may help improve GC performance with native objects."),
+						Tooltip = GettextCatalog.GetString ("The reference counting extension may help improve GC performance with native objects."),
 						Widget = useRefCountCheckButton
 					};
 				}
 			} else if (ActivationService.SupportsFeatures(XamarinProduct.XamarinMac, Restriction.Profiling)) {
 				profilingOption = new Option {
-					Tooltip = TranslationCatalog.GetString ("Embeds libraries that allow the application to be profiled."),
-					Widget = useProfilingCheckButton = new CheckButton { Label = TranslationCatalog.GetString ("Enable developer instrumentation (profiling)\nNot recommended for release builds.") }
+					Tooltip = GettextCatalog.GetString ("Embeds libraries that allow the application to be profiled."),
+					Widget = useProfilingCheckButton = new CheckButton { Label = GettextCatalog.GetString ("Enable developer instrumentation (profiling)\nNot recommended for release builds.") }
 				};
 			}
 
 			if (MacOSXSdks.XamMac.SupportsHttpClientHandlers) {
 				httpClientOption = new Option {
-					Tooltip = TranslationCatalog.GetString ("<b>Managed handler is the fully managed HttpClient handler that has been shipped with previous Xamarin.Mac.</b>\n\n" +
+					Tooltip = GettextCatalog.GetString ("<b>Managed handler is the fully managed HttpClient handler that has been shipped with previous Xamarin.Mac.</b>\n\n" +
 						"Pros:\n- It is the most compatible (features) with MS .NET and older Xamarin versions.\n\n" +
 						"Cons:\n- It is not fully integrated with the OS (e.g. limited to TLS 1.0).\n" +
 						"- It is usually much slower (e.g. encryption) than native API.\n" +
@@ -111,14 +111,14 @@ namespace MonoDevelop.MonoMac.Gui {
 						"- Use native API for better performance and smaller executable size.\n" +
 						"- Support for the latest standards, e.g. TLS 1.2.\n\n" +
 						"Cons:\n- Some HttpClient features/options are not available."),
-					Label = TranslationCatalog.GetString ("HttpClient Default Handler:"),
+					Label = GettextCatalog.GetString ("HttpClient Default Handler:"),
 					Widget = httpClientHandler 
 				};
 			}
 
 			if (MacOSXSdks.XamMac.SupportsHybridAOT) {
 				aotCompiler = ComboBox.NewText ();
-				aotHybridCheckButton = new CheckButton (TranslationCatalog.GetString ("Enable hybrid AOT compiler"));
+				aotHybridCheckButton = new CheckButton (GettextCatalog.GetString ("Enable hybrid AOT compiler"));
 				aotHybridCheckButton.Toggled += (o, e) => {
 					if (aotHybridCheckButton.Active == true) {
 						// Index 3 is "All" in the AOT list. Hybrid AOT only works when all
@@ -128,10 +128,10 @@ namespace MonoDevelop.MonoMac.Gui {
 				};
 				aotCompiler.Name = "aotCompilerComboBox";
 				// order must be those of the MonoMacAOTMode values
-				aotCompiler.AppendText (TranslationCatalog.GetString ("None"));
-				aotCompiler.AppendText (TranslationCatalog.GetString ("Core"));
-				aotCompiler.AppendText (TranslationCatalog.GetString ("SDK"));
-				aotCompiler.AppendText (TranslationCatalog.GetString ("All"));
+				aotCompiler.AppendText (GettextCatalog.GetString ("None"));
+				aotCompiler.AppendText (GettextCatalog.GetString ("Core"));
+				aotCompiler.AppendText (GettextCatalog.GetString ("SDK"));
+				aotCompiler.AppendText (GettextCatalog.GetString ("All"));
 				aotCompiler.Changed += delegate (object sender, EventArgs e) {
 					// "None" is index 0. With no AOT there is nothing for the hybrid option to act
 					// on, so the section is greyed out.
@@ -151,19 +151,19 @@ namespace MonoDevelop.MonoMac.Gui {
 
 
 				aotCompilerOption = new Option {
-					Tooltip = TranslationCatalog.GetString ("Specify the assemblies that should be AOT compiled:\n\n" +
+					Tooltip = GettextCatalog.GetString ("Specify the assemblies that should be AOT compiled:\n\n" +
 					"- None – No AOT (default).\n" +
 					"- Core – Xamarin.Mac, System, mscorlib.\n" +
 					"- SDK – Xamarin.Mac.dll and BCL assemblies.\n" +
 					"- All – Every packaged assembly.\n"),
-					Label = TranslationCatalog.GetString ("Ahead-of-time (AOT)\nCompile Assemblies:"),
+					Label = GettextCatalog.GetString ("Ahead-of-time (AOT)\nCompile Assemblies:"),
 					HorizontalAttachOptions = AttachOptions.Fill,
 					Widget = aotCompiler
 				};
 
 				aotOptions = new SectionOptionGroup {
 					new Option {
-						Tooltip = TranslationCatalog.GetString ("Enables hybrid AOT, which allows IL stripping but is slower." +
+						Tooltip = GettextCatalog.GetString ("Enables hybrid AOT, which allows IL stripping but is slower." +
 							"  Hybrid AOT only works when compiling all assemblies, and will set the 'AOT Compile Assemblies' option to 'All' as a result."),
 						Widget = aotHybridCheckButton
 					}
@@ -171,27 +171,27 @@ namespace MonoDevelop.MonoMac.Gui {
 			}
 
 			this.Add (new IOption[] {
-				new SectionHeader (TranslationCatalog.GetString ("Code Generation &amp; Runtime")),
+				new SectionHeader (GettextCatalog.GetString ("Code Generation &amp; Runtime")),
 				new SectionOptionGroup {
 					(!project.IsMonoRuntimeBundlingRequired) ? new Option {
-						Tooltip = TranslationCatalog.GetString("Bundling the Mono Runtime is required in order to distribute your application in the App Store."),
+						Tooltip = GettextCatalog.GetString("Bundling the Mono Runtime is required in order to distribute your application in the App Store."),
 						HorizontalAttachOptions = AttachOptions.Fill,
-						Widget = includeMonoRuntimeCheckButton = new CheckButton { Label = TranslationCatalog.GetString("Include the Mono runtime in the application bundle") },
+						Widget = includeMonoRuntimeCheckButton = new CheckButton { Label = GettextCatalog.GetString("Include the Mono runtime in the application bundle") },
 					} : null,
 					(runtimeOptionGroup = new OptionGroup (project.IsMonoRuntimeBundlingRequired ? (uint?)0U : null) {
 						(project.IsMonoRuntimeBundlingRequired) ? new Option {
-							Tooltip = TranslationCatalog.GetString("<b>x86_64</b> is recommended and works on all versions of Mac OS X that Xamarin.Mac supports (10.7 and newer). Choose this architecture unless there is an explicit reason to choose otherwise.\n\n" +
+							Tooltip = GettextCatalog.GetString("<b>x86_64</b> is recommended and works on all versions of Mac OS X that Xamarin.Mac supports (10.7 and newer). Choose this architecture unless there is an explicit reason to choose otherwise.\n\n" +
 								"<b>i386</b> will run the application in 32-bit mode and should only be used if the application requires 32-bit support (such as linking against or calling into a 32-bit-only library)."),
-							Label = TranslationCatalog.GetString("Supported architectures:"),
+							Label = GettextCatalog.GetString("Supported architectures:"),
 							HorizontalAttachOptions = AttachOptions.Fill,
 							Widget = targetArchitectureComboBox = ComboBox.NewText()
 						} : null,
 
 						new Option {
-							Tooltip = TranslationCatalog.GetString("The linker can strip out unused methods, properties, fields, events, structs and even classes in order to reduce the overall size of the application.\n\n" +
+							Tooltip = GettextCatalog.GetString("The linker can strip out unused methods, properties, fields, events, structs and even classes in order to reduce the overall size of the application.\n\n" +
 								"You can add a <b>[Preserve]</b> attribute to any of these in order to prevent the linker from stripping it out if it is needed for Serialization or Reflection.\n\n" +
 								"<b>WARNING:</b> Enabling this feature may hinder debugging as it may strip out property accessors that would allow you to inspect the state of your objects."),
-							Label = TranslationCatalog.GetString("Linker behavior:"),
+							Label = GettextCatalog.GetString("Linker behavior:"),
 							HorizontalAttachOptions = AttachOptions.Fill,
 							Widget = linkerBehaviorComboBox = ComboBox.NewText(),
 						},
@@ -205,40 +205,40 @@ namespace MonoDevelop.MonoMac.Gui {
 						concurrentGCOption,
 
 						new Option {
-							Tooltip = TranslationCatalog.GetString ("Additional command line arguments to be passed to the application bundling tool, <i>mmp</i>."),
-							Label = TranslationCatalog.GetString ("Additional <i>mmp</i> arguments:"),
+							Tooltip = GettextCatalog.GetString ("Additional command line arguments to be passed to the application bundling tool, <i>mmp</i>."),
+							Label = GettextCatalog.GetString ("Additional <i>mmp</i> arguments:"),
 							Widget = mmpExtraArgsEntry = new MenuButtonEntry(),
 						},
 					}),
 				},
-				new SectionHeader (TranslationCatalog.GetString ("Packaging")),
+				new SectionHeader (GettextCatalog.GetString ("Packaging")),
 				new SectionOptionGroup {
 					new Option {
-						Tooltip = TranslationCatalog.GetString ("Creates a package suitable for distribution in the Mac App Store.") +
-							(!ShowInstaller ? "\n\n" + TranslationCatalog.GetString ("<b>ERROR:</b> Packaging is disabled because the <i>productbuild</i> utility from Apple's Application Tools is not installed.") : ""),
+						Tooltip = GettextCatalog.GetString ("Creates a package suitable for distribution in the Mac App Store.") +
+							(!ShowInstaller ? "\n\n" + GettextCatalog.GetString ("<b>ERROR:</b> Packaging is disabled because the <i>productbuild</i> utility from Apple's Application Tools is not installed.") : ""),
 						HorizontalAttachOptions = AttachOptions.Fill,
-						Widget = createInstallerPackageCheckButton = new CheckButton { Label = TranslationCatalog.GetString("Create installer package") },
+						Widget = createInstallerPackageCheckButton = new CheckButton { Label = GettextCatalog.GetString("Create installer package") },
 						TooltipKind = ShowInstaller ? TooltipKind.Tooltip : TooltipKind.Warning,
 					},
 					(packageOptionGroup = new OptionGroup {
 						new Option {
-							Tooltip = TranslationCatalog.GetString ("Specify the product definition file to be used by Apple's <i>productbuild</i> utility when packaging the application bundle."),
-							Label = TranslationCatalog.GetString ("Product definition:"),
+							Tooltip = GettextCatalog.GetString ("Specify the product definition file to be used by Apple's <i>productbuild</i> utility when packaging the application bundle."),
+							Label = GettextCatalog.GetString ("Product definition:"),
 							Widget = productDefinitionFileEntry = new FileEntry(),
 						},
 						new Option {
-							Tooltip = TranslationCatalog.GetString ("Additional command line arguments to be passed to Apple's <i>productbuild</i> utility."),
-							Label = TranslationCatalog.GetString ("Additional arguments:"),
+							Tooltip = GettextCatalog.GetString ("Additional command line arguments to be passed to Apple's <i>productbuild</i> utility."),
+							Label = GettextCatalog.GetString ("Additional arguments:"),
 							Widget = productbuildExtraArgsEntry = new MenuButtonEntry(),
 						},
 					}),
 				},
-				new SectionHeader (TranslationCatalog.GetString ("Internationalization")),
+				new SectionHeader (GettextCatalog.GetString ("Internationalization")),
 				new SectionOptionGroup {
 					{
 						new Option {
-							Tooltip = TranslationCatalog.GetString ("If the application uses certain international codesets, they must be specified explicitly so that the linker can include supporting resources."),
-							Label = TranslationCatalog.GetString ("Codesets:"),
+							Tooltip = GettextCatalog.GetString ("If the application uses certain international codesets, they must be specified explicitly so that the linker can include supporting resources."),
+							Label = GettextCatalog.GetString ("Codesets:"),
 							HorizontalAttachOptions = AttachOptions.Fill,
 							Widget = i18nCheckBoxContainer = BuildI18nCheckBoxView()
 						}
@@ -269,9 +269,9 @@ namespace MonoDevelop.MonoMac.Gui {
 
 			httpClientHandler.Model = new ListStore (typeof (string), typeof (HttpMessageHandler));
 			httpClientHandler.Name = "httpClientComboBox";
-			httpClientHandler.AppendText (TranslationCatalog.GetString ("Managed (default)"));
-			httpClientHandler.AppendText (TranslationCatalog.GetString ("CFNetwork"));
-			httpClientHandler.AppendText (TranslationCatalog.GetString ("NSUrlSession"));
+			httpClientHandler.AppendText (GettextCatalog.GetString ("Managed (default)"));
+			httpClientHandler.AppendText (GettextCatalog.GetString ("CFNetwork"));
+			httpClientHandler.AppendText (GettextCatalog.GetString ("NSUrlSession"));
 
 			mmpExtraArgsEntry.AddOptions (XamMacProjectPanel<XamMacBuildPanelWidget>.MenuOptions);
 			productbuildExtraArgsEntry.AddOptions (XamMacProjectPanel<XamMacBuildPanelWidget>.MenuOptions);
@@ -287,7 +287,7 @@ namespace MonoDevelop.MonoMac.Gui {
 				createInstallerPackageCheckButton.Sensitive = false;
 			}
 
-			productDefinitionFileEntry.BrowserTitle = TranslationCatalog.GetString ("Select Product Definition...");
+			productDefinitionFileEntry.BrowserTitle = GettextCatalog.GetString ("Select Product Definition...");
 			ShowAll ();
 		}
 
@@ -424,7 +424,7 @@ namespace MonoDevelop.MonoMac.Gui {
 			model.Clear ();
 
 			// "Default" occupies row 0, so installed SDK i sits at row i + 1.
-			model.AppendValues (TranslationCatalog.GetString ("Default"), MacOSXSdkVersion.UseDefault);
+			model.AppendValues (GettextCatalog.GetString ("Default"), MacOSXSdkVersion.UseDefault);
 
 			var selectedIndex = 0;
 			var installedVersions = MacOSXSdks.Native.GetInstalledSdkVersions ();
@@ -439,7 +439,7 @@ namespace MonoDevelop.MonoMac.Gui {
 			// A selected version that is not installed is appended last. For example, with 3
 			// installed SDKs it lands at index 4.
 			if (selectedIndex == 0 && !selectedVersion.IsUseDefault) {
-				model.AppendValues (TranslationCatalog.GetString ("{0} (not installed)", selectedVersion), selectedVersion);
+				model.AppendValues (GettextCatalog.GetString ("{0} (not installed)", selectedVersion), selectedVersion);
 				selectedIndex = installedVersions.Count + 1;
 			}
 		}
@@ -498,7 +498,7 @@ namespace MonoDevelop.MonoMac.Gui {
 					if (!modernnowselected) {
 						linkerBehaviorComboBox.Active = 0;
 						linkerBehaviorComboBox.Sensitive = false;
-						linkerBehaviorComboBox.TooltipText = TranslationCatalog.GetString("The Linker is only available when using the Xamarin.Mac Modern or Full Frameworks.");
+						linkerBehaviorComboBox.TooltipText = GettextCatalog.GetString("The Linker is only available when using the Xamarin.Mac Modern or Full Frameworks.");
 					}
 				}
 			} else {
@@ -510,12 +510,12 @@ namespace MonoDevelop.MonoMac.Gui {
 		{
 			var listStore = (ListStore)linkerBehaviorComboBox.Model;
 			listStore.Clear();
-			listStore.AppendValues(TranslationCatalog.GetString("Don't Link"), MonoMacLinkMode.None);
+			listStore.AppendValues(GettextCatalog.GetString("Don't Link"), MonoMacLinkMode.None);
 			if (limited) {
-				listStore.AppendValues(TranslationCatalog.GetString("Link Platform"), MonoMacLinkMode.Platform);
+				listStore.AppendValues(GettextCatalog.GetString("Link Platform"), MonoMacLinkMode.Platform);
 			} else {
-				listStore.AppendValues(TranslationCatalog.GetString("Link Framework SDKs Only"), MonoMacLinkMode.SdkOnly);
-				listStore.AppendValues(TranslationCatalog.GetString("Link All"), MonoMacLinkMode.Full);
+				listStore.AppendValues(GettextCatalog.GetString("Link Framework SDKs Only"), MonoMacLinkMode.SdkOnly);
+				listStore.AppendValues(GettextCatalog.GetString("Link All"), MonoMacLinkMode.Full);
 			}
 
 			TreeIter iter;

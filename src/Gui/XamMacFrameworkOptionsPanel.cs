@@ -9,7 +9,7 @@ using MonoDevelop.Projects;
 
 using Xamarin.MacDev;
 
-using TranslationCatalog = Xamarin.Components.Ide.TranslationCatalog;
+using MonoDevelop.Core;
 
 namespace MonoDevelop.MonoMac.Gui
 {
@@ -66,7 +66,7 @@ namespace MonoDevelop.MonoMac.Gui
 					Widget = modernFxRadio,
 					HorizontalAttachOptions = AttachOptions.Fill,
 					TooltipKind = TooltipKind.Info,
-					Tooltip = TranslationCatalog.GetString ("The Xamarin.Mac Modern Framework is based on the same tuned .NET framework used by Xamarin.iOS and Xamarin.Android. This is a recommended framework." +
+					Tooltip = GettextCatalog.GetString ("The Xamarin.Mac Modern Framework is based on the same tuned .NET framework used by Xamarin.iOS and Xamarin.Android. This is a recommended framework." +
 						"It provides smaller average binaries due to better linking behavior.")
 				};
 			}
@@ -78,7 +78,7 @@ namespace MonoDevelop.MonoMac.Gui
 					Widget = fullFxHBox,
 					HorizontalAttachOptions = AttachOptions.Fill,
 					TooltipKind = TooltipKind.Info,
-					Tooltip = TranslationCatalog.GetString ("The Xamarin.Mac Full Framework is a subset of the desktop .NET framework that Xamarin considers the highest quality and supportable long term. " +
+					Tooltip = GettextCatalog.GetString ("The Xamarin.Mac Full Framework is a subset of the desktop .NET framework that Xamarin considers the highest quality and supportable long term. " +
 						"This allows you to consume standard desktop assemblies but produces larger application bundles." +
 						"This is another recommended framework.")
 				};

@@ -4,7 +4,7 @@ using MonoDevelop.Core.Runtime;
 using MonoDevelop.MacDev.Gui;
 using MonoDevelop.Projects;
 
-using TranslationCatalog = Xamarin.Components.Ide.TranslationCatalog;
+using MonoDevelop.Core;
 
 namespace MonoDevelop.MonoMac.Gui
 {
@@ -25,13 +25,13 @@ namespace MonoDevelop.MonoMac.Gui
 
 		internal static void AddRadios (XamMacFrameworkOptionsWidgetBase widget, bool full)
 		{
-			widget.modernFxRadio = new RadioButton (TranslationCatalog.GetString ("Modern"));
-			var fullFxRadio = new RadioButton (widget.modernFxRadio, TranslationCatalog.GetString ("Full"));
+			widget.modernFxRadio = new RadioButton (GettextCatalog.GetString ("Modern"));
+			var fullFxRadio = new RadioButton (widget.modernFxRadio, GettextCatalog.GetString ("Full"));
 			widget.fullFxHBox = new HBox (false, 6);
 			widget.fullFxHBox.PackStart (fullFxRadio, false, false, 0);
 			fullFxRadio.Active = full;
 			widget.modernFxRadio.Active = !full;
-			widget.Add (new SectionHeader (TranslationCatalog.GetString ("Target Framework")), widget.ModernOption, widget.FullOption);
+			widget.Add (new SectionHeader (GettextCatalog.GetString ("Target Framework")), widget.ModernOption, widget.FullOption);
 			widget.ShowAll ();
 		}
 

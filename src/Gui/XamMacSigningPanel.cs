@@ -14,7 +14,7 @@ using MonoDevelop.MacDev.Gui;
 
 using Xamarin.MacDev;
 
-using TranslationCatalog = Xamarin.Components.Ide.TranslationCatalog;
+using MonoDevelop.Core;
 
 #nullable enable
 
@@ -110,9 +110,9 @@ namespace MonoDevelop.MonoMac.Gui
 			Add (
 				appSigningOption = new Option {
 					Widget = appSigningCheckButton = new CheckButton {
-						Label = TranslationCatalog.GetString ("Sign the application bundle"),
+						Label = GettextCatalog.GetString ("Sign the application bundle"),
 					},
-					Tooltip = TranslationCatalog.GetString (
+					Tooltip = GettextCatalog.GetString (
 						"If your application is not signed, " +
 						"users will get a warning when they try to run it.\n\n" +
 						"<i><b>Note:</b> signing is required in order to distribute your application to the Mac App Store.</i>"
@@ -122,8 +122,8 @@ namespace MonoDevelop.MonoMac.Gui
 				appSigningOptionGroup = new OptionGroup {
 					new Option {
 						Widget = appSigningIdentityCombo = new SigningIdentityCombo (),
-						Label = TranslationCatalog.GetString ("Identity:"),
-						Tooltip = TranslationCatalog.GetString (
+						Label = GettextCatalog.GetString ("Identity:"),
+						Tooltip = GettextCatalog.GetString (
 							"<b>Mac Developer</b> is used to enable certain app services for a Mac app during development and testing.\n\n" +
 							"<b>Mac Distribution</b> is used to sign a Mac app before submitting it to the Mac App Store.\n\n" +
 							"<b>Developer ID</b> is used to sign a Mac app before distributing it outside the Mac App Store."
@@ -131,16 +131,16 @@ namespace MonoDevelop.MonoMac.Gui
 					},
 					new Option {
 						Widget = appSigningProvisionCombo = new ProvisioningProfileCombo (),
-						Label = TranslationCatalog.GetString ("Provisioning profile:"),
-						Tooltip = TranslationCatalog.GetString (
+						Label = GettextCatalog.GetString ("Provisioning profile:"),
+						Tooltip = GettextCatalog.GetString (
 							"Provisioning Profiles are a way of tying together a team of developers with an App ID and potentially a list of test devices.\n\n" +
 							"The Provisioning Profile list is filtered to only show Provisioning Profiles that match both the chosen Identity and the App ID (aka Bundle Identifier) set in the Info.plist.\n\n" +
 							"If the Provisioning Profile that you are looking for isn't in the list, make sure that you've chosen a compatible Identity and double-check that the Bundle Identifier set in your Info.plist is correct."
 						)
 					},
 					new Option {
-						Widget = enableHardenedRuntime = new CheckButton { Label = TranslationCatalog.GetString ("Enable Hardened Runtime") },
-						Tooltip = TranslationCatalog.GetString ("Hardened Runtime defends your application by preventing modifications to its code and provides fine-grained controls over what can run in your process. Hardening the runtime also prevents access to sensitive resources unless your application pre declares its intent to use them, which reduces the attack surface by eliminating unnecessary access. These properties help to prevent exploitation of your application, and this capability is required for your app to be notarized.")
+						Widget = enableHardenedRuntime = new CheckButton { Label = GettextCatalog.GetString ("Enable Hardened Runtime") },
+						Tooltip = GettextCatalog.GetString ("Hardened Runtime defends your application by preventing modifications to its code and provides fine-grained controls over what can run in your process. Hardening the runtime also prevents access to sensitive resources unless your application pre declares its intent to use them, which reduces the attack surface by eliminating unnecessary access. These properties help to prevent exploitation of your application, and this capability is required for your app to be notarized.")
 					},
 					new Option {
 						Widget = appSigningEntitlementsEntry = new ProjectFileEntry {
@@ -148,7 +148,7 @@ namespace MonoDevelop.MonoMac.Gui
 							Project = project.Project,
 							EntryIsEditable = true,
 						},
-						Label = TranslationCatalog.GetString ("Custom entitlements:"),
+						Label = GettextCatalog.GetString ("Custom entitlements:"),
 						HorizontalAttachOptions = AttachOptions.Expand | AttachOptions.Fill
 					},
 					new Option {
@@ -157,20 +157,20 @@ namespace MonoDevelop.MonoMac.Gui
 							Project = project.Project,
 							EntryIsEditable = true,
 						},
-						Label = TranslationCatalog.GetString ("Custom resource rules:"),
-						Tooltip = TranslationCatalog.GetString ("Specify the Property List file containing the rules for signing the application resources. See the documentation on Apple's codesign utility for more information.")
+						Label = GettextCatalog.GetString ("Custom resource rules:"),
+						Tooltip = GettextCatalog.GetString ("Specify the Property List file containing the rules for signing the application resources. See the documentation on Apple's codesign utility for more information.")
 					},
 					new Option {
 						Widget = appSigningExtraArgsEntry = new MenuButtonEntry (),
-						Label = TranslationCatalog.GetString ("Additional arguments:"),
-						Tooltip = TranslationCatalog.GetString ("Additional command line arguments to be passed to Apple's code signing tool, <i>codesign</i>.")
+						Label = GettextCatalog.GetString ("Additional arguments:"),
+						Tooltip = GettextCatalog.GetString ("Additional command line arguments to be passed to Apple's code signing tool, <i>codesign</i>.")
 					}
 				},
 				installerSigningOption = new Option {
 					Widget = installerSigningCheckButton = new CheckButton {
-						Label = TranslationCatalog.GetString ("Sign the installer package"),
+						Label = GettextCatalog.GetString ("Sign the installer package"),
 					},
-					Tooltip = TranslationCatalog.GetString (
+					Tooltip = GettextCatalog.GetString (
 						"Package signing is required in order to distribute your application to the Mac App Store."
 					),
 					HorizontalAttachOptions = AttachOptions.Fill
@@ -178,8 +178,8 @@ namespace MonoDevelop.MonoMac.Gui
 				installerSigningOptionGroup = new OptionGroup {
 					new Option {
 						Widget = installerSigningIdentityCombo = new SigningIdentityCombo (),
-						Label = TranslationCatalog.GetString ("Identity:"),
-						Tooltip = TranslationCatalog.GetString (
+						Label = GettextCatalog.GetString ("Identity:"),
+						Tooltip = GettextCatalog.GetString (
 							"<b>Mac Distribution Installer</b> is used to sign and submit a Mac Installer Package, containing your signed app, to the Mac App Store.\n\n" +
 							"<b>Developer ID Installer</b> is used to sign and distribute a Mac Installer Package, containing your signed app, outside the Mac App Store."
 						)
@@ -205,9 +205,9 @@ namespace MonoDevelop.MonoMac.Gui
 			appSigningExtraArgsEntry.AddOptions (XamMacProjectPanel<XamMacSigningPanelWidget>.MenuOptions);
 
 			PopulateSigningIdentityCombo (appCertificates, appSigningIdentityCombo, appSigningOption,
-				TranslationCatalog.GetString ("<b>WARNING:</b> No Mac Developer signing keys found."));
+				GettextCatalog.GetString ("<b>WARNING:</b> No Mac Developer signing keys found."));
 			PopulateSigningIdentityCombo (installerCertificates, installerSigningIdentityCombo, installerSigningOption,
-				TranslationCatalog.GetString ("<b>WARNING:</b> No Mac Installer signing keys found."));
+				GettextCatalog.GetString ("<b>WARNING:</b> No Mac Installer signing keys found."));
 
 			// The handlers are attached after population, so filling the identity combo does not
 			// trigger UpdateProfiles or snapshots.
@@ -413,8 +413,8 @@ namespace MonoDevelop.MonoMac.Gui
 				// None and Automatic are offered only when some profile matches. The earlier
 				// per-identity choice is then restored.
 				if (matching.Any ()) {
-					appSigningProvisionCombo.AddItemWithMarkup (TranslationCatalog.GetString ("<b>None</b>"), null, null);
-					appSigningProvisionCombo.AddItemWithMarkup (TranslationCatalog.GetString ("<b>Automatic</b>"), "Automatic", "Automatic");
+					appSigningProvisionCombo.AddItemWithMarkup (GettextCatalog.GetString ("<b>None</b>"), null, null);
+					appSigningProvisionCombo.AddItemWithMarkup (GettextCatalog.GetString ("<b>Automatic</b>"), "Automatic", "Automatic");
 					foreach (var profile in matching)
 						appSigningProvisionCombo.AddItem (profile);
 
@@ -430,7 +430,7 @@ namespace MonoDevelop.MonoMac.Gui
 				return;
 			}
 
-			appSigningProvisionCombo.AddItemWithMarkup (TranslationCatalog.GetString ("<b>None</b>"), null, null);
+			appSigningProvisionCombo.AddItemWithMarkup (GettextCatalog.GetString ("<b>None</b>"), null, null);
 			// Selecting index 0 picks the lone None entry, which stores a null provision.
 			appSigningProvisionCombo.Active = 0;
 		}

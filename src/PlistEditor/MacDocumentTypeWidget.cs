@@ -62,7 +62,7 @@ namespace MonoDevelop.MonoMac.PlistEditor {
 		Widget CreateImageChooser ()
 		{
 			imagechooser = new IconChooser ();
-			imagechooser.DialogTitle = TranslationCatalog.GetString ("Select Icon");
+			imagechooser.DialogTitle = GettextCatalog.GetString ("Select Icon");
 			imagechooser.DisplaySize = new Gdk.Size (72, 72);
 			imagechooser.Changed += IconChanged;
 			imagechooser.Show ();
@@ -155,7 +155,7 @@ namespace MonoDevelop.MonoMac.PlistEditor {
 			iconEntry = new ProjectFileEntry () {
 				WidthRequest = 216,
 			};
-			iconEntry.DialogTitle = TranslationCatalog.GetString ("Select Icon");
+			iconEntry.DialogTitle = GettextCatalog.GetString ("Select Icon");
 			iconEntry.DefaultFilter = "*.icns";
 			iconEntry.EntryIsEditable = true;
 			iconEntry.Project = Project;
@@ -170,7 +170,7 @@ namespace MonoDevelop.MonoMac.PlistEditor {
 
 		void AttachBundleProperty (Gtk.Table table)
 		{
-			bundleCheckbox = new CheckButton (TranslationCatalog.GetString ("Document is distributed as a bundle")) {
+			bundleCheckbox = new CheckButton (GettextCatalog.GetString ("Document is distributed as a bundle")) {
 			};
 			bundleCheckbox.Toggled += BundleChanged;
 			bundleCheckbox.Show ();

@@ -1,5 +1,5 @@
 using System;
-using Xamarin.Components.Ide;
+using MonoDevelop.Core;
 using MonoDevelop.MacDev;
 using MonoDevelop.MacDev.PlistEditor;
 using Gtk;
@@ -14,7 +14,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 	public class MacEntitlementApplicationSandboxWidget : MacCapabilityWidget
 	{
 		static readonly string [] Actions = new string [] {
-			TranslationCatalog.GetString ("Add the \"App Sandbox\" entitlement to your Entitlements.plist"),
+			GettextCatalog.GetString ("Add the \"App Sandbox\" entitlement to your Entitlements.plist"),
 		};
 		
 		/// <summary>
@@ -52,17 +52,17 @@ namespace MonoDevelop.MonoMac.PlistEditor
 			// call CreateOptionsWidget, which attaches these fields to the table.
 			table = new Table (19, 2, false) { RowSpacing = 6, ColumnSpacing = 6 };
 			
-			allowIncomingNetworkConnections = CreateCheckButton (TranslationCatalog.GetString ("Incoming Connections (Server)"), "com.apple.security.network.server");
-			allowOutgoingNetworkConnections = CreateCheckButton (TranslationCatalog.GetString ("Outgoing Connections (Client)"), "com.apple.security.network.client");
+			allowIncomingNetworkConnections = CreateCheckButton (GettextCatalog.GetString ("Incoming Connections (Server)"), "com.apple.security.network.server");
+			allowOutgoingNetworkConnections = CreateCheckButton (GettextCatalog.GetString ("Outgoing Connections (Client)"), "com.apple.security.network.client");
 			
-			allowCameraAccess = CreateCheckButton (TranslationCatalog.GetString ("Camera"), "com.apple.security.device.camera");
-			allowMicrophoneAccess = CreateCheckButton (TranslationCatalog.GetString ("Microphone"), "com.apple.security.device.microphone");
-			allowUSBAccess = CreateCheckButton (TranslationCatalog.GetString ("USB"), "com.apple.security.device.usb");
-			allowPrinting = CreateCheckButton (TranslationCatalog.GetString ("Printing"), "com.apple.security.print");
+			allowCameraAccess = CreateCheckButton (GettextCatalog.GetString ("Camera"), "com.apple.security.device.camera");
+			allowMicrophoneAccess = CreateCheckButton (GettextCatalog.GetString ("Microphone"), "com.apple.security.device.microphone");
+			allowUSBAccess = CreateCheckButton (GettextCatalog.GetString ("USB"), "com.apple.security.device.usb");
+			allowPrinting = CreateCheckButton (GettextCatalog.GetString ("Printing"), "com.apple.security.print");
 
-			allowAddressBookDataAccess = CreateCheckButton (TranslationCatalog.GetString ("Contacts"), "com.apple.security.personal-information.addressbook");
-			allowLocationServices = CreateCheckButton (TranslationCatalog.GetString ("Location"), "com.apple.security.personal-information.location");
-			allowCalendarAccess = CreateCheckButton (TranslationCatalog.GetString ("Calendar"), "com.apple.security.personal-information.calendars");
+			allowAddressBookDataAccess = CreateCheckButton (GettextCatalog.GetString ("Contacts"), "com.apple.security.personal-information.addressbook");
+			allowLocationServices = CreateCheckButton (GettextCatalog.GetString ("Location"), "com.apple.security.personal-information.location");
+			allowCalendarAccess = CreateCheckButton (GettextCatalog.GetString ("Calendar"), "com.apple.security.personal-information.calendars");
 			
 			userSelectedFileAccess = CreateFileSystemAccessCombo ("com.apple.security.files.user-selected");
 			downloadsFolderAccess = CreateFileSystemAccessCombo ("com.apple.security.files.downloads");
@@ -83,7 +83,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 		
 		protected override string Description {
 			get {
-				return TranslationCatalog.GetString ("App Sandbox provides a layer of security between the application and user data.");
+				return GettextCatalog.GetString ("App Sandbox provides a layer of security between the application and user data.");
 			}
 		}
 		
@@ -137,9 +137,9 @@ namespace MonoDevelop.MonoMac.PlistEditor
 			var combo = ComboBox.NewText ();
 			combo.Name = key;
 			combo.WidthRequest = 340;
-			combo.AppendText (TranslationCatalog.GetString ("None"));
-			combo.AppendText (TranslationCatalog.GetString ("Read Access"));
-			combo.AppendText (TranslationCatalog.GetString ("Read/Write Access"));
+			combo.AppendText (GettextCatalog.GetString ("None"));
+			combo.AppendText (GettextCatalog.GetString ("Read Access"));
+			combo.AppendText (GettextCatalog.GetString ("Read/Write Access"));
 			
 			combo.Active = (int) PList.GetFolderAccess (key);
 			
@@ -163,13 +163,13 @@ namespace MonoDevelop.MonoMac.PlistEditor
 			uint row = 0;
 			
 			// Network Access
-			table.Attach (CreateLabel (TranslationCatalog.GetString ("Network:"), 0.5f), 0, 1, row, row + 1);
+			table.Attach (CreateLabel (GettextCatalog.GetString ("Network:"), 0.5f), 0, 1, row, row + 1);
 			table.Attach (allowIncomingNetworkConnections, 1, 2, row, row + 1); row++;
 			table.Attach (allowOutgoingNetworkConnections, 1, 2, row, row + 1); row++;
 			row++;
 			
 			// Hardware Access
-			table.Attach (CreateLabel (TranslationCatalog.GetString ("Hardware:"), 0.5f), 0, 1, row, row + 1);
+			table.Attach (CreateLabel (GettextCatalog.GetString ("Hardware:"), 0.5f), 0, 1, row, row + 1);
 			table.Attach (allowCameraAccess, 1, 2, row, row + 1); row++;
 			table.Attach (allowMicrophoneAccess, 1, 2, row, row + 1); row++;
 			table.Attach (allowUSBAccess, 1, 2, row, row + 1); row++;
@@ -177,24 +177,24 @@ namespace MonoDevelop.MonoMac.PlistEditor
 			row++;
 			
 			// App Data Access
-			table.Attach (CreateLabel (TranslationCatalog.GetString ("App Data:"), 0.5f), 0, 1, row, row + 1);
+			table.Attach (CreateLabel (GettextCatalog.GetString ("App Data:"), 0.5f), 0, 1, row, row + 1);
 			table.Attach (allowAddressBookDataAccess, 1, 2, row, row + 1); row++;
 			table.Attach (allowLocationServices, 1, 2, row, row + 1); row++;
 			table.Attach (allowCalendarAccess, 1, 2, row, row + 1); row++;
 			row++;
 			
 			// File System Access
-			table.Attach (CreateLabel (TranslationCatalog.GetString ("User Selected File:"), 0.5f), 0, 1, row, row + 1);
+			table.Attach (CreateLabel (GettextCatalog.GetString ("User Selected File:"), 0.5f), 0, 1, row, row + 1);
 			table.Attach (userSelectedFileAccess, 1, 2, row, row + 1); row++;
 			
 			// Edit File Permissions
-			table.Attach (CreateLabel (TranslationCatalog.GetString ("Downloads Folder:"), 0.5f), 0, 1, row, row + 1);
+			table.Attach (CreateLabel (GettextCatalog.GetString ("Downloads Folder:"), 0.5f), 0, 1, row, row + 1);
 			table.Attach (downloadsFolderAccess, 1, 2, row, row + 1); row++;
-			table.Attach (CreateLabel (TranslationCatalog.GetString ("Pictures Folder:"), 0.5f), 0, 1, row, row + 1);
+			table.Attach (CreateLabel (GettextCatalog.GetString ("Pictures Folder:"), 0.5f), 0, 1, row, row + 1);
 			table.Attach (picturesFolderAccess, 1, 2, row, row + 1); row++;
-			table.Attach (CreateLabel (TranslationCatalog.GetString ("Music Folder:"), 0.5f), 0, 1, row, row + 1);
+			table.Attach (CreateLabel (GettextCatalog.GetString ("Music Folder:"), 0.5f), 0, 1, row, row + 1);
 			table.Attach (musicFolderAccess, 1, 2, row, row + 1); row++;
-			table.Attach (CreateLabel (TranslationCatalog.GetString ("Movies Folder:"), 0.5f), 0, 1, row, row + 1);
+			table.Attach (CreateLabel (GettextCatalog.GetString ("Movies Folder:"), 0.5f), 0, 1, row, row + 1);
 			table.Attach (moviesFolderAccess, 1, 2, row, row + 1); row++;
 			
 			table.Show ();

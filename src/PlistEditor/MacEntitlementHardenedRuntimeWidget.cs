@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Xamarin.Components.Ide;
+using MonoDevelop.Core;
 
 using Xamarin.MacDev;
 
@@ -23,8 +23,8 @@ public class MacEntitlementHardenedRuntimeWidget : MacCapabilityWidget {
 	/// Steps listed to the user for turning the capability on.
 	/// </summary>
 	static readonly string [] Actions = {
-		TranslationCatalog.GetString ("Set the Enable Hardened Runtime build setting"),
-		TranslationCatalog.GetString ("Enable code signing with signing certificates"),
+		GettextCatalog.GetString ("Set the Enable Hardened Runtime build setting"),
+		GettextCatalog.GetString ("Enable code signing with signing certificates"),
 	};	
 
 	/// <summary>
@@ -48,7 +48,7 @@ public class MacEntitlementHardenedRuntimeWidget : MacCapabilityWidget {
 	readonly CheckButton AppleEvents;
 
 	public override string FeatureName => "Hardened Runtime";
-	protected override string Description => TranslationCatalog.GetString ("Hardened Runtime defends your application by preventing modifications to its code and provides fine-grained controls over what can run in your process. Hardening the runtime also prevents access to sensitive resources unless your application pre-declares its intent to use them, which reduces the attack surface by eliminating unnecessary access. These properties help to prevent exploitation of your application, and this capability is required for your app to be notarized.");
+	protected override string Description => GettextCatalog.GetString ("Hardened Runtime defends your application by preventing modifications to its code and provides fine-grained controls over what can run in your process. Hardening the runtime also prevents access to sensitive resources unless your application pre-declares its intent to use them, which reduces the attack surface by eliminating unnecessary access. These properties help to prevent exploitation of your application, and this capability is required for your app to be notarized.");
 	protected override string[] ToDo => Actions;
 
 	/// <summary>
@@ -87,69 +87,69 @@ public class MacEntitlementHardenedRuntimeWidget : MacCapabilityWidget {
 		// PBoolean true.
 		var runtimeExceptions = GetEnabledRuntimeExceptions ();
 
-		AllowExecutionOfJitCompiledCode = new HardenedRuntimeCheckButton (TranslationCatalog.GetString ("Allow Execution of JIT-compiled Code"), "com.apple.security.cs.allow-jit", PList) {
+		AllowExecutionOfJitCompiledCode = new HardenedRuntimeCheckButton (GettextCatalog.GetString ("Allow Execution of JIT-compiled Code"), "com.apple.security.cs.allow-jit", PList) {
 			Active = runtimeExceptions.HasFlag (RuntimeExceptions.AllowExecutionOfJitCompiledCode)
 		};
 		AllowExecutionOfJitCompiledCode.Show ();
 
-		AllowUnsignedExecutableMemory = new HardenedRuntimeCheckButton (TranslationCatalog.GetString ("Allow Unsigned Executable Memory"), "com.apple.security.cs.allow-unsigned-executable-memory", PList) {
+		AllowUnsignedExecutableMemory = new HardenedRuntimeCheckButton (GettextCatalog.GetString ("Allow Unsigned Executable Memory"), "com.apple.security.cs.allow-unsigned-executable-memory", PList) {
 			Active = runtimeExceptions.HasFlag (RuntimeExceptions.AllowUnsignedExecutableMemory)
 		};
 		AllowUnsignedExecutableMemory.Show ();
 
-		AllowDYLDEnvironmentVariables = new HardenedRuntimeCheckButton (TranslationCatalog.GetString ("Allow DYLD Environment Variables"), "com.apple.security.cs.allow-dyld-environment-variables", PList) {
+		AllowDYLDEnvironmentVariables = new HardenedRuntimeCheckButton (GettextCatalog.GetString ("Allow DYLD Environment Variables"), "com.apple.security.cs.allow-dyld-environment-variables", PList) {
 			Active = runtimeExceptions.HasFlag (RuntimeExceptions.AllowDYLDEnvironmentVariables)
 		};
 		AllowDYLDEnvironmentVariables.Show ();
 
-		DisableLibraryValidation = new HardenedRuntimeCheckButton (TranslationCatalog.GetString ("Disable Library Validation"), "com.apple.security.cs.disable-library-validation", PList) {
+		DisableLibraryValidation = new HardenedRuntimeCheckButton (GettextCatalog.GetString ("Disable Library Validation"), "com.apple.security.cs.disable-library-validation", PList) {
 			Active = runtimeExceptions.HasFlag (RuntimeExceptions.DisableLibraryValidation)
 		};
 		DisableLibraryValidation.Show ();
 
-		DisableExecutableMemoryProtection = new HardenedRuntimeCheckButton (TranslationCatalog.GetString ("Disable Executable Memory Protection"), "com.apple.security.cs.disable-executable-page-protection", PList) {
+		DisableExecutableMemoryProtection = new HardenedRuntimeCheckButton (GettextCatalog.GetString ("Disable Executable Memory Protection"), "com.apple.security.cs.disable-executable-page-protection", PList) {
 			Active = runtimeExceptions.HasFlag (RuntimeExceptions.DisableExecutableMemoryProtection)
 		};
 		DisableExecutableMemoryProtection.Show ();
 
-		DebuggingTool = new HardenedRuntimeCheckButton (TranslationCatalog.GetString ("Debugging Tool"), "com.apple.security.cs.debugger", PList) {
+		DebuggingTool = new HardenedRuntimeCheckButton (GettextCatalog.GetString ("Debugging Tool"), "com.apple.security.cs.debugger", PList) {
 			Active = runtimeExceptions.HasFlag (RuntimeExceptions.DebuggingTool)
 		};
 		DebuggingTool.Show ();
 
 		var resourceAccess = GetEnabledResourceAccess ();
 
-		AudioInput = new HardenedRuntimeCheckButton (TranslationCatalog.GetString ("Audio Input"), "com.apple.security.device.audio-input", PList) {
+		AudioInput = new HardenedRuntimeCheckButton (GettextCatalog.GetString ("Audio Input"), "com.apple.security.device.audio-input", PList) {
 			Active = resourceAccess.HasFlag (ResourceAccess.AudioInput)
 		};
 		AudioInput.Show ();
 
-		Camera = new HardenedRuntimeCheckButton (TranslationCatalog.GetString ("Camera"), "com.apple.security.device.camera", PList) {
+		Camera = new HardenedRuntimeCheckButton (GettextCatalog.GetString ("Camera"), "com.apple.security.device.camera", PList) {
 			Active = resourceAccess.HasFlag (ResourceAccess.Camera)
 		};
 		Camera.Show ();
 
-		Location = new HardenedRuntimeCheckButton (TranslationCatalog.GetString ("Location"), "com.apple.security.personal-information.location", PList) {
+		Location = new HardenedRuntimeCheckButton (GettextCatalog.GetString ("Location"), "com.apple.security.personal-information.location", PList) {
 			Active = resourceAccess.HasFlag (ResourceAccess.Location)
 		};
 		Location.Show ();
 
-		AddressBook = new HardenedRuntimeCheckButton (TranslationCatalog.GetString ("Address Book"), "com.apple.security.personal-information.addressbook", PList) {
+		AddressBook = new HardenedRuntimeCheckButton (GettextCatalog.GetString ("Address Book"), "com.apple.security.personal-information.addressbook", PList) {
 			Active = resourceAccess.HasFlag (ResourceAccess.AddressBook)
 		};
 		AddressBook.Show ();
 
-		Calendar = new HardenedRuntimeCheckButton (TranslationCatalog.GetString ("Calendar"), "com.apple.security.personal-information.calendars", PList) {
+		Calendar = new HardenedRuntimeCheckButton (GettextCatalog.GetString ("Calendar"), "com.apple.security.personal-information.calendars", PList) {
 			Active = resourceAccess.HasFlag (ResourceAccess.Calendar)
 		};
 		Calendar.Show ();
 
-		PhotosLibrary = new HardenedRuntimeCheckButton (TranslationCatalog.GetString ("Photos Library"), "com.apple.security.personal-information.photos-library", PList) {
+		PhotosLibrary = new HardenedRuntimeCheckButton (GettextCatalog.GetString ("Photos Library"), "com.apple.security.personal-information.photos-library", PList) {
 			Active = resourceAccess.HasFlag (ResourceAccess.PhotosLibrary)
 		};
 		PhotosLibrary.Show ();
 
-		AppleEvents = new HardenedRuntimeCheckButton (TranslationCatalog.GetString ("Apple Events"), "com.apple.security.automation.apple-events", PList) {
+		AppleEvents = new HardenedRuntimeCheckButton (GettextCatalog.GetString ("Apple Events"), "com.apple.security.automation.apple-events", PList) {
 			Active = resourceAccess.HasFlag (ResourceAccess.AppleEvents)
 		};
 		AppleEvents.Show ();
@@ -166,25 +166,25 @@ public class MacEntitlementHardenedRuntimeWidget : MacCapabilityWidget {
 	/// </summary>
 	protected override Widget CreateOptionsWidget ()
 	{
-		Widget table = BaseCapabilityWidget.CreateTable (TranslationCatalog.GetString ("Runtime Exceptions:"), new Widget [] {
-			AddCheckboxDescription (AllowExecutionOfJitCompiledCode, TranslationCatalog.GetString ("Useful in conjunction with JavaScriptCore.framework or other frameworks relying on JIT compilation. Allows creating writable memory using the MAP_JIT flag.")),
-			AddCheckboxDescription (AllowUnsignedExecutableMemory, TranslationCatalog.GetString ("Useful for legacy applications that create executable code in memory. Allows creating writable and executable memory without using the MAP_JIT flag.")),
-			AddCheckboxDescription (AllowDYLDEnvironmentVariables, TranslationCatalog.GetString ("Allows an application to be impacted by DYLD environment variables, which can be used to inject code into the process")),
-			AddCheckboxDescription (DisableLibraryValidation, TranslationCatalog.GetString ("Allows an application to load plug-ins of frameworks signed by other developers.")),
-			AddCheckboxDescription (DisableExecutableMemoryProtection, TranslationCatalog.GetString ("Disables all code signing protections on the application while executing. Useful for legacy applications that modify their own executable code in memory.")),
-			AddCheckboxDescription (DebuggingTool, TranslationCatalog.GetString ("Declares the application as a debugger. Useful for applications that need to attach to other processes or get task ports."))
+		Widget table = BaseCapabilityWidget.CreateTable (GettextCatalog.GetString ("Runtime Exceptions:"), new Widget [] {
+			AddCheckboxDescription (AllowExecutionOfJitCompiledCode, GettextCatalog.GetString ("Useful in conjunction with JavaScriptCore.framework or other frameworks relying on JIT compilation. Allows creating writable memory using the MAP_JIT flag.")),
+			AddCheckboxDescription (AllowUnsignedExecutableMemory, GettextCatalog.GetString ("Useful for legacy applications that create executable code in memory. Allows creating writable and executable memory without using the MAP_JIT flag.")),
+			AddCheckboxDescription (AllowDYLDEnvironmentVariables, GettextCatalog.GetString ("Allows an application to be impacted by DYLD environment variables, which can be used to inject code into the process")),
+			AddCheckboxDescription (DisableLibraryValidation, GettextCatalog.GetString ("Allows an application to load plug-ins of frameworks signed by other developers.")),
+			AddCheckboxDescription (DisableExecutableMemoryProtection, GettextCatalog.GetString ("Disables all code signing protections on the application while executing. Useful for legacy applications that modify their own executable code in memory.")),
+			AddCheckboxDescription (DebuggingTool, GettextCatalog.GetString ("Declares the application as a debugger. Useful for applications that need to attach to other processes or get task ports."))
 		});
 		var vBox = new VBox (false, 6);
 		vBox.PackStart (table, false, true, 0);
 
-		table = BaseCapabilityWidget.CreateTable (TranslationCatalog.GetString ("Resource Access:"), new Widget [] {
-			AddCheckboxDescription (AudioInput, TranslationCatalog.GetString ("Allows recording of audio using the built-in microphone, if available, along with access to audio input using any Core Audio API that supports audio input.")),
-			AddCheckboxDescription (Camera, TranslationCatalog.GetString ("Allows capture of movies and still images using the built-in camera, if available.")),
-			AddCheckboxDescription (Location, TranslationCatalog.GetString ("Grants access to Location Services location information.")),
-			AddCheckboxDescription (AddressBook, TranslationCatalog.GetString ("Provides read/write access to contacts in the user's address book; allows apps to infer the default address book if more than one is present on system.")),
-			AddCheckboxDescription (Calendar, TranslationCatalog.GetString ("Provides read/write access to the user's address book; allows apps to infer the default address book if more than one is present on a system.")),
-			AddCheckboxDescription (PhotosLibrary, TranslationCatalog.GetString ("Provides read/write access to the user's Photo library")),
-			AddCheckboxDescription (AppleEvents, TranslationCatalog.GetString ("Allows posting of AppleEvents to other applications.")),
+		table = BaseCapabilityWidget.CreateTable (GettextCatalog.GetString ("Resource Access:"), new Widget [] {
+			AddCheckboxDescription (AudioInput, GettextCatalog.GetString ("Allows recording of audio using the built-in microphone, if available, along with access to audio input using any Core Audio API that supports audio input.")),
+			AddCheckboxDescription (Camera, GettextCatalog.GetString ("Allows capture of movies and still images using the built-in camera, if available.")),
+			AddCheckboxDescription (Location, GettextCatalog.GetString ("Grants access to Location Services location information.")),
+			AddCheckboxDescription (AddressBook, GettextCatalog.GetString ("Provides read/write access to contacts in the user's address book; allows apps to infer the default address book if more than one is present on system.")),
+			AddCheckboxDescription (Calendar, GettextCatalog.GetString ("Provides read/write access to the user's address book; allows apps to infer the default address book if more than one is present on a system.")),
+			AddCheckboxDescription (PhotosLibrary, GettextCatalog.GetString ("Provides read/write access to the user's Photo library")),
+			AddCheckboxDescription (AppleEvents, GettextCatalog.GetString ("Allows posting of AppleEvents to other applications.")),
 		});
 		vBox.PackStart (table, false, true, 0);
 		vBox.Show ();

@@ -1,5 +1,5 @@
 using System;
-using Xamarin.Components.Ide;
+using MonoDevelop.Core;
 using MonoDevelop.MacDev;
 using MonoDevelop.MacDev.PlistEditor;
 using Gtk;
@@ -13,8 +13,8 @@ namespace MonoDevelop.MonoMac.PlistEditor
 	public class MacEntitlementMapsWidget : MacCapabilityWidget
 	{
 		static readonly string [] Actions = new string [] {
-			TranslationCatalog.GetString ("Add the \"Maps\" entitlement to your App ID"),
-			TranslationCatalog.GetString ("Add the \"Maps\" entitlement to your Entitlements.plist"),
+			GettextCatalog.GetString ("Add the \"Maps\" entitlement to your App ID"),
+			GettextCatalog.GetString ("Add the \"Maps\" entitlement to your Entitlements.plist"),
 		};
 		
 		public MacEntitlementMapsWidget (XamMacProjectFlavorBase project, PDictionary entitlements) : base (project, entitlements)
@@ -32,7 +32,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 		
 		protected override string Description {
 			get {
-				return TranslationCatalog.GetString ("Map Kit provides a way of embedding maps into the views and windows of your app.");
+				return GettextCatalog.GetString ("Map Kit provides a way of embedding maps into the views and windows of your app.");
 			}
 		}
 		

@@ -9,7 +9,7 @@ using MonoDevelop.MacDev.PlistEditor;
 using MonoDevelop.Projects;
 using MonoDevelop.MacDev;
 
-using Xamarin.Components.Ide;
+using MonoDevelop.Core;
 
 namespace MonoDevelop.MonoMac.PlistEditor {
 /// <summary>
@@ -17,11 +17,11 @@ namespace MonoDevelop.MonoMac.PlistEditor {
 /// </summary>
 public class MacEntitlementSystemExtensionWidget : MacCapabilityWidget {
 	public override string FeatureName => "System Extension";
-	protected override string Description => TranslationCatalog.GetString ("Enabling System Extension allows your app to install its associated system extensions.");
+	protected override string Description => GettextCatalog.GetString ("Enabling System Extension allows your app to install its associated system extensions.");
 
 	protected override string[] ToDo => new string [] {
-		TranslationCatalog.GetString ("Add the \"System Extension\" entitlement to your App ID"),
-		TranslationCatalog.GetString ("Add the \"System Extension\" key to your Entitlements.plist"),
+		GettextCatalog.GetString ("Add the \"System Extension\" entitlement to your App ID"),
+		GettextCatalog.GetString ("Add the \"System Extension\" key to your Entitlements.plist"),
 	};
 
 	protected override bool IsEnabled => CheckSystemExtensionEnabled ();

@@ -52,7 +52,7 @@ namespace MonoDevelop.MonoMac.PlistEditor {
 		protected override Widget CreateImageChooser ()
 		{
 			chooser = new IconChooser ();
-			chooser.DialogTitle = TranslationCatalog.GetString ("Select Icon");
+			chooser.DialogTitle = GettextCatalog.GetString ("Select Icon");
 			chooser.DisplaySize = new Gdk.Size (72, 72);
 			chooser.Changed += IconChanged;
 			chooser.Show ();

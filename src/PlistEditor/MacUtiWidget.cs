@@ -48,7 +48,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 		Gtk.Widget CreateImageChooser ()
 		{
 			chooser = new IconChooser ();
-			chooser.DialogTitle = TranslationCatalog.GetString ("Select Icon");
+			chooser.DialogTitle = GettextCatalog.GetString ("Select Icon");
 			chooser.DisplaySize = new Gdk.Size (72, 72);
 			chooser.Changed += IconChanged;
 			chooser.Show ();
@@ -63,7 +63,7 @@ namespace MonoDevelop.MonoMac.PlistEditor
 		{
 			iconEntry = new ProjectFileEntry {
 				WidthRequest = 216,
-				DialogTitle = TranslationCatalog.GetString ("Select Icon"),
+				DialogTitle = GettextCatalog.GetString ("Select Icon"),
 				DefaultFilter = "*.icns",
 				EntryIsEditable = true,
 				Project = this.Project,

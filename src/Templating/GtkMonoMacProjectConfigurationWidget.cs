@@ -9,7 +9,7 @@ using static MonoDevelop.Ide.Gui.Styles;
 using MonoDevelop.Components;
 using MonoDevelop.Components.AtkCocoaHelper;
 using MonoDevelop.Ide.Tasks;
-using Xamarin.Components.Ide;
+using MonoDevelop.Core;
 using Atk;
 
 namespace MonoDevelop.MonoMac.Templating
@@ -122,57 +122,57 @@ namespace MonoDevelop.MonoMac.Templating
 			appNameLabel.Accessible.Name = "GtkMacProjectConfigurationWidget.AppNameLabel";
 			appNameLabel.Accessible.SetTitleFor (new Atk.Object [] { appNameTextBox.Accessible });
 			appNameTextBox.Accessible.Name = "GtkMacProjectConfigurationWidget.AppNameTextBox";
-			appNameTextBox.Accessible.SetTitle (TranslationCatalog.GetString ("App Name"));
-			appNameTextBox.Accessible.Description = TranslationCatalog.GetString ("Enter the name of the app");
+			appNameTextBox.Accessible.SetTitle (GettextCatalog.GetString ("App Name"));
+			appNameTextBox.Accessible.Description = GettextCatalog.GetString ("Enter the name of the app");
 			appNameTextBox.Accessible.SetTitleUIElement (appNameLabel.Accessible);
 			
 			organizationLabel.Accessible.Name = "GtkMacProjectConfigurationWidget.OrganizationNameLabel";
 			organizationLabel.Accessible.SetTitleFor (new Atk.Object [] { organizationTextBox.Accessible });
 			organizationTextBox.Accessible.Name = "GtkMacProjectConfigurationWidget.OrganizationTextBox";
-			organizationTextBox.Accessible.SetTitle (TranslationCatalog.GetString ("Organization Identifier"));
-			organizationTextBox.Accessible.Description = TranslationCatalog.GetString ("Enter the organisation identifier for this app");
+			organizationTextBox.Accessible.SetTitle (GettextCatalog.GetString ("Organization Identifier"));
+			organizationTextBox.Accessible.Description = GettextCatalog.GetString ("Enter the organisation identifier for this app");
 			organizationTextBox.Accessible.SetTitleUIElement (organizationLabel.Accessible);
 			
 			identifierLabel.Accessible.Name = "GtkMacProjectConfigurationWidget.IdentifierLabel";
 			identifierLabel.Accessible.SetTitleFor (new Atk.Object [] { generatedIdentifierLabel.Accessible });
 			generatedIdentifierLabel.Accessible.Name = "GtkMacProjectConfigurationWidget.generatedIdentifierLabel";
-			generatedIdentifierLabel.Accessible.Description = TranslationCatalog.GetString ("The generated bundle identifier for this app");
+			generatedIdentifierLabel.Accessible.Description = GettextCatalog.GetString ("The generated bundle identifier for this app");
 			generatedIdentifierLabel.Accessible.SetTitleUIElement (identifierLabel.Accessible);
 			
 			assemblyNameLabel.Accessible.Name = "GtkMacProjectConfigurationWidget.DockNameLabel";
 			assemblyNameLabel.Accessible.SetTitleFor (new Atk.Object [] { assemblyNameCheckButton.Accessible, assemblyNameTextBox.Accessible });
 			assemblyNameCheckButton.Accessible.Name = "GtkMacProjectConfigurationWidget.DockNameCheckButton";
-			assemblyNameCheckButton.Accessible.Description = TranslationCatalog.GetString ("Select whether to use a different app name in the Dock");
+			assemblyNameCheckButton.Accessible.Description = GettextCatalog.GetString ("Select whether to use a different app name in the Dock");
 			assemblyNameCheckButton.Accessible.AddLinkedUIElement (assemblyNameTextBox.Accessible);
 			assemblyNameCheckButton.Accessible.SetTitleUIElement (assemblyNameLabel.Accessible);
 			assemblyNameTextBox.Accessible.Name = "GtkMacProjectConfigurationWidget.DockNameTextBox";
-			assemblyNameTextBox.Accessible.Description = TranslationCatalog.GetString ("Enter the app name that will appear in the Dock");
+			assemblyNameTextBox.Accessible.Description = GettextCatalog.GetString ("Enter the app name that will appear in the Dock");
 			assemblyNameTextBox.Accessible.SetTitle ("App Dock Name");
 			assemblyNameTextBox.Accessible.SetTitleUIElement (assemblyNameLabel.Accessible);
 			
 			nsdocumentLabel.Accessible.Name = "GtkMacProjectConfigurationWidget.DocumentLabel";
 			nsdocumentLabel.Accessible.SetTitleFor (new Atk.Object [] { nsdocumentCheckButton.Accessible, nsdocumentTextBox.Accessible });
 			nsdocumentCheckButton.Accessible.Name = "GtkMacProjectConfigurationWidget.DocumentCheckBox";
-			nsdocumentCheckButton.Accessible.Description = TranslationCatalog.GetString ("Select whether the app should use NSDocument");
+			nsdocumentCheckButton.Accessible.Description = GettextCatalog.GetString ("Select whether the app should use NSDocument");
 			nsdocumentCheckButton.Accessible.AddLinkedUIElement (nsdocumentTextBox.Accessible);
 			nsdocumentCheckButton.Accessible.SetTitleUIElement (nsdocumentLabel.Accessible);
 			nsdocumentTextBox.Accessible.Name = "GtkMacProjectConfigurationWidget.DocumentTextBox";
-			nsdocumentTextBox.Accessible.Description = TranslationCatalog.GetString ("Enter the file extension for your app's documents");
+			nsdocumentTextBox.Accessible.Description = GettextCatalog.GetString ("Enter the file extension for your app's documents");
 			nsdocumentTextBox.Accessible.SetTitleUIElement (nsdocumentLabel.Accessible);
 			
 			targetLabel.Accessible.Name = "GtkMacProjectConfigurationWidget.TargetLabel";
 			targetLabel.Accessible.SetTitleFor (new Atk.Object [] { targetComboBox.Accessible });
 			targetComboBox.Accessible.Name = "GtkMacProjectConfigurationWidget.TargetComboBox";
-			targetComboBox.Accessible.SetTitle (TranslationCatalog.GetString ("Target"));
-			targetComboBox.Accessible.Description = TranslationCatalog.GetString ("Select the minimum macOS version you want to support");
+			targetComboBox.Accessible.SetTitle (GettextCatalog.GetString ("Target"));
+			targetComboBox.Accessible.Description = GettextCatalog.GetString ("Select the minimum macOS version you want to support");
 			targetComboBox.Accessible.SetTitleUIElement (targetLabel.Accessible);
 		}
 
 		void AddInfoImagesAndTooltips ()
 		{
-			organizationTooltip = CreateTooltip (organizationInfoEventBox, TranslationCatalog.GetString ("This is the organization identifier that will be used to generate the unique bundle identifier for your app. The identifier is typically of the form 'com.companyname.productname'."));
-			assemblyNameTooltip = CreateTooltip (assemblyNameInfoEventBox, TranslationCatalog.GetString ("This changes the assembly name of the app. OS X identifies the dock item by using the assembly name."));
-			nsdocumentTooltip = CreateTooltip (nsdocumentInfoEventBox, TranslationCatalog.GetString ("In OS X, a Cocoa subsystem called the document architecture provides support for apps that manage documents, which are containers for user data that can be stored in files locally and in iCloud."));
+			organizationTooltip = CreateTooltip (organizationInfoEventBox, GettextCatalog.GetString ("This is the organization identifier that will be used to generate the unique bundle identifier for your app. The identifier is typically of the form 'com.companyname.productname'."));
+			assemblyNameTooltip = CreateTooltip (assemblyNameInfoEventBox, GettextCatalog.GetString ("This changes the assembly name of the app. OS X identifies the dock item by using the assembly name."));
+			nsdocumentTooltip = CreateTooltip (nsdocumentInfoEventBox, GettextCatalog.GetString ("In OS X, a Cocoa subsystem called the document architecture provides support for apps that manage documents, which are containers for user data that can be stored in files locally and in iCloud."));
 		}
 
 		/// <summary>
@@ -187,7 +187,7 @@ namespace MonoDevelop.MonoMac.Templating
 			imageView.Accessible.SetShouldIgnore (true);
 			eventBox.Add (imageView);
 			eventBox.ShowAll ();
-			eventBox.SetCommonAccessibilityAttributes("Information", TranslationCatalog.GetString ("Information"), tooltipText);
+			eventBox.SetCommonAccessibilityAttributes("Information", GettextCatalog.GetString ("Information"), tooltipText);
 			return new EventBoxTooltip (eventBox){ ToolTip = tooltipText, Severity = TaskSeverity.Information };
 		}
 
@@ -398,7 +398,7 @@ namespace MonoDevelop.MonoMac.Templating
 			appNameLabel.Name = "appNameLabel";
 			appNameLabel.Xpad = 5;
 			appNameLabel.Xalign = 1f;
-			appNameLabel.LabelProp = TranslationCatalog.GetString ("App Name:");
+			appNameLabel.LabelProp = GettextCatalog.GetString ("App Name:");
 			appNameLabel.Justify = Gtk.Justification.Right;
 			configurationTable.Add (appNameLabel);
 			var appNameLabelChild = (Gtk.Table.TableChild) configurationTable [appNameLabel];
@@ -422,7 +422,7 @@ namespace MonoDevelop.MonoMac.Templating
 			assemblyNameCheckButton = new Gtk.CheckButton ();
 			assemblyNameCheckButton.CanFocus = true;
 			assemblyNameCheckButton.Name = "assemblyNameCheckButton";
-			assemblyNameCheckButton.Label = TranslationCatalog.GetString ("Use a Different App Name in Dock");
+			assemblyNameCheckButton.Label = GettextCatalog.GetString ("Use a Different App Name in Dock");
 			assemblyNameCheckButton.Active = true;
 			assemblyNameCheckButton.DrawIndicator = true;
 			assemblyNameCheckButton.UseUnderline = true;
@@ -457,7 +457,7 @@ namespace MonoDevelop.MonoMac.Templating
 			assemblyNameLabel.Name = "assemblyNameLabel";
 			assemblyNameLabel.Xpad = 5;
 			assemblyNameLabel.Xalign = 1f;
-			assemblyNameLabel.LabelProp = TranslationCatalog.GetString ("Dock Item:");
+			assemblyNameLabel.LabelProp = GettextCatalog.GetString ("Dock Item:");
 			assemblyNameLabel.Justify = Gtk.Justification.Right;
 			configurationTable.Add (assemblyNameLabel);
 			var assemblyNameLabelChild = (Gtk.Table.TableChild) configurationTable [assemblyNameLabel];
@@ -497,7 +497,7 @@ namespace MonoDevelop.MonoMac.Templating
 			generatedIdentifierLabel.Name = "generatedIdentifierLabel";
 			generatedIdentifierLabel.Xpad = 5;
 			generatedIdentifierLabel.Xalign = 0f;
-			generatedIdentifierLabel.LabelProp = TranslationCatalog.GetString ("com.companyname");
+			generatedIdentifierLabel.LabelProp = GettextCatalog.GetString ("com.companyname");
 			generatedIdentifierLabel.Ellipsize = EllipsizeMode.End;
 			configurationTable.Add (generatedIdentifierLabel);
 			var generatedIdentifierChild = (Gtk.Table.TableChild) configurationTable [generatedIdentifierLabel];
@@ -512,7 +512,7 @@ namespace MonoDevelop.MonoMac.Templating
 			identifierLabel.Name = "identifierLabel";
 			identifierLabel.Xpad = 5;
 			identifierLabel.Xalign = 1f;
-			identifierLabel.LabelProp = TranslationCatalog.GetString ("Bundle Identifier:");
+			identifierLabel.LabelProp = GettextCatalog.GetString ("Bundle Identifier:");
 			identifierLabel.Justify = Gtk.Justification.Right;
 			configurationTable.Add (identifierLabel);
 			var identifierLabelChild = (Gtk.Table.TableChild) configurationTable [identifierLabel];
@@ -527,7 +527,7 @@ namespace MonoDevelop.MonoMac.Templating
 			nsdocumentCheckButton = new Gtk.CheckButton ();
 			nsdocumentCheckButton.CanFocus = true;
 			nsdocumentCheckButton.Name = "nsdocumentCheckButton";
-			nsdocumentCheckButton.Label = TranslationCatalog.GetString ("Create Document-Based App");
+			nsdocumentCheckButton.Label = GettextCatalog.GetString ("Create Document-Based App");
 			nsdocumentCheckButton.Active = true;
 			nsdocumentCheckButton.DrawIndicator = true;
 			nsdocumentCheckButton.UseUnderline = true;
@@ -562,7 +562,7 @@ namespace MonoDevelop.MonoMac.Templating
 			nsdocumentLabel.Name = "nsdocumentLabel";
 			nsdocumentLabel.Xpad = 5;
 			nsdocumentLabel.Xalign = 1f;
-			nsdocumentLabel.LabelProp = TranslationCatalog.GetString ("Extension:");
+			nsdocumentLabel.LabelProp = GettextCatalog.GetString ("Extension:");
 			nsdocumentLabel.Justify = Gtk.Justification.Right;
 			configurationTable.Add (nsdocumentLabel);
 			var nsdocumentLabelChild = (Gtk.Table.TableChild) configurationTable [nsdocumentLabel];
@@ -615,7 +615,7 @@ namespace MonoDevelop.MonoMac.Templating
 			organizationLabel.Name = "organizationLabel";
 			organizationLabel.Xpad = 5;
 			organizationLabel.Xalign = 1f;
-			organizationLabel.LabelProp = TranslationCatalog.GetString ("Organization Identifier:");
+			organizationLabel.LabelProp = GettextCatalog.GetString ("Organization Identifier:");
 			organizationLabel.Justify = Gtk.Justification.Right;
 			configurationTable.Add (organizationLabel);
 			var organizationLabelChild = (Gtk.Table.TableChild) configurationTable [organizationLabel];
@@ -669,7 +669,7 @@ namespace MonoDevelop.MonoMac.Templating
 			targetInfoLabel.WidthRequest = 265;
 			targetInfoLabel.Name = "targetInfoLabel";
 			targetInfoLabel.Xalign = 0f;
-			targetInfoLabel.LabelProp = TranslationCatalog.GetString ("Select the minimum Mac version you want to support.");
+			targetInfoLabel.LabelProp = GettextCatalog.GetString ("Select the minimum Mac version you want to support.");
 			targetInfoLabel.Wrap = true;
 			configurationTable.Add (targetInfoLabel);
 			var targetInfoLabelChild = (Gtk.Table.TableChild) configurationTable [targetInfoLabel];
@@ -684,7 +684,7 @@ namespace MonoDevelop.MonoMac.Templating
 			targetLabel.Name = "targetLabel";
 			targetLabel.Xpad = 5;
 			targetLabel.Xalign = 1f;
-			targetLabel.LabelProp = TranslationCatalog.GetString ("Target:");
+			targetLabel.LabelProp = GettextCatalog.GetString ("Target:");
 			targetLabel.Justify = Gtk.Justification.Right;
 			configurationTable.Add (targetLabel);
 			var targetLabelChild = (Gtk.Table.TableChild) configurationTable [targetLabel];

@@ -96,7 +96,7 @@ namespace MonoDevelop.MonoMac.Templating
 
 		public override string Title {
 			get {
-				return TranslationCatalog.GetString ("Configure your Mac app");
+				return GettextCatalog.GetString ("Configure your Mac app");
 			}
 		}
 
@@ -128,7 +128,7 @@ namespace MonoDevelop.MonoMac.Templating
 		{
 			var currentAppName = AppName.Trim ();
 			if (string.IsNullOrEmpty (currentAppName))
-				return TranslationCatalog.GetString ("Finder");
+				return GettextCatalog.GetString ("Finder");
 			else
 				return currentAppName;
 		}
@@ -213,7 +213,7 @@ namespace MonoDevelop.MonoMac.Templating
 		public string GetAssemblyNameLabel ()
 		{
 			if (string.IsNullOrEmpty (AssemblyName))
-				return TranslationCatalog.GetString ("Untitled");
+				return GettextCatalog.GetString ("Untitled");
 			else
 				return AssemblyName;
 		}

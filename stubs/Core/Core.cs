@@ -10,6 +10,14 @@ using System.Threading.Tasks;
 
 namespace MonoDevelop.Core
 {
+	public static class GettextCatalog
+	{
+		public static string GetString (string text, params object[] args)
+		{
+			return args == null || args.Length == 0 ? text : string.Format (text, args);
+		}
+	}
+
 	public class UserException : Exception
 	{
 		public UserException (string message, string details = null) : base (message)

@@ -287,7 +287,7 @@ namespace MonoDevelop.MacDev
 
 		protected bool CheckOverwriteIcon (FilePath path)
 		{
-			if (MessageService.AskQuestion (Xamarin.Components.Ide.TranslationCatalog.GetString ("Overwrite existing icon?"), Xamarin.Components.Ide.TranslationCatalog.GetString ("The file {0} already exists.", path.FileName), 0, AlertButton.Yes, AlertButton.No) != AlertButton.Yes)
+			if (MessageService.AskQuestion (MonoDevelop.Core.GettextCatalog.GetString ("Overwrite existing icon?"), MonoDevelop.Core.GettextCatalog.GetString ("The file {0} already exists.", path.FileName), 0, AlertButton.Yes, AlertButton.No) != AlertButton.Yes)
 				return false;
 			File.Delete (path);
 			return true;

@@ -1,4 +1,4 @@
-// Stand-in for the Xamarin IDE services (translation, feedback, telemetry, templating, archiving helpers): called members only.
+// Stand-in for the Xamarin IDE services (feedback, telemetry, templating, archiving helpers): called members only.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,17 +7,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 using MonoDevelop.Projects;
-
-namespace Xamarin.Components.Ide
-{
-	public static class TranslationCatalog
-	{
-		public static string GetString (string text, params object[] args)
-		{
-			return args == null || args.Length == 0 ? text : string.Format (text, args);
-		}
-	}
-}
 
 namespace Xamarin.Ide
 {

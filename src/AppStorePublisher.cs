@@ -114,13 +114,13 @@ namespace MonoDevelop.MonoMac
 			if (dialog.Run ()) {
 				// The output path is not stored here because there is no reveal action after
 				// success.
-				var xcdata = MonoMacBuildExtension.BuildPackageFromXcarchive (progressMonitor, 
+				var packageResult = MonoMacBuildExtension.BuildPackageFromXcarchive (progressMonitor, 
 						Keychain.GetCertificateCommonName (Identity), Profile?.Uuid, Project.Path, dialog.SelectedFile, Keychain.GetCertificateCommonName (InstallerIdentity));
 
 				// A null result counts as success. Only reported errors turn this into an error
 				// result.
-				if (xcdata != null && xcdata.ErrorCount > 0) {
-					foreach (var error in xcdata.Errors)
+				if (packageResult != null && packageResult.ErrorCount > 0) {
+					foreach (var error in packageResult.Errors)
 						progressMonitor.ReportError (error.ErrorText, null);
 					result = new PublishResult (PublishResultType.Error, "Failed to package application", analyticsProperties);
 				} else {

@@ -80,12 +80,12 @@ namespace MonoDevelop.MonoMac
 				this.outputFile = dialog.SelectedFile;
 				// Both identities are passed as certificate common names and the profile by its
 				// UUID, null when no profile is picked (existing signing kept).
-				var xcdata = MonoMacBuildExtension.BuildPackageFromXcarchive (progressMonitor,
+				var packageResult = MonoMacBuildExtension.BuildPackageFromXcarchive (progressMonitor,
 						Keychain.GetCertificateCommonName (Identity), Profile?.Uuid, Project.Path, dialog.SelectedFile, Keychain.GetCertificateCommonName (InstallerIdentity));
 
 				// A null result counts as success. Only reported errors make this an error result.
-				if (xcdata != null && xcdata.ErrorCount > 0) {
-					foreach (var error in xcdata.Errors)
+				if (packageResult != null && packageResult.ErrorCount > 0) {
+					foreach (var error in packageResult.Errors)
 						progressMonitor.ReportError (error.ErrorText, null);
 					result = new PublishResult (PublishResultType.Error, "Failed to package application", analyticsProperties);
 				} else {

@@ -594,10 +594,10 @@ namespace MonoDevelop.MonoMac
 
 			bool MovedOutOfRange (NSEvent theEvent)
 			{
-				var rect = this.ConvertPointFromView (theEvent.LocationInWindow, this.Window.ContentView);
+				var point = this.ConvertPointFromView (theEvent.LocationInWindow, this.Window.ContentView);
 				// The pointer may drift up to 5 points on either axis from where the popover
 				// opened before it closes. Small jitter does not dismiss it.
-				return (Math.Abs (rect.X - popoverPosition.X) > 5 || Math.Abs (rect.Y - popoverPosition.Y) > 5);
+				return (Math.Abs (point.X - popoverPosition.X) > 5 || Math.Abs (point.Y - popoverPosition.Y) > 5);
 			}
 
 			public override void MouseEntered (NSEvent theEvent)
@@ -735,7 +735,7 @@ namespace MonoDevelop.MonoMac
 							var arrayOfImages = (NSArray)DataSource.GetObjectValue (this, TableColumns () [2], row);
 							popover = MakePopover ((NSString)DataSource.GetObjectValue (this, TableColumns () [0], row), arrayOfImages);
 
-							var size = RectForColumn (column);
+							var columnRect = RectForColumn (column);
 
 							// Anchor the popover to the right of the last entitlement icon,
 							// clamped to the column. Each icon takes about 18 points: 16 for the
@@ -744,7 +744,7 @@ namespace MonoDevelop.MonoMac
 							// 354. min(420, 354) is 354, and minus 1 gives an x of 353. The anchor
 							// is a 2x2 rect centred on the row's mid line.
 							popover.Show (new CoreGraphics.CGRect (
-								(nfloat)Math.Min ((double)size.Right, Math.Max ((double)(((int)arrayOfImages.Count) * 18 + size.Left), (double)(mousePoint.X + 3))) - 1,
+								(nfloat)Math.Min ((double)columnRect.Right, Math.Max ((double)(((int)arrayOfImages.Count) * 18 + columnRect.Left), (double)(mousePoint.X + 3))) - 1,
 								RectForRow (row).GetMidY () - 1, 2, 2), this, NSRectEdge.MaxXEdge);
 						}
 					}

@@ -199,7 +199,7 @@ namespace MonoDevelop.MonoMac.Templating
 			set { 
 				wizardPage = value;
 				LoadWizardPageInfo ();
-				NSDocumentWidgets ();
+				RemoveUnsupportedNSDocumentWidgets ();
 			}
 		}
 
@@ -230,7 +230,7 @@ namespace MonoDevelop.MonoMac.Templating
 			targetComboBox.Active = wizardPage.SelectedTargetIndex;
 		}
 
-		void NSDocumentWidgets ()
+		void RemoveUnsupportedNSDocumentWidgets ()
 		{
 			// When the template has no document support, the extension row and its separator are
 			// taken out of the table. The checkbox and textbox fields still refer to the removed

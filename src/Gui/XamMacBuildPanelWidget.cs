@@ -120,10 +120,10 @@ namespace MonoDevelop.MonoMac.Gui {
 				aotCompiler = ComboBox.NewText ();
 				aotHybridCheckButton = new CheckButton (GettextCatalog.GetString ("Enable hybrid AOT compiler"));
 				aotHybridCheckButton.Toggled += (o, e) => {
-					if (aotHybridCheckButton.Active == true) {
-						// Index 3 is "All" in the AOT list. Hybrid AOT only works when all
-						// assemblies are compiled, so checking hybrid forces that choice.
-						aotCompiler.Active = 3;
+					if (aotHybridCheckButton.Active) {
+						// Hybrid AOT only works when all assemblies are compiled, so checking
+						// hybrid forces that choice.
+						aotCompiler.Active = (int) MonoMacAOTMode.All;
 					}
 				};
 				aotCompiler.Name = "aotCompilerComboBox";
@@ -133,18 +133,18 @@ namespace MonoDevelop.MonoMac.Gui {
 				aotCompiler.AppendText (GettextCatalog.GetString ("SDK"));
 				aotCompiler.AppendText (GettextCatalog.GetString ("All"));
 				aotCompiler.Changed += delegate (object sender, EventArgs e) {
-					// "None" is index 0. With no AOT there is nothing for the hybrid option to act
-					// on, so the section is greyed out.
-					if (((sender as ComboBox)?.Active == 0)) {
+					// With no AOT there is nothing for the hybrid option to act on, so the section
+					// is greyed out.
+					if (((sender as ComboBox)?.Active == (int) MonoMacAOTMode.None)) {
 						aotOptions.Sensitive = false;
 					} else {
 						aotOptions.Sensitive = true;
 					}
 					// This is the counterpart of the hybrid toggle handler. Any AOT choice other
 					// than "All" clears hybrid, so hybrid can only stay on together with "All".
-					// Setting Active = 3 from the toggle handler raises this event with index 3,
-					// so the checkbox is not cleared again.
-					if ((sender as ComboBox)?.Active != 3) {
+					// Choosing "All" from the toggle handler raises this event with "All", so the
+					// checkbox is not cleared again.
+					if ((sender as ComboBox)?.Active != (int) MonoMacAOTMode.All) {
 						aotHybridCheckButton.Active = false;
 					}
 				};

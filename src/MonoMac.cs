@@ -85,9 +85,7 @@ namespace MonoDevelop.MonoMac
 		public Project CreateProject (ProjectCreateInformation info, XmlElement projectOptions)
 		{
 			string lang = projectOptions.GetAttribute ("language");
-			Project proj = new XamMac2Project (lang, info, projectOptions);
-			
-			return proj;
+			return new XamMac2Project (lang, info, projectOptions);
 		}
 
 		public Project CreateSingleFileProject (string sourceFile)
@@ -114,11 +112,7 @@ namespace MonoDevelop.MonoMac
 		public Project CreateProject (ProjectCreateInformation info, XmlElement projectOptions)
 		{
 			string lang = projectOptions.GetAttribute ("language");
-			Project proj;
-			
-			proj = new XamMac2BindingProject (lang, info, projectOptions);
-			
-			return proj;
+			return new XamMac2BindingProject (lang, info, projectOptions);
 		}
 		
 		public Project CreateSingleFileProject (string sourceFile)

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using MonoDevelop.Components;
 using MonoDevelop.Components.Extensions;
 using MonoDevelop.Core;
-using Xamarin.Components.Ide;
 using MonoDevelop.Core.Execution;
 using Xamarin.Ide.Publishing;
 using Xamarin.MacDev;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.IO;
 using MonoDevelop.Core;
-using Xamarin.Components.Ide;
 using MonoDevelop.Components;
 using MonoDevelop.Components.Extensions;
 using MonoDevelop.Ide;

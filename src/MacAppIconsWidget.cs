@@ -7,7 +7,6 @@ using MonoDevelop.MacDev;
 using MonoDevelop.Projects;
 
 using Xamarin.MacDev;
-using Xamarin.Components.Ide;
 
 using Gtk;
 using Gdk;

@@ -1,5 +1,4 @@
 using MonoDevelop.Components.Commands;
-using Xamarin.Components.Ide;
 using MonoDevelop.MonoMac;
 using MonoDevelop.Projects.MSBuild;
 using MonoDevelop.Projects;

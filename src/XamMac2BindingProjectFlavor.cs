@@ -11,7 +11,6 @@ using MonoDevelop.MacDev;
 using MonoDevelop.MacDev.BindingProject;
 using MonoDevelop.MacDev.NativeReferences;
 
-using Xamarin.Components.Ide;
 
 namespace MonoDevelop.MonoMac
 {

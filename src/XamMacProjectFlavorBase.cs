@@ -24,7 +24,6 @@ using Xamarin.Ide;
 using Xamarin.Ide.Archival;
 using Xamarin.MacDev;
 using Xamarin.Ide.Notifications;
-using Xamarin.Components.Ide;
 using Xamarin.Components.Ide.Activation;
 using Xamarin.Ide.Components;
 using Xamarin.Ide.Telemetry;

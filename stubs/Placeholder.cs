@@ -53,7 +53,6 @@ namespace MonoDevelop.Projects.Formats.MSBuild { class __NsMarker {} }
 namespace MonoDevelop.Projects.MSBuild { class __NsMarker {} }
 namespace MonoDevelop.Projects.Policies { class __NsMarker {} }
 namespace Xamarin { class __NsMarker {} }
-namespace Xamarin.Components.Ide { class __NsMarker {} }
 namespace Xamarin.Components.Ide.Activation { class __NsMarker {} }
 namespace Xamarin.Ide { class __NsMarker {} }
 namespace Xamarin.Ide.Archival { class __NsMarker {} }

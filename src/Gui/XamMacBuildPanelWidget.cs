@@ -5,7 +5,6 @@ using System.Linq;
 using MonoDevelop.MacDev.Gui;
 using MonoDevelop.Components;
 using MonoDevelop.Core;
-using Xamarin.Components.Ide;
 using Xamarin.MacDev;
 using Xamarin.Components.Ide.Activation;
 

@@ -2,7 +2,6 @@ using System;
 using MonoDevelop.Core;
 using MonoDevelop.Ide.Gui.Components;
 using MonoDevelop.Projects;
-using Xamarin.Components.Ide;
 
 using Gtk;
 

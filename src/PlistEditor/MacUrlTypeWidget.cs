@@ -1,7 +1,6 @@
 using System;
 using MonoDevelop.Core;
 using MonoDevelop.Ide.Gui.Components;
-using Xamarin.Components.Ide;
 
 using Gtk;
 

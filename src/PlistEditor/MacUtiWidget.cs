@@ -5,7 +5,6 @@ using Xamarin.MacDev;
 using MonoDevelop.Components.AtkCocoaHelper;
 using MonoDevelop.Core;
 using MonoDevelop.Ide.Gui.Components;
-using Xamarin.Components.Ide;
 
 namespace MonoDevelop.MonoMac.PlistEditor
 {

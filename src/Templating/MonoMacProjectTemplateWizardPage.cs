@@ -6,7 +6,6 @@ using MonoDevelop.Core;
 using Xamarin.Ide.Templating;
 using MonoDevelop.Ide.Templates;
 using MonoDevelop.Ide.Projects;
-using Xamarin.Components.Ide;
 using Xamarin.Ide.Insights;
 
 namespace MonoDevelop.MonoMac.Templating
